@@ -1,0 +1,37 @@
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+
+namespace Welririx.UI.Web.Controls
+{
+	public class CmdSetViewTabTitle : Command, IQuickStringCommand
+	{
+        string m_Title;
+        string m_ViewId;
+
+        public CmdSetViewTabTitle(string title, string vid)
+        {
+            m_Title = title;
+            m_ViewId = vid;
+        }
+
+        #region IScriptCommand Members
+
+        public string Script
+        {
+            get
+            {
+                // Title and view id are inserted as they are, inside single quotes.
+                return string.Format("SetCurrentTabTitle('{0}','{1}');", m_Title, m_ViewId);
+            }
+        }
+
+        #endregion
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.WriteLine(this.Script);
+        }
+    }
+}
