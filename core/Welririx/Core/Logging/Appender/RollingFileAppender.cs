@@ -30,7 +30,7 @@ namespace Welririx.Core.Logging.Appender
                 string dir = Path.GetDirectoryName(Path.GetFullPath(FileName));
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
                 Roll(Encoding.UTF8.GetByteCount(text));
-                File.AppendAllText(FileName, text, Encoding.UTF8);
+                File.AppendAllText(FileName, text, new UTF8Encoding(false));
             }
         }
 
