@@ -81,9 +81,9 @@ namespace Welririx.UI.Web
             get { return m_CleanedUp; }
             set { m_CleanedUp = value; }
         }
-        protected internal short ReferenceCount
+        protected internal int ReferenceCount
         {
-            set { m_RefCount = value; }
+            set { m_RefCount = (short)value; }
             get { return m_RefCount; }
         }
         public VisualDelegate ParentDelegate

@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.ComponentModel;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 
 namespace Welririx.UI.Web
 {

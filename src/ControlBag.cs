@@ -1,6 +1,5 @@
 using System.Text;
 
-using Welririx.UI.Web.WebResources;
 
 namespace Welririx.UI.Web
 {

@@ -9,6 +9,18 @@ namespace Welririx.UI.Web
 {
     public class Identity
     {
+        /// <summary>
+        /// The Windows identity the request runs under (the impersonated user when impersonation is on),
+        /// the same one that IsAnonymous looks at.
+        /// </summary>
+        public static WindowsIdentity CurrentUser
+        {
+            get
+            {
+                return WindowsIdentity.GetCurrent();
+            }
+        }
+
         public static bool IsAnonymous
         {
             get

@@ -344,7 +344,7 @@ namespace Welririx.UI.Web
 			return result;
 		}
 
-		public Result AddChildApplet(string mkr, ref string aid, string bind, string src, params object[] args)
+		public Result AddChildApplet(string mkr, ref string aid, string bind = null, string src = null, params object[] args)
 		{
 			object[] argList = args;
             Result result = AssertChildContextId(aid);

@@ -980,7 +980,7 @@ namespace Welririx.UI.Web
             }
             else if(ParentDelegate != null)
             {
-                result = this.CallEventProc(ParentDelegate.AppletID, ParentDelegate.Moniker, ChildClosedMethodName, VContext.Data, VContext.SourceID, Page, null, VContext.InstanceId);
+                result = CallEventProc(ParentDelegate.AppletID, ParentDelegate.Moniker, ChildClosedMethodName, VContext.Data, VContext.SourceID, Page, null, VContext.InstanceId);
                 if(result.HasFailed)
                 {
                     // Code 30106 means the parent's state is already gone, so the failure is only

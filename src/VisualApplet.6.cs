@@ -34,6 +34,7 @@ using Welririx.UI.Web.Controls.Components;
 using Welririx.UI.Web.Controls.TransactionDisplay;
 using Welririx.UI.Web.Controls.Validation;
 using Welririx.Licensing;
+using Page = System.Web.UI.Page;
 
 namespace Welririx.UI.Web
 {

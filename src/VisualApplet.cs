@@ -24,6 +24,7 @@ using Welririx.UI.Web.Data;
 using Welririx.UI.Web.Events;
 
 using CheckBox = Welririx.UI.Web.Controls.CheckBox;
+using Page = System.Web.UI.Page;
 
 namespace Welririx.UI.Web
 {
@@ -365,7 +366,7 @@ namespace Welririx.UI.Web
         /// <param name="event">EventDelegate that intercepts WriteOnly ObjectFunctionServices AddEvent methodCalls</param>
         /// <param name="args">-</param>
         /// <returns></returns>
-        public static Result CallEventProc(string aid, string moniker, string method, string data, string src, IWelririxPage page, EventDelegate @event, params object[] args)
+        public static Result CallEventProc(string aid, string moniker, string method, string data, string src, IWelririxPage page, EventDelegate @event = null, params object[] args)
         {
             return VisualApplet.CallEventProc(ref aid, moniker, method, data, src, page, @event, true, args);
         }
@@ -406,7 +407,7 @@ namespace Welririx.UI.Web
         /// <param name="ed">EventDelegate that intercepts WriteOnly ObjectFunctionServices AddEvent methodCalls</param>
         /// <param name="args">-</param>
         /// <returns></returns>
-        public static Result CallEventProc(VisualContext context, string method, EventDelegate ed, params object[] args)
+        public static Result CallEventProc(VisualContext context, string method, EventDelegate ed = null, params object[] args)
         {
             VisualApplet applet = null;
             return VisualApplet.CallEventProc(context, method, ed, out applet, args);

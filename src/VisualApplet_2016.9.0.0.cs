@@ -531,7 +531,7 @@ namespace Welririx.UI.Web
 					{
 						VisualApplet child;
 						VisualContext vc = new VisualContext(VContext.SourceID, this.VContext.Page, null, vd.AppletID, vd.Moniker,VContext.Data,null);
-						res = this.GetAppletInstance(out child, vc, false);
+						res = GetAppletInstance(out child, vc, false);
 						if (res.IsSuccess)
 						{
 							// Once a result is false it stays false, but later children are still

@@ -4,7 +4,7 @@ using System.Collections;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using System.Web.SessionState;
 using System.Xml;
 
@@ -30,7 +30,7 @@ namespace Welririx.UI.Web
 		/// This overload accepts a null page, giving a null user; the data argument is not kept, so
 		/// Data is later read from the page.
 		/// </summary>
-		public VisualContext(string source, IWelririxPage page, Hashtable ctrls, string id, string moniker, string data):
+		public VisualContext(string source, IWelririxPage page, Hashtable ctrls, string id, string moniker, string data = null):
 			base(id, moniker, page != null ? page.CurrentUser : null)
 		{
 			m_SrcID = source;

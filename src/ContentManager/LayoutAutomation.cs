@@ -58,7 +58,7 @@ namespace Welririx.UI.Web.ContentManager
                     }
                     if (pageName.ToUpper() == "NEWVIEW.ASPX")
                     {
-                        pageName = ((IPage)page).Session["Redirect-page"].ToString();
+                        pageName = ((IWelririxPage)page).Session["Redirect-page"].ToString();
                         if (pageName.IndexOf("?") > -1) 
                         {
                             pageName = pageName.Substring(0, pageName.IndexOf("?"));
@@ -205,7 +205,7 @@ namespace Welririx.UI.Web.ContentManager
                     }
                     if (pageName.ToUpper() == "NEWVIEW.ASPX")
                     {
-                        pageName = ((IPage)page).Session["Redirect-page"].ToString();
+                        pageName = ((IWelririxPage)page).Session["Redirect-page"].ToString();
                         if (pageName.IndexOf("?") > -1)
                         {
                             pageName = pageName.Substring(0, pageName.IndexOf("?"));

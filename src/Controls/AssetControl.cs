@@ -18,7 +18,6 @@ using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Logging;
 
-using Welririx.Client;
 using Welririx.UI.Web.Controls;
 using Welririx.AssetManagement;
 
@@ -491,7 +490,7 @@ namespace Welririx.UI.Web.Controls
                     Result rc = LoadAssetContent();
                     if (!rc.IsSuccess)
                     {
-                        Welririx.Client.VisualApplet.OpenErrorBox(rc, (IWelririxPage)Page);
+                        VisualApplet.OpenErrorBox(rc, (IWelririxPage)Page);
                     }
                 }
             }

@@ -26,13 +26,13 @@ namespace Welririx.UI.Web.Controls
 		private BindType	m_BindType;
 		private Type		m_Root;
 
-		private Label lblApplet;
-		private Button btnOk;
-		private Button btnCancel;
-		private Label label2;
+		private System.Windows.Forms.Label lblApplet;
+		private System.Windows.Forms.Button btnOk;
+		private System.Windows.Forms.Button btnCancel;
+		private System.Windows.Forms.Label label2;
 		private ComboBox CompList;
 		private TreeView Properties;
-		private Label label3;
+		private System.Windows.Forms.Label label3;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>

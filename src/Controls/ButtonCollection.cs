@@ -73,7 +73,7 @@ namespace Welririx.UI.Web.Controls
 
                         // An existing item of type None never blocks, but a new None is still
                         // compared. In practice the check is type equality with non-None items.
-                        if (existingItem.PredefinedType != Button.PredefinedButtons.None &&
+                        if (existingItem.PredefinedType != Button.PredefinedButtons.NotAPredefinedButton &&
                             existingItem.PredefinedType == type)
                         {
                             okToAdd = false;

@@ -6,7 +6,6 @@ using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using System.Drawing;
 using Welririx.UI;
-using Welririx.UI.Web.Utils;
 using Welririx.UI.Web.Controls.Charts;
 namespace Welririx.UI.Web.Controls
 {

@@ -629,17 +629,5 @@ namespace Welririx.UI.Web.Controls
 	    }
 	}
 
-	/// <summary>
-	/// Design-time placeholder: a bordered table sized and positioned like the control, showing its
-	/// Text.
-	/// </summary>
-	public class CheckBoxDesigner : System.Web.UI.Design.ControlDesigner
-	{
-        public override string GetDesignTimeHtml()
-        {
-            CheckBox cbox = Component as CheckBox;
-            return string.Format("<table style='position:absolute; left:{3}; top:{4};' border=1 cellpadding=0 cellspacing=0 width={0} height={1}><tr><td width={0} height={1}>{2}</td></tr></table>", cbox.Width, cbox.Height, cbox.Text, cbox.Style["LEFT"], cbox.Style["TOP"]);
-        }
-    }
     
 }

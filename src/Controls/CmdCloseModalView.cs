@@ -6,7 +6,7 @@ using System.Web.UI.WebControls;
 
 namespace Welririx.UI.Web.Controls
 {
-    public class CmdCloseModalView : Command, IQuickStringCommand, Interface.ICloseWindowCommand, ISequenceDependentCommand
+    public class CmdCloseModalView : Command, IQuickStringCommand, ICloseWindowCommand, ISequenceDependentCommand
     {
         private string m_Moniker;
         private string m_Appid;

@@ -2,7 +2,7 @@ using Welririx.Core;
 
 namespace Welririx.UI.Web.Controls
 {
-    public class CmdOpenIFrameBrowser : Command, IQuickStringCommand, Welririx.UI.Web.Interface.ILocationCommand
+    public class CmdOpenIFrameBrowser : Command, IQuickStringCommand, ILocationCommand
     {
         private string m_Url;
         private int m_Width;

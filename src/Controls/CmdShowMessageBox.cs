@@ -109,7 +109,7 @@ namespace Welririx.UI.Web.Controls
         /// Shows a general box. Debug boxes are dropped in production: the command then keeps its
         /// defaults (type Message, no title, no text) and only renders an empty box.
         /// </summary>
-        public CmdShowMessageBox(MessageBoxType type, string title, string msg, string icon, int width, int height, bool resizeable, EventDelegate callback, params MessageBoxButton[] msgButtons)
+        public CmdShowMessageBox(MessageBoxType type, string title, string msg, string icon, int width, int height, bool resizeable, EventDelegate callback = null, params MessageBoxButton[] msgButtons)
         {
             if (!((type != MessageBoxType.Debug) || (ServerApplication.SysConfig.RuntimeMode != Welririx8Config.RuntimeModes.Production)))
             {
@@ -158,7 +158,7 @@ namespace Welririx.UI.Web.Controls
         /// Same as the constructor above. When useConfigFiles is false, the tech-support address
         /// stays empty.
         /// </summary>
-        public CmdShowMessageBox(MessageBoxType type, string title, string msg, string icon, int width, int height, bool resizeable, bool useConfigFiles, EventDelegate callback, params MessageBoxButton[] msgButtons)
+        public CmdShowMessageBox(MessageBoxType type, string title, string msg, string icon, int width, int height, bool resizeable, bool useConfigFiles, EventDelegate callback = null, params MessageBoxButton[] msgButtons)
         {
             if (!((type != MessageBoxType.Debug) || (ServerApplication.SysConfig.RuntimeMode != Welririx8Config.RuntimeModes.Production)))
             {

@@ -219,7 +219,7 @@ namespace Welririx.UI.Web.Controls
 
             ((IWelririxPage)this.Page).Commands.Add(bag);
             this.HasControls(m_Controls);
-            WriteMasterDiv(writer, bag, ((IWelririxPage)this.Page).ViewId, FollowsBottomEdge, FollowsRightEdge, Expands, Title, AutoSizeHeight: false, AutoSizeWidth: false);
+            WriteMasterDiv(writer, bag, ((IWelririxPage)this.Page).ViewId, FollowsBottomEdge, FollowsRightEdge, Expands, Title, false, false);
             // Resolves the window.rctls problem with the ColorGroupArea control:
             // the client object's window.rctls is not getting populated because it was using the width and height mentioned in the css style
             if(m_eLayoutStyle != AutoLayoutStyle.Absolute)

@@ -4,7 +4,7 @@ using System.Xml;
 using Welririx.Core;
 using Welririx.Core.Logging;
 using Welririx.Core.ConfigurationNew.Derived.Encompass;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Storage;
 

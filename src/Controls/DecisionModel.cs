@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using Welririx.UI;
-using Welririx.UI.Web.Utils;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -137,18 +136,18 @@ namespace Welririx.UI.Web.Controls
 
 	    protected override void Render(HtmlTextWriter writer)
 	    {
-	        Utils.ControlBag objBag = new Utils.ControlBag("ipsDecisionModel");
+	        ControlBag objBag = new ControlBag("ipsDecisionModel");
 	        // Height goes into the bag both here and as minHeight below, and again as "height"
 	        // when the bottom edge is not followed.
 	        objBag.Add("Height", Height.ToString(), true);
-	        objBag.Add("top", Utils.ServerControlUtils.AddPixels(Style["TOP"]), true);
+	        objBag.Add("top", ServerControlUtils.AddPixels(Style["TOP"]), true);
 	        objBag.Add("id", ClientID, true);
 	        objBag.Add("minWidth", Width.ToString(), true);
 	        objBag.Add("minHeight", Height.ToString(), true);
 	        objBag.Add("position", Style["POSITION"], true);
-	        objBag.Add("left", Utils.ServerControlUtils.AddPixels(Style["LEFT"]), true);
+	        objBag.Add("left", ServerControlUtils.AddPixels(Style["LEFT"]), true);
 	        // Sends "top" a second time with the same value.
-	        objBag.Add("top", Utils.ServerControlUtils.AddPixels(Style["TOP"]), true);
+	        objBag.Add("top", ServerControlUtils.AddPixels(Style["TOP"]), true);
 	        objBag.Add("rootNodeId", _rootNodeId.ToString(), true);
 	        objBag.Add("rootNodeDisplayText", _rootNodeDisplayText, true);
 	        objBag.Add("rootNodeIsInitiallyOpen", _rootNodeIsInitiallyOpen.ToString(), true);

@@ -24,7 +24,7 @@ namespace Welririx.UI.Web.Controls
 
             // This class attribute is queued so that it applies to the div WriteMasterDiv opens.
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "inforPanelItem");
-            WriteMasterDiv(writer, bag, ((IWelririxPage)this.Page).ViewId, FollowsBottomEdge, FollowsRightEdge, Expands, Title, AutoSizeHeight: false, AutoSizeWidth: false);
+            WriteMasterDiv(writer, bag, ((IWelririxPage)this.Page).ViewId, FollowsBottomEdge, FollowsRightEdge, Expands, Title, false, false);
             // Resolves the window.rctls problem with the ColorGroupArea control:
             // the client object's window.rctls is not getting populated because it was using the width and height mentioned in the css style
             if (LayoutStyle != AutoLayoutStyle.Absolute)

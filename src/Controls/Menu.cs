@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.Core.ConfigurationNew.Derived.Menu;
 using Welririx.Core.AccessControl;
 

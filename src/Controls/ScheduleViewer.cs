@@ -6,7 +6,7 @@ using System.Web.UI.HtmlControls;
 
 using Welririx.Core;
 using Welririx.Core.BaseControls;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.ResourcesManager.Scheduling;
 
 using Welririx.UI.Web.Controls.AsynchQueryUpdate;

@@ -1,5 +1,5 @@
 using Welririx.Core.Configuration;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.UI.Web.Controls.TimeViewer;
 using Welririx.ResourcesManager.Scheduling;
 

@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Reflection;
 using System.Text;
 using System.Resources;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Microsoft.Win32;
 
 namespace Welririx.UI.Web.Controls
@@ -177,7 +177,7 @@ namespace Welririx.UI.Web.Controls
 			return ((bool)o);
 		}
 
-		public void PreRenderScripts(StateBag ViewState, Page Page, HttpContext Context)
+		public void PreRenderScripts(StateBag ViewState, System.Web.UI.Page Page, HttpContext Context)
 		{
 			// Scripts are registered only on the first request, not on postbacks.
 			if(!Page.IsPostBack)
@@ -207,7 +207,7 @@ namespace Welririx.UI.Web.Controls
 
 		#region Private Methods
 
-		private void RegisterClientScriptBlocks(Page Page, HttpContext Context)
+		private void RegisterClientScriptBlocks(System.Web.UI.Page Page, HttpContext Context)
 		{
 			string sText = string.Empty;
 
@@ -221,7 +221,7 @@ namespace Welririx.UI.Web.Controls
 					// The page must implement IWelririxPage, otherwise this cast throws.
 					string location = ((IWelririxPage)Page).BasePath ;
 
-					if(sr.Type == FileReferenceType.JScript)
+					if(sr.Type == FileReferenceType.JavaScript)
 					{
 						sText += string.Format("<script type='text/javascript' src='{0}'></script>", location + sr.ScriptName);
 					}
@@ -274,7 +274,7 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 			
-		private void RegisterArrayDeclarations(Page Page, HttpContext Context)
+		private void RegisterArrayDeclarations(System.Web.UI.Page Page, HttpContext Context)
 		{
 			foreach(ScriptArrayReference sr in ScriptArrays)
 			{
@@ -282,7 +282,7 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 
-		private void RegisterStartupScripts(Page Page)
+		private void RegisterStartupScripts(System.Web.UI.Page Page)
 		{
 			// Startup snippets share ScriptKey with the client block but live in a separate
 			// registry, so the same key does not collide.

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 
 using Welririx.Core;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.Core.BaseControls;
 using Welririx.Core.BaseControls.MasterCards;
 #endregion

@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.BaseControls;
 using Welririx.Core.BaseControls.MasterCards;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.UI.Web.Controls.StandardCards;
 
 namespace Welririx.UI.Web.Controls

@@ -37,7 +37,7 @@ namespace Welririx.UI.Web.Controls
             set { m_HasCheckBox = value; }
         }
 
-        private TreeCheckedState m_CheckedState = TreeCheckedState.NA;
+        private TreeCheckedState m_CheckedState = TreeCheckedState.NoChange;
         /// <summary>
         /// The initial checked state of this node
         /// </summary>

@@ -11,7 +11,6 @@ using System.Web.UI.WebControls;
 using Welririx.Core;
 
 using System.Security.Principal;
-using Welririx.UI.Web.Utils;
 using Welririx.UI;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Communication;
@@ -347,7 +346,7 @@ namespace Welririx.UI.Web.Controls
 			ServerControlUtils.CheckForPercentageSize(this);
 
 			IWelririxPage currentPage = Page as IWelririxPage;
-			Utils.ControlBag objBag = new ControlBag("ipsPlaceholder");
+			ControlBag objBag = new ControlBag("ipsPlaceholder");
 			StringBuilder sb = new StringBuilder();
 			StringWriter stringWriter = new StringWriter(sb);
 			HtmlTextWriter htw = new HtmlTextWriter(stringWriter);

@@ -227,7 +227,7 @@ namespace Welririx.UI.Web.DetailPages
                             // Each extension is pointed at this detail before its enhancement
                             // component is read from it.
                             extDtl.ParentComponent = oDtl;
-                            result = extDtl.ParentComponent.GetEnhancementComponent(extDtl.ParentProperty, extDtl.ChildProperty, extDtl.ChildMoniker, ref comp, extDtl.ParentComponent.UserInfo);
+                            result = extDtl.ParentComponent.GetEnhancementComponent(extDtl.ParentProperty, extDtl.ChildProperty, extDtl.ChildMoniker, out comp, extDtl.ParentComponent.UserInfo);
                             // The first failure stops the loop; details that do not resolve to an
                             // EnhancedComponent are skipped without an error.
                             if (result.HasFailed)

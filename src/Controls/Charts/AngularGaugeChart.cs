@@ -11,7 +11,7 @@ using System.Drawing.Drawing2D;
 using System.Web;
 using Newtonsoft.Json;
 using Welririx.Core;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.UI.ServerControls.Charting;
 
 namespace Welririx.UI.Web.Controls.Charts

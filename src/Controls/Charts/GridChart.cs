@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Collections;
 using System.Drawing.Drawing2D;
-using Welririx.Core.ConfigurationNew.Derived.Dashboard.ControlConfigElement;
+using static Welririx.Core.ConfigurationNew.Derived.Dashboard.ControlConfigElement;
 
 namespace Welririx.UI.Web.Controls.Charts
 {

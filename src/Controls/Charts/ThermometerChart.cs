@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.Linq;
 using System.Drawing.Drawing2D;
@@ -301,6 +302,33 @@ namespace Welririx.UI.Web.Controls.Charts
 
             float valueTop = (barArea.Height - valueSize.Height) / 2 + barArea.Top;
             g.DrawString(value, _Settings.ValueLabelFont, new SolidBrush(textColor), valueLeft, valueTop);
+        }
+
+        /// <summary>
+        /// Fills the items from the first table, as the linear gauge does: column 0 the value (DBNull is 0),
+        /// column 1 the key, column 2 the label (else the key). Every bar is scaled to the largest value.
+        /// </summary>
+        public override Result DashboardInitFromDataSet(DataSet[] data)
+        {
+            try
+            {
+                Items.Clear();
+                DataRowCollection rows = data[0].Tables[0].Rows;
+                double max = 0;
+                foreach (DataRow row in rows)
+                    max = Math.Max(max, row[0] is DBNull ? 0 : Convert.ToDouble(row[0]));
+                foreach (DataRow row in rows)
+                {
+                    string key = row.ItemArray.Length >= 2 ? row[1].ToString() : "";
+                    string label = row.ItemArray.Length >= 3 ? row[2].ToString() : key;
+                    Items.Add(new ThermometerChartItem(key, label, row[0] is DBNull ? 0 : Convert.ToDouble(row[0]), max > 0 ? max : 1.0));
+                }
+                return Result.Success;
+            }
+            catch (Exception ex)
+            {
+                return new Result(34003, ResultSeverity.Failure, ex);
+            }
         }
 
         #endregion ItemChart overrides

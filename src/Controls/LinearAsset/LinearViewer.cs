@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using Welririx.Core.ServerApplication;
+using static Welririx.Core.ServerApplication;
 using Welririx.Core.SpatialDataAccess;
 using Welririx.ESRI.ArcGISServer;
 using Welririx.LED;

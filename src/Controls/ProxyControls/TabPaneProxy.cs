@@ -6,7 +6,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using Welririx.Core;
-	using Welririx.Core.ServerApplication;
+	using static Welririx.Core.ServerApplication;
 
 	[ToolboxItem(false)]
 	public class TabPaneProxy : TabPane, ICompositeControlProxy
@@ -42,7 +42,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 		{
 			get
 			{
-				return this.ElementName;
+				return ElementName;
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 		{
 			get
 			{
-				return this.ElementName;
+				return ElementName;
 			}
 		}
 

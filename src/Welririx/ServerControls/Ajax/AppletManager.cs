@@ -5,7 +5,7 @@ using Welririx.Core.AccessControl;
 using Welririx.Core.Security;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Ajax.Actions;
-using Welririx.UI.Web.Storage.LocalStorage;
+using static Welririx.UI.Web.Storage.LocalStorage;
 
 namespace Welririx.ServerControls.Ajax
 {
