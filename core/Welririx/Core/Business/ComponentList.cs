@@ -30,23 +30,22 @@ namespace Welririx.Core.Business
             set { m_Items[id] = value; }
         }
 
-        public Result Add(Component component, string id) { return Add(id, (IComponent)component); }
-        public Result Add(IComponent component, string id) { return Add(id, component); }
+        public int Add(Component component, string id) { return Add(id, (IComponent)component); }
+        public int Add(IComponent component, string id) { return Add(id, component); }
 
-        public Result Add(string id, IComponent component)
+        /// <summary>Adds the component under the id (in place of one already there) and gives its position.</summary>
+        public int Add(string id, IComponent component)
         {
-            if (string.IsNullOrEmpty(id)) return new Result(this, 2050, ResultSeverity.Error, "A component needs an id in the list.");
-            if (m_Items.Contains(id)) return new Result(this, 2051, ResultSeverity.Error, "The list already holds a component " + id + ".");
-            m_Items.Add(id, component);
-            return Result.Success;
+            if (id == null) throw new ArgumentNullException("id");
+            m_Items[id] = component;
+            return m_Items.Keys.Cast<string>().ToList().FindIndex(k => string.Equals(k, id, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Creates a component of the moniker for the list's user and adds it under the id.</summary>
-        public Result Add(string moniker, string id)
+        /// <summary>Creates a component of the moniker for the list's user and adds it under the id; -1 when none can be made.</summary>
+        public int Add(string moniker, string id)
         {
             IComponent component = ServerApplication.NewComponent(moniker, m_User);
-            if (component == null) return new Result(this, 2052, ResultSeverity.Error, "No component " + moniker + ".");
-            return Add(id, component);
+            return component == null ? -1 : Add(id, component);
         }
 
         public IComponent GetByID(string id)

@@ -24,6 +24,7 @@ namespace Welririx.Core.Business
         bool IsPropertyNull(string name);
         SchemaTable GetTheSchemaTable();
         CDBProvider GetProvider();
+        Result Clear();
     }
 
     /// <summary>A business component: a row that is loaded by key, changed through its properties and saved.</summary>
@@ -43,7 +44,6 @@ namespace Welririx.Core.Business
         Result Add();
         Result Update();
         Result Delete();
-        Result Clear();
         Result Clear(bool clearChildren);
         Result CopyFrom(IReadOnlyComponent source);
         Result CheckInDatabase();
@@ -70,6 +70,7 @@ namespace Welririx.Core.Business
         Result Load(DBOperativeCollection where);
         Result SetOrderBy(string property, OrderByDirection direction);
         Result Sort();
+        Result Sort(Comparison<IComponent> comparison);
     }
 
     /// <summary>A component that extends another one (an agency enhancement).</summary>
