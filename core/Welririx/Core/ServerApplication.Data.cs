@@ -39,14 +39,21 @@ namespace Welririx.Core
         /// </summary>
         public static IComponent NewComponent(string moniker, IAccessUser user)
         {
+            return NewComponent(moniker, user, null);
+        }
+
+        /// <summary>A new component of the moniker reading through the provider (the user's when it is null).</summary>
+        internal static IComponent NewComponent(string moniker, IAccessUser user, CDBProvider provider)
+        {
             Type type;
+            if (provider == null && user != null) provider = user.GetProvider();
             IComponent component = null;
             if (GetType(moniker, out type).IsSuccess && typeof(IComponent).IsAssignableFrom(type) && !type.IsAbstract)
                 component = (IComponent)Activator.CreateInstance(type);
-            else if (user != null)
+            else if (provider != null)
             {
                 SchemaTable table;
-                if (new SchemaLoader(user.GetProvider()).Load(moniker, out table).IsSuccess)
+                if (new SchemaLoader(provider).Load(moniker, out table).IsSuccess)
                     component = string.Equals(table.CollectionMoniker, moniker, StringComparison.OrdinalIgnoreCase) ? new ComponentCollection() : new Component();
             }
             if (component == null)
@@ -54,7 +61,7 @@ namespace Welririx.Core
                 LogEntry(typeof(ServerApplication).FullName, ResultSeverity.Error, 2081, "No component " + moniker + " could be made.");
                 return null;
             }
-            if (component is Component) ((Component)component).Initialize(moniker, user, null);
+            if (component is Component) ((Component)component).Initialize(moniker, user, provider);
             return component;
         }
 

@@ -45,14 +45,7 @@ namespace Welririx.Core.Business
         public virtual string PrettyName { get { return MonikerName.Substring(MonikerName.LastIndexOf('.') + 1); } }
 
         /// <summary>The product family: the moniker less "Welririx." and the component name ("CDR.Building").</summary>
-        public virtual string TablesProductFamily
-        {
-            get
-            {
-                string family = MonikerName.Substring(0, Math.Max(MonikerName.LastIndexOf('.'), 0));
-                return family.StartsWith("Welririx.", StringComparison.Ordinal) ? family.Substring("Welririx.".Length) : family;
-            }
-        }
+        public virtual string TablesProductFamily { get { return Moniker.GetFamilyName(MonikerName); } }
 
         public IAccessUser UserInfo { get { return m_User; } set { m_User = value; } }
         public virtual Component Parent { get; set; }
@@ -179,8 +172,7 @@ namespace Welririx.Core.Business
             {
                 if (target == null)
                 {
-                    target = ServerApplication.NewComponent(column.FKeyAsCommonID, m_User);
-                    if (target is Component && m_Provider != null) ((Component)target).m_Provider = m_Provider;
+                    target = NewRelated(column.FKeyAsCommonID);
                     Children.Add(target, column.Name);
                 }
                 target.Clear();
@@ -195,9 +187,17 @@ namespace Welririx.Core.Business
         {
             string moniker;
             if (new SchemaLoader(GetProvider()).FindChildCollection(MonikerName, name, out moniker).HasFailed || moniker == null) return null;
-            var collection = ServerApplication.NewComponent(moniker, this, m_User);
+            IComponent collection = NewRelated(moniker);
+            collection.Parent = this;
             Children.Add(collection, name);
+            if (!IsNullRec && collection.AutoLoad) collection.Load();
             return collection;
+        }
+
+        /// <summary>A component of another moniker for the same user, reading through the same provider.</summary>
+        private IComponent NewRelated(string moniker)
+        {
+            return ServerApplication.NewComponent(moniker, m_User, GetProvider());
         }
 
         public virtual Result SetProperty(string name, object value)

@@ -71,7 +71,7 @@ namespace Welririx.Core.Business
         public override Result LoadByKey() { return Load(); }
 
         private string CompName { get { return ItemMoniker.Substring(ItemMoniker.LastIndexOf('.') + 1); } }
-        private string Family { get { string m = ItemMoniker; return m.Substring(0, m.LastIndexOf('.')); } }
+        private string Family { get { return Moniker.GetFamilyName(ItemMoniker); } }
 
         private IDOperativeByCommonID Op(string property, ComparisonOperator op, object value)
         {
@@ -115,8 +115,7 @@ namespace Welririx.Core.Business
 
         private IComponent NewItem()
         {
-            IComponent item = ServerApplication.NewComponent(ItemMoniker, UserInfo);
-            if (item is Component) ((Component)item).Initialize(ItemMoniker, UserInfo, GetProvider());
+            IComponent item = ServerApplication.NewComponent(ItemMoniker, UserInfo, GetProvider());
             item.Parent = Parent;
             return item;
         }

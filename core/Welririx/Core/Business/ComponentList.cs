@@ -11,7 +11,6 @@ namespace Welririx.Core.Business
     /// Components by id, in the order they were added (ids are compared without case). Enumerating it directly
     /// gives DictionaryEntry items; as an IEnumerable&lt;IComponent&gt; it gives the components.
     /// </summary>
-    [Serializable]
     public class ComponentList : IEnumerable<IComponent>
     {
         private readonly OrderedDictionary m_Items = new OrderedDictionary(StringComparer.OrdinalIgnoreCase);
