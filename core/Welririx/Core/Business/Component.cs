@@ -389,7 +389,7 @@ namespace Welririx.Core.Business
             return r.IsNoDataFound ? Result.Success : r;
         }
 
-        /// <summary>Writes the changed columns to the row of the key; NoDataFound when the row is gone.</summary>
+        /// <summary>Writes the changed columns (and the time, to a LASTMODIFIEDDATETIME column) to the row of the key; NoDataFound when the row is gone.</summary>
         public virtual Result Update()
         {
             SchemaTable table = GetTheSchemaTable();
@@ -404,6 +404,14 @@ namespace Welririx.Core.Business
                     p.Add(new DBParameter("@p" + p.Count, Value(column.Name)));
                 }
             if (sets.Length == 0) return Result.Success;
+            SchemaColumn stamp = table.Columns.GetByName("LASTMODIFIEDDATETIME");
+            if (stamp != null && !IsDirty(stamp.Name))
+            {
+                DateTime now = DateTime.Now;
+                m_Values[stamp.Name] = new DateTime(now.Ticks - now.Ticks % 10);
+                sets.Append(", ").Append(stamp.Name).Append(" = @p").Append(p.Count);
+                p.Add(new DBParameter("@p" + p.Count, m_Values[stamp.Name]));
+            }
             Result r = DataServices.ExecSQLNonSelect(GetProvider(), "UPDATE " + table.Name + " SET " + sets + " WHERE " + table.KeyColumn + " = @key", p);
             if (r.IsSuccess && !r.IsNoDataFound) SetClean();
             return r;

@@ -135,6 +135,8 @@ namespace Welririx.Core.Data
         /// <summary>The table of a component or collection moniker.</summary>
         public Result Load(string moniker, out SchemaTable table)
         {
+            table = null;
+            if (m_Provider == null) return new Result(this, 2024, ResultSeverity.Error, "No data provider to read the table of " + moniker + " through.");
             string key = m_Provider.ConnectionString + "|" + moniker;
             lock (s_Cache)
                 if (s_Cache.TryGetValue(key, out table)) return Result.Success;
