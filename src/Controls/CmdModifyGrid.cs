@@ -1761,10 +1761,10 @@ namespace Welririx.UI.Web.Controls
 
         #region IPageDependantCommand Members
 
-        public System.Web.UI.Page DependentPage
+        public Page DependentPage
         {
             // Only pages that implement IWelririxPage are kept. Anything else is stored as null.
-            get { return m_Page as System.Web.UI.Page ; }
+            get { return m_Page as Page ; }
             set { m_Page = value as IWelririxPage; }
         }
         

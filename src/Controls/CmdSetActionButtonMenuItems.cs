@@ -35,14 +35,14 @@ namespace Welririx.UI.Web.Controls
 		///</summary>
 		private string m_ControlId;
 
-        private System.Web.UI.Page m_Page;
+        private Page m_Page;
 
 		private string m_ClientAlias;
 
 		/// <summary>
 		/// Page whose current user is used to render the menu items
 		/// </summary>
-        public System.Web.UI.Page DependentPage
+        public Page DependentPage
         {
             get { return m_Page; }
             set { m_Page = value; }

@@ -1,7 +1,6 @@
 using Welririx.Core;
 using Welririx.Core.Data;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Type;
 
 namespace Welririx.UI.Web.Controls {
 	public class CmdSetBindMoniker : Command {

@@ -47,7 +47,7 @@ namespace Welririx.UI.Web.Controls
 				if (r.IsSuccess && p_colMenuCommands != null && p_colMenuCommands.Count > 0)
 				{
 					CmdSetActionButtonMenuItems cmd = new CmdSetActionButtonMenuItems(m_ControlId, m_bInNavigationBar, p_colMenuCommands, true);
-					cmd.DependentPage = this.Page;
+					cmd.DependentPage = this.Page as Page;
 
 					cmd.RenderControl(writer);
 				}

@@ -8,7 +8,7 @@ namespace Welririx.UI.Web.Controls
     public abstract class CmdTreeCommand : Command, IPageDependantCommand
     {
         string m_ControlId;
-        System.Web.UI.Page m_Page;
+        Page m_Page;
 
         public virtual string ControlId
         {
@@ -19,7 +19,7 @@ namespace Welririx.UI.Web.Controls
         /// DependentPage and Page share one field; the page must be set before subclasses that cast
         /// Page render.
         /// </summary>
-        public System.Web.UI.Page DependentPage
+        public Page DependentPage
         {
             get
             {

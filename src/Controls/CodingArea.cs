@@ -375,8 +375,8 @@ namespace Welririx.UI.Web.Controls
       writer.AddAttribute(HtmlTextWriterAttribute.Name, this.UniqueID);
       writer.AddAttribute("ImagePath", ((IWelririxPage)this.Page).BasePath + "CodingArea/");
       writer.AddStyleAttribute("POSITION", Style["POSITION"]);
-      writer.AddStyleAttribute("LEFT", Welririx.UI.Web.Controls.ServerControlUtils.AddPixels(Style["LEFT"]));
-      writer.AddStyleAttribute("TOP", Welririx.UI.Web.Controls.ServerControlUtils.AddPixels(Style["TOP"]));
+      writer.AddStyleAttribute("LEFT", ServerControlUtils.AddPixels(Style["LEFT"]));
+      writer.AddStyleAttribute("TOP", ServerControlUtils.AddPixels(Style["TOP"]));
       writer.AddStyleAttribute("WIDTH", width);
       writer.AddStyleAttribute("HEIGHT", "100%");
       writer.WriteLine();

@@ -929,7 +929,7 @@ namespace Welririx.UI.Web.Controls
         public bool HasAccess()
         {
             bool val = true;
-            if (m_ShowAccessID != 0 && !Welririx.Core.Security.AccessUtils.HasRight(this, m_ShowAccessID))
+            if (m_ShowAccessID != 0 && !AccessUtils.HasRight(this, m_ShowAccessID))
             {
                 val = false;
             }
@@ -972,7 +972,7 @@ namespace Welririx.UI.Web.Controls
             // Access ID 0 means no right is needed. Without the right, zoom, zoom rule and zoom
             // column are all left empty, so no link is rendered.
             bool hasRights = m_ZoomAccessID == 0 ||
-                            Core.Security.AccessUtils.HasRight(this, m_ZoomAccessID);
+                            AccessUtils.HasRight(this, m_ZoomAccessID);
 
             String useZoom = hasRights ? this.m_Zoom : "";
             String useZoomRule = hasRights ? this.m_ZoomRule : "";

@@ -5,10 +5,7 @@ using System.Web.UI;
 using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using Welririx.Core;
-using Welririx.Core.BaseControls;
-using Welririx.Core.BaseControls.MasterCards;
 using static Welririx.Core.ServerApplication;
-using Welririx.UI.Web.Controls.StandardCards;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -403,7 +400,7 @@ namespace Welririx.UI.Web.Controls
 		/// </summary>
 		protected override void AddParsedSubObject(object obj)
 		{
-			if (obj is Welririx.Core.BaseControls.EditBox)
+			if (obj is EditBox)
 			{
 				m_EditBoxes.Add((EditBox)obj);
 			}
@@ -484,9 +481,9 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 		
-		protected virtual Welririx.Core.Serialization.ControlBag getControlBag()
+		protected virtual ControlBag getControlBag()
 		{
-			return new Welririx.Core.Serialization.ControlBag ("ipsSearchRange");
+			return new ControlBag ("ipsSearchRange");
 		}
 
 		/// <summary>
@@ -520,9 +517,9 @@ namespace Welririx.UI.Web.Controls
 
 			// Expects to run on an IWelririxPage; the bag and the view ID are taken from it.
 			IWelririxPage page = this.Page as IWelririxPage;
-			Welririx.Core.Serialization.ControlBag bag = getControlBag ();
+			ControlBag bag = getControlBag ();
 
-			Welririx.Core.Serialization.JSONArray textBoxes = new Welririx.Core.Serialization.JSONArray();
+			JSONArray textBoxes = new JSONArray();
 
 			bag.Add ("id", this.ClientID);
 			string viewId = page.ViewId;
@@ -567,7 +564,7 @@ namespace Welririx.UI.Web.Controls
 			bag.Add ("marginLeft", startingMargin);
 			bag.Add ("rightWidth", secondBoxWidth);
 			
-			Welririx.Core.Serialization.ControlBag controlBag = this.Items[0].GetControl (page);
+			ControlBag controlBag = this.Items[0].GetControl (page);
 			textBoxes.Add (controlBag.Options);
 			controlBag = this.Items[1].GetControl (page);
 			textBoxes.Add (controlBag.Options);
@@ -579,7 +576,7 @@ namespace Welririx.UI.Web.Controls
 			        && AccessUtils.HasRight (this.Items [0], this.Items[0].ViewAccessId)
 			        && AccessUtils.HasLicense (this.Items [0], this.Items[0].ViewLicenseRequired))
                 {
-                    Welririx.Core.Button quickDates = new Welririx.Core.Button();
+                    Button quickDates = new Button();
                     quickDates.Page = this.Page;
                     quickDates.TooltipText      = "Display Quick Dates";
                     quickDates.ButtonCssClass = "quickDates";
@@ -650,16 +647,16 @@ namespace Welririx.UI.Web.Controls
 		/// Takes at most the first initial-value command from each box, From first and then To; a
 		/// box that returns none is skipped.
 		/// </summary>
-		public System.Collections.Generic.IList<Welririx.Core.CmdSetControlValue> SetInitialValue (Welririx.Core.Data.IDOperativeByCommonID op)
+		public System.Collections.Generic.IList<CmdSetControlValue> SetInitialValue (Welririx.Core.Data.IDOperativeByCommonID op)
 		{
-			System.Collections.Generic.List<Welririx.Core.CmdSetControlValue> results = new System.Collections.Generic.List<Welririx.Core.CmdSetControlValue> ();;
-			System.Collections.Generic.IList<Welririx.Core.CmdSetControlValue> fromSets = this.Items[0].SetInitialValue (op);
+			System.Collections.Generic.List<CmdSetControlValue> results = new System.Collections.Generic.List<CmdSetControlValue> ();;
+			System.Collections.Generic.IList<CmdSetControlValue> fromSets = this.Items[0].SetInitialValue (op);
 			if (null != fromSets && fromSets.Count > 0)
 			{
 				results.Add (fromSets[0]);
 			}
 
-			System.Collections.Generic.IList<Welririx.Core.CmdSetControlValue> toSets = this.Items[1].SetInitialValue (op);
+			System.Collections.Generic.IList<CmdSetControlValue> toSets = this.Items[1].SetInitialValue (op);
 			if (null != toSets && toSets.Count > 0)
 			{
 				results.Add (toSets[0]);
