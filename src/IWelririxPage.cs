@@ -29,6 +29,8 @@ namespace Welririx.UI.Web
         /// </summary>
         HttpSessionState Session { get; }
 
+        System.Web.HttpRequest Request { get; }
+
         string ImagePath { get; }
 
         string BasePath { get; }

@@ -2,7 +2,7 @@ using System;
 using System.Web.Script.Serialization;
 
 using Welririx.Core.Business;
-using Welririx.Core.Business.Structure;
+using Welririx.Core;
 
 namespace Welririx.UI.Web
 {

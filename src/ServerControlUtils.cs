@@ -624,7 +624,7 @@ namespace Welririx.UI.Web
             Result result = Result.Success;
             Welririx.UI.Web.Controls.AgencyExtensionContainer ui = CreateAgencyExtensionContainer(ext, contentContainerID);
             cmd = new CmdSwapAgencyView(contentContainerID, context.Moniker.MonikerName, context.InstanceId);
-            cmd.Page = context.Page;
+            cmd.Page = (System.Web.UI.Page)context.Page;
             // Unlike SwapPageExtension, this command is not queued on the page. Only its content
             // travels through the CmdFillTab added below.
             result = cmd.LoadAgencyContents(ui);

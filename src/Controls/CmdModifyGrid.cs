@@ -625,7 +625,7 @@ namespace Welririx.UI.Web.Controls
 						}
 					}
 
-                    DataTable boundResultSet = m_State.Data;
+                    DataView boundResultSet = m_State.Data;
                     if (m_State.DataID != null && m_State.DataID.Length > 0)
                     {
                         o.Add("DataID", m_State.DataID);
@@ -1506,7 +1506,7 @@ namespace Welririx.UI.Web.Controls
                             DataView view = (DataView)subData;
 
                             if (subPrimary.DataType == DataType.Decimal || subPrimary.DataType == DataType.Double ||
-                                subPrimary.DataType == DataType.Float || subPrimary.DataType == DataType.Integer ||
+                                subPrimary.DataType == DataType.Float || subPrimary.DataType == DataType.Int ||
                                 subPrimary.DataType == DataType.Short)
                             {
                                 view.RowFilter = string.Format("{0}={1}", subPrimary.ID, value.ToString());

@@ -270,7 +270,7 @@ namespace Welririx.UI.Web.Controls
             // A null or empty preference list leaves the order untouched.
             if (prefs != null && prefs.Length > 0)
             {
-                Page owner = null;
+                System.Web.UI.Page owner = null;
                 GridColumnCollection newOrder = new GridColumnCollection();
                 foreach (GridColumnPreference pref in prefs)
                 {

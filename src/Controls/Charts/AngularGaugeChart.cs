@@ -357,8 +357,8 @@ namespace Welririx.UI.Web.Controls.Charts
                 serverRoot = HttpContext.Current.Request.PhysicalApplicationPath;
             }
 
-            string overlayPath = Path.Combine(serverRoot, _Settings.OverlayPath);
-            string backgroundPath = Path.Combine(serverRoot, _Settings.BackgroundPath);
+            string overlayPath = System.IO.Path.Combine(serverRoot, _Settings.OverlayPath);
+            string backgroundPath = System.IO.Path.Combine(serverRoot, _Settings.BackgroundPath);
 
             _OverlayImage = Image.FromFile(overlayPath);
             _BackgroundImage = Image.FromFile(backgroundPath);

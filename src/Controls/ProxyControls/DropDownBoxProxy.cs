@@ -82,9 +82,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			int t,l;
 			ProxyUtils.GetControlPosition(this,out t,out l);
 
-			float w = Width.Value;
+			float w = (float)Width.Value;
 			//height of this is already set
-			float h=Height.Value;
+			float h=(float)Height.Value;
 			float labelOffset = (float)LabelOffset.Value;
 			// A zero label offset falls back to 50, so the box never starts on top of the label.
 			if(labelOffset==0.0)
