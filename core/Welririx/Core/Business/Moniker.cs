@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Linq;
-using System.Xml;
 
 namespace Welririx.Core.Business
 {
@@ -55,13 +53,6 @@ namespace Welririx.Core.Business
         public static string GetMonikerName(Type type)
         {
             return type.FullName;
-        }
-
-        /// <summary>The type the moniker names, from the loaded assemblies, or null.</summary>
-        internal static Type FindType(string moniker)
-        {
-            if (string.IsNullOrEmpty(moniker)) return null;
-            return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(moniker, false)).FirstOrDefault(t => t != null);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Welririx.Core.Configuration
             var component = page.SelectSingleNode("COMPONENT[@primary='true']") as XmlElement ?? page.SelectSingleNode("COMPONENT") as XmlElement;
             if (component == null) return Result.NoDataFound;
             componentId = component.GetAttribute("complistid");
-            componentType = Moniker.FindType(component.GetAttribute("mon"));
+            ServerApplication.GetType(component.GetAttribute("mon"), out componentType);
             return Result.Success;
         }
 

@@ -105,9 +105,9 @@ namespace Welririx.Core.Configuration
         {
             enumType = null;
             isChar = false;
-            Type type = Welririx.Core.Business.Moniker.FindType(moniker);
-            if (type == null)
-                return new Result(30120, ResultSeverity.Error, "No type for the moniker " + moniker);
+            Type type;
+            Result result = ServerApplication.GetType(moniker, out type);
+            if (result.HasFailed) return result;
             foreach (string name in bind.Split('.').Skip(1))
             {
                 PropertyInfo property = type.GetProperty(name);

@@ -186,7 +186,10 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
 
         public string Name { get { return Attr("name"); } }
         public MapParamSource ParamSource { get { return Enum("source", MapParamSource.Literal); } }
+        /// <summary>The literal, or the property (Literal / WelririxKeyAttribute) or "control.property" (AppletAttribute) read.</summary>
         public string Value { get { return Attr("value"); } }
+        /// <summary>The value used when the source gives nothing (or "0").</summary>
+        public string DefaultValue { get { return Attr("default") ?? ""; } }
     }
 
     /// <summary>The map providers (Config/MapDrawerProviders.config): the map services, one of them the default.</summary>

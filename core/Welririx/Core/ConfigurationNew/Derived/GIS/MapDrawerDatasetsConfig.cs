@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Welririx.Core.Configuration;
 
 namespace Welririx.Core.ConfigurationNew.Derived.GIS
 {
@@ -66,8 +67,8 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
         public int MaxFeatureCount { get { return Int("maxfeaturecount", 500); } }
         public int MaxQueryCount { get { return Int("maxquerycount", 100); } }
         public int MaxZoom { get { return Int("maxzoom", 19); } }
-        /// <summary>The unit of the map's coordinates, for example "feet".</summary>
-        public string LinearUnit { get { return Attr("linearunit") ?? "feet"; } }
+        /// <summary>The unit of the map's coordinates (attribute "meters" or "feet"; feet when absent).</summary>
+        public LinearUnit LinearUnit { get { return LinearUnit.FromName(Attr("linearunit")) ?? LinearUnit.Feet; } }
         public double OverlapDelta { get { return Double("overlapdelta"); } }
         public string SpatialReference { get { return Attr("spatialreference"); } }
         public string TileExtension { get { return Attr("tileextension") ?? "png"; } }
