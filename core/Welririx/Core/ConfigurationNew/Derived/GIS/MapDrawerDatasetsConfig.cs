@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Welririx.Core.Configuration;
+using Welririx.Core.Security;
 
 namespace Welririx.Core.ConfigurationNew.Derived.GIS
 {
@@ -22,6 +23,28 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
         public MapDrawerDatasetElement GetDatasetByAlias(string alias)
         {
             return Config.DatasetsElement.Datasets.FirstOrDefault(d => string.Equals(d.Alias, alias, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The layer groups the current user may pick (those with no access id or one the user holds).</summary>
+        public IEnumerable<MapDrawerGroupElement> GetGroupsForUser()
+        {
+            return Config.Groups.Where(g => Allowed(g.AccessId)).ToList();
+        }
+
+        /// <summary>
+        /// The datasets the current user may see: those of the user's layer group when that group lists any, else all;
+        /// each with no access id or one the user holds.
+        /// </summary>
+        public IEnumerable<MapDrawerDatasetElement> GetDatasetsForUser(GISPreferences preferences)
+        {
+            var group = GetGroupsForUser().FirstOrDefault(g => preferences.LayerGroup != null && g.ID == preferences.LayerGroup);
+            return Config.DatasetsElement.Datasets
+                .Where(d => (group == null || group.Datasets.Count == 0 || group.Datasets.Contains(d.Alias)) && Allowed(d.AccessId)).ToList();
+        }
+
+        private static bool Allowed(int accessId)
+        {
+            return accessId == 0 || (UserSecurityService.IsCurrentUserAvailable && UserSecurityService.CurrentUser.HasAccess(accessId));
         }
 
         /// <summary>The names of the datasets that the legend shows.</summary>

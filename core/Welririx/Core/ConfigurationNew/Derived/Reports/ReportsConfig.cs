@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Welririx.Core.AccessControl;
+using Welririx.Core.Business;
 
 namespace Welririx.Core.ConfigurationNew.Derived.Reports
 {
@@ -60,6 +62,14 @@ namespace Welririx.Core.ConfigurationNew.Derived.Reports
         {
             return m_Reports.FirstOrDefault(r => r.ReportId == reportId);
         }
+
+        /// <summary>The reports to offer for the record and user (see <see cref="ReportConfigElement.Include"/>), sorted by text when asked.</summary>
+        public IList<ReportConfigElement> FilteredReports(ComponentList list, IComponent component, IAccessUser user, bool alphaOrder)
+        {
+            var reports = m_Reports.Where(r => r.Include(list, component, user));
+            if (alphaOrder) reports = reports.OrderBy(r => r.DisplayText, StringComparer.CurrentCultureIgnoreCase);
+            return reports.ToList();
+        }
     }
 
     public class ReportConfigElement : ConfigElement
@@ -77,5 +87,20 @@ namespace Welririx.Core.ConfigurationNew.Derived.Reports
         public bool IsDefaultPrint { get { return Bool("defaultprint"); } }
         internal int AccessId { get { return Int("accessid"); } }
         internal string License { get { return Attr("license"); } }
+
+        /// <summary>
+        /// Whether the report is offered: it is shown, the user holds its right and licence, and, when it names a
+        /// property of the record, the record <paramref name="component"/> has the value it names.
+        /// </summary>
+        public bool Include(ComponentList list, IComponent component, IAccessUser user)
+        {
+            if (!Show || (AccessId != 0 && (user == null || !user.HasAccess(AccessId)))) return false;
+            if (!string.IsNullOrEmpty(License) && (user == null || !user.HasLicense(License))) return false;
+            string property = Attr("property");
+            if (string.IsNullOrEmpty(property)) return true;
+            if (component == null) return false;
+            object value = component.GetProperty(property);
+            return string.Equals(value == null ? "" : Convert.ToString(value), Attr("value") ?? "", StringComparison.OrdinalIgnoreCase);
+        }
     }
 }
