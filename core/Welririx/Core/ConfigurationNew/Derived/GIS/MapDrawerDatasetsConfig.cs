@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using Welririx.Core.Configuration;
+using Welririx.Core.Security;
 
 namespace Welririx.Core.ConfigurationNew.Derived.GIS
 {
@@ -21,6 +23,28 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
         public MapDrawerDatasetElement GetDatasetByAlias(string alias)
         {
             return Config.DatasetsElement.Datasets.FirstOrDefault(d => string.Equals(d.Alias, alias, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The layer groups the current user may pick (those with no access id or one the user holds).</summary>
+        public IEnumerable<MapDrawerGroupElement> GetGroupsForUser()
+        {
+            return Config.Groups.Where(g => Allowed(g.AccessId)).ToList();
+        }
+
+        /// <summary>
+        /// The datasets the current user may see: those of the user's layer group when that group lists any, else all;
+        /// each with no access id or one the user holds.
+        /// </summary>
+        public IEnumerable<MapDrawerDatasetElement> GetDatasetsForUser(GISPreferences preferences)
+        {
+            var group = GetGroupsForUser().FirstOrDefault(g => preferences.LayerGroup != null && g.ID == preferences.LayerGroup);
+            return Config.DatasetsElement.Datasets
+                .Where(d => (group == null || group.Datasets.Count == 0 || group.Datasets.Contains(d.Alias)) && Allowed(d.AccessId)).ToList();
+        }
+
+        private static bool Allowed(int accessId)
+        {
+            return accessId == 0 || (UserSecurityService.IsCurrentUserAvailable && UserSecurityService.CurrentUser.HasAccess(accessId));
         }
 
         /// <summary>The names of the datasets that the legend shows.</summary>
@@ -66,8 +90,8 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
         public int MaxFeatureCount { get { return Int("maxfeaturecount", 500); } }
         public int MaxQueryCount { get { return Int("maxquerycount", 100); } }
         public int MaxZoom { get { return Int("maxzoom", 19); } }
-        /// <summary>The unit of the map's coordinates, for example "feet".</summary>
-        public string LinearUnit { get { return Attr("linearunit") ?? "feet"; } }
+        /// <summary>The unit of the map's coordinates (attribute "meters" or "feet"; feet when absent).</summary>
+        public LinearUnit LinearUnit { get { return LinearUnit.FromName(Attr("linearunit")) ?? LinearUnit.Feet; } }
         public double OverlapDelta { get { return Double("overlapdelta"); } }
         public string SpatialReference { get { return Attr("spatialreference"); } }
         public string TileExtension { get { return Attr("tileextension") ?? "png"; } }
