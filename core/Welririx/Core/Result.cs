@@ -14,8 +14,12 @@ namespace Welririx.Core
     {
         private readonly List<Result> m_Parts = new List<Result>();
 
-        public static Result Success { get { return new Result(0, ResultSeverity.Information, "Success"); } }
-        public static Result NoDataFound { get { return new Result(1, ResultSeverity.Information, "No data found") { m_NoData = true }; } }
+        private static readonly Result s_Success = new Result(0, ResultSeverity.Information, "Success");
+        private static readonly Result s_NoDataFound = new Result(1, ResultSeverity.Information, "No data found") { m_NoData = true };
+
+        /// <summary>One shared instance: results never change once made, so callers may compare with it.</summary>
+        public static Result Success { get { return s_Success; } }
+        public static Result NoDataFound { get { return s_NoDataFound; } }
 
         private bool m_NoData;
 
