@@ -7,7 +7,6 @@ using System.Web.UI;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Business.Structure;
 using Welririx.Core.ConfigurationNew;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 using Welririx.UI.Web.Controls;

@@ -5,7 +5,6 @@ namespace Welririx.UI.Web
 	using System.ComponentModel;
 	using System.Xml.Serialization;
     using Welririx.Core.Prefs;
-    using Welririx.Core.TextPersistence;
 	using Welririx.UI.Web.Controls;
 
 

@@ -1,16 +1,10 @@
 using System;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Collections;
-using Welririx.Core.Dynamic.Properties;
 using Welririx.UI.Web.Adapter;
-using Welririx.UI.Web.Classes;
-using Welririx.UI.Web.Configuration;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.FieldValues;
 using Welririx.UI.Web.Storage;
 
-using HtmlElementAttributes = Welririx.UI.Web.Controls.Internal.HtmlElementAttributes;
 
 namespace Welririx.UI.Web
 {

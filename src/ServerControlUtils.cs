@@ -12,8 +12,6 @@ using System.Drawing.Design;
 
 using System.Reflection;
 
-using Welririx.Security;
-using Welririx.Core.ERMS;
 
 namespace Welririx.UI.Web
 {

@@ -6,8 +6,6 @@ using System.Web.SessionState;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
-using Welririx.Core.Derived;
-using Welririx.Core.Crosscutting;
 
 
 

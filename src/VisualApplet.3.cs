@@ -9,12 +9,8 @@ using System.Web.UI;
 using System.Xml;
 
 using Welririx.Core;
-using Welririx.Core.Backup;
 using Welririx.Core.Business;
-using Welririx.Core.Business.Intf;
 using Welririx.Core.Data;
-using Welririx.Core.Dataports.Lists;
-using Welririx.Core.Mapping;
 using Welririx.Core.Prefs;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;

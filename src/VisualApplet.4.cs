@@ -8,7 +8,6 @@ using System.Web.UI;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.UI.Web.Controls;
-using Microsoft.IdentityModel.Claims;
 
 namespace Welririx.UI.Web
 {

@@ -11,7 +11,6 @@ using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 using Welririx.Core.Data;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.Data;
 
 namespace Welririx.UI.Web
 {

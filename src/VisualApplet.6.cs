@@ -12,28 +12,13 @@ using System.Web.SessionState;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
-using Welririx.Core.Business.Validation;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
-using Welririx.Core.DocumentManagement;
-using Welririx.Core.Extensibility;
-using Welririx.Core.Extensibility.InquiryCriteria;
-using Welririx.Core.GIS;
 using Welririx.Core.Logging;
-using Welririx.Core.Messaging;
 using Welririx.Core.Prefs;
-using Welririx.Core.Reporting;
 using Welririx.Core.Security;
-using Welririx.Core.Selects;
-using Welririx.Core.Shared;
-using Welririx.Core.Tags;
-using Welririx.Core.WorkflowEngine;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Controls.Components;
-using Welririx.UI.Web.Controls.TransactionDisplay;
-using Welririx.UI.Web.Controls.Validation;
-using Welririx.Licensing;
 using Page = System.Web.UI.Page;
 
 namespace Welririx.UI.Web

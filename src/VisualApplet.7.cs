@@ -13,7 +13,6 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Business.Components;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
 using Welririx.Core.ConfigurationNew.Derived.Reports;
 using Welririx.Core.Data;

@@ -10,26 +10,15 @@ using System.Web.SessionState;
 using System.Web.UI;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Collections;
 using Welririx.Core.Configuration;
 using Welririx.Core.Data;
-using Welririx.Core.Data.Caching;
 using Welririx.Core.Data.Paging;
-using Welririx.Core.Data.Param;
 using Welririx.Core.Extensions;
 using Welririx.Core.Logging;
-using Welririx.Core.Messaging;
-using Welririx.Core.Messaging.Output;
 using Welririx.Core.Security;
-using Welririx.CoreUtility;
-using Welririx.Export.Core;
-using Welririx.Export.Mapping;
 using Welririx.UI.Web.ContentManager;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.Utility;
-using Welririx.Utility.Hibernate;
-using Models = Welririx.UI.Web.Controls.Editors.Schema;
 
 
 namespace Welririx.UI.Web

@@ -20,7 +20,6 @@ using Welririx.Core.Prefs;
 using Welririx.CDR;
 using Welririx.UI.Web.Adapter;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Data;
 using Welririx.UI.Web.Events;
 
 using CheckBox = Welririx.UI.Web.Controls.CheckBox;

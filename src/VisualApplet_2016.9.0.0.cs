@@ -11,12 +11,9 @@ namespace Welririx.UI.Web
 	using Welririx.Core.Attachments;
 	using Welririx.Core.Business;
 	using Welririx.Core.Data;
-	using Welririx.Core.Documents;
 	using Welririx.Core.Prefs;
 	using Welririx.UI.Web.Controls;
 	using Welririx.UI.Web.Events;
-	using Welririx.UI.Web.Reporting;
-	using Welririx.Scripting;
 	using System.Xml;
 	using System.Collections.Generic;
 

@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Web.UI;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Client.CurrentUser;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Configuration;
-using Welririx.UI.Web.FieldValues;
 using System.Xml;
 
 namespace Welririx.UI.Web.Adapter

@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Controls.ProxyControls;
 using Welririx.Core;
-using Welririx.Logging;
 using Welririx.Core.AccessControl;
 using Welririx.Core.ContentManager;
 using Control = System.Web.UI.Control;

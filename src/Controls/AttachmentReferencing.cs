@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
-using Welririx.Core.DocumentManagement;
 using System.IO;
 
 namespace Welririx.UI.Web.Controls

@@ -7,8 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.Design;
 
-using Welririx.Drawing;
-using Welririx.Security;
 using Welririx.Core;
 
 namespace Welririx.UI.Web.Controls

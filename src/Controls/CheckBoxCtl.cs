@@ -9,7 +9,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Welririx.Core;
-using Welririx.Core.Rules;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -2,8 +2,6 @@ using System.Web;
 using System.Web.UI;
 
 using Welririx.Core;
-using Welririx.Core.Documents;
-using Welririx.Core.DecisionModel;
 using Welririx.Core.Logging;
 
 namespace Welririx.UI.Web.Controls

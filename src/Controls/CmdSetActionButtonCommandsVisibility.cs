@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.Logging;
 using Welririx.Core.AccessControl;
-using Welririx.UI.Web.Main;
 using System.Data.SqlClient;
 
 namespace Welririx.UI.Web.Controls

@@ -4,8 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.Logging;
-using Welririx.Core.Listings;
-using Welririx.Core.Searching;
 using Welririx.UI.Web;
 
 namespace Welririx.UI.Web.Controls

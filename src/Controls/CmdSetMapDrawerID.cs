@@ -1,5 +1,3 @@
-using Welririx.Core.BusinessFlows;
-using Welririx.UI.Web.Main;
 
 namespace Welririx.UI.Web.Controls
 {

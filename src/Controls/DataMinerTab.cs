@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using Welririx.Core;
 using Welririx.Core.Logging;
-using Welririx.Core.ConfigurationNew.Derived.Encompass;
 using static Welririx.Core.ServerApplication;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Storage;

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.Design.WebControls;
 
 using Welririx.Core;
-using Welririx.Core.Diagnostics;
 using Welririx.UI.Web.Events;
 
 

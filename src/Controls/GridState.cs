@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Linq;
@@ -21,7 +20,7 @@ namespace Welririx.UI.Web.Controls
 	/// state kept in the session under its DataID, which holds the data and the full columns.
 	/// <see cref="Refresh"/> queues one <see cref="CmdModifyGrid"/> on the page that sends the rows.
 	/// </summary>
-	[TypeConverter(typeof(GridStateConverter))]
+	[System.ComponentModel.TypeConverter(typeof(GridStateConverter))]
 	public class GridState : iGridColumnSource
 	{
 		private const string PreferenceKeySuffix = "_PREFS";
@@ -542,8 +541,8 @@ namespace Welririx.UI.Web.Controls
 					table.ImportRow(row);
 				DataSource = table;
 			}
-			else if (list is IListSource && !(list is DataTable))
-				DataSource = ((IListSource)list).GetList();
+			else if (list is System.ComponentModel.IListSource && !(list is DataTable))
+				DataSource = ((System.ComponentModel.IListSource)list).GetList();
 			else if (list == null || list is IList || list is DataTable || list is ICollection)
 				DataSource = list;
 			else

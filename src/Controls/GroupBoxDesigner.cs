@@ -4,7 +4,6 @@ using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
 
-using Welririx.UI.Web.Controls.Design;
 
 namespace Welririx.UI.Web.Controls
 {

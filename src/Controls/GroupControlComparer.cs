@@ -3,7 +3,6 @@ using System.Collections;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using Welririx.Utilities.WebSystem;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -4,11 +4,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls;
 using System.Drawing;
 
-using Welririx.UI.Web.Controls.Design;
-using Welririx.Services;
-using Welririx.Utilities.WebSystem;
-using Welririx.Common;
-using Welririx.UI.Web.Controls.Internal;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -3,10 +3,6 @@ using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using System.ComponentModel;
 
-using Welririx.UI.Web.Controls.Interfaces;
-using Welririx.UI.Web.Controls.Design;
-using Welririx.Services;
-using Welririx.Common;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -5,12 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Text.RegularExpressions;
 
-using Welririx.UI.Web.Controls.Design;
-using Welririx.UI.Web.Controls.Interfaces;
-using Welririx.Utilities.WebSystem;
-using Welririx.Utilities;
-using Welririx.Common.DataObject;
-using Welririx.Common.Data;
 
 namespace Welririx.UI.Web.Controls
 {

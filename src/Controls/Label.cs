@@ -9,7 +9,6 @@ using System.Security.Permissions;
 using System.Xml.XPath;
 using System.Drawing.Drawing2D;
 using Welririx.Core;
-using Welririx.Utility.Web;
 using System.Text.RegularExpressions;
 
 namespace Welririx.UI.Web.Controls {

@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Packaging;
 using Welririx.Core.Security;
 using Welririx.GIS;
 using System.Web.UI.Design;

@@ -23,11 +23,7 @@ using System.Web.Caching;
 using System.Web.Configuration;
 using System.Net.Mail;
 using Welririx.Core;
-using Welririx.Core.Utils;
 using Welririx.Core.AccessControl;
-using Welririx.Logging;
-using Welririx.Core.SpatialReferences;
-using Welririx.UI.Map.MapDrawer;
 
 namespace Welririx.UI.Web.Controls
 {

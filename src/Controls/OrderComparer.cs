@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Welririx.Core.ConfigurationNew.Derived.Encompass;
 
 namespace Welririx.UI.Web.Controls
 {

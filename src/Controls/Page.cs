@@ -11,8 +11,6 @@ using System.Resources;
 using System.Xml;
 using Welririx.Core;
 using Welririx.Core.ConfigurationNew.Derived.Welririx8;
-using Welririx.Resources;
-using Welririx.Logging;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
 using Welririx.DocumentManagement;

@@ -7,8 +7,6 @@ using System.Drawing;
 
 using Welririx.Core;
 using static Welririx.Core.ServerApplication;
-using Welririx.Core.BaseControls;
-using Welririx.Core.BaseControls.MasterCards;
 #endregion
 
 namespace Welririx.UI.Web.Controls

@@ -1,7 +1,6 @@
 namespace Welririx.UI.Web.Controls
 {
     using Welririx.Core;
-    using Welririx.Logging;
     using System.Web.UI;
 
     /// <summary>

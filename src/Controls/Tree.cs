@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using System.Design;
-using Welririx.UI.Web.Controls.JSO;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -13,10 +13,7 @@ using Welririx.Core;
 using System.Security.Principal;
 using Welririx.UI;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Communication;
-using Welririx.UI.Web.Security;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Controls.Validators;
 
 #region UseControlContainer
 

@@ -12,7 +12,6 @@ using System.Web;
 using Newtonsoft.Json;
 using Welririx.Core;
 using static Welririx.Core.ServerApplication;
-using Welririx.UI.ServerControls.Charting;
 
 namespace Welririx.UI.Web.Controls.Charts
 {

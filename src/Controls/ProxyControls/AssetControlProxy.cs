@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using Welririx.Core;
-using Welririx.Resources;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Welririx.UI.Web.Controls;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.FieldManagement;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

@@ -7,15 +7,7 @@ using System.Web.UI.WebControls;
 using Welririx.UI.Web.Controls;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Business.ComponentObjectProperty;
-using Welririx.Core.FieldManagement;
-using Welririx.Core.Presentation;
 using Welririx.Core.Security;
-using Welririx.Core.UserProfile;
-using Welririx.Core.UserProfile.Persistence;
-using Welririx.Core.UserConfiguration.Persistence;
-using Welririx.Core.UIFramework;
-using Welririx.Core.Applets;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

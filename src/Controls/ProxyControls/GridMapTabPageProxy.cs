@@ -5,7 +5,6 @@ using System.Drawing.Design;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Welririx.Common;
 using Welririx.Core;
 using Welririx.UI.Web.Controls;
 

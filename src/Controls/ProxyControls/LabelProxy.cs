@@ -4,7 +4,6 @@ using System.Drawing.Design;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welririx.Core;
-using Welririx.Core.Base;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

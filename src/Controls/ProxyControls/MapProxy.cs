@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web;
 using Welririx.Core;
-using Welririx.Resources;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

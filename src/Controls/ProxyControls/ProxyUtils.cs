@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Welririx.Core;
-using Welririx.Core.Collections;
 using Welririx.UI.Web.ContentManager;
 
 namespace Welririx.UI.Web.Controls.ProxyControls

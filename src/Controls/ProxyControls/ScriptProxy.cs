@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welririx.Core;
-using Welririx.Resources;
 using System.ComponentModel;
 
 namespace Welririx.UI.Web.Controls.ProxyControls

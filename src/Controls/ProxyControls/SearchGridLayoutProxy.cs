@@ -5,12 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Welririx.Core;
-using Welririx.Logging;
-using Welririx.DocumentManagement;
-using Welririx.Configuration;
-using Welririx.UI.Web.Controls.GridView;
-using Welririx.UI.Web.UserManagement;
-using Welririx.UI.Web.Xml.Ex;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {

@@ -10,14 +10,9 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Welririx;
 using Welririx.Core;
-using Welririx.Security;
 using Welririx.UI;
 using Welririx.UI.Web;
-using Welririx.Web;
-using Welririx.Web.UI;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Controls.Controllers;
-using Designers;
 
 namespace Welririx.UI.Web.Controls.ProxyControls
 {
