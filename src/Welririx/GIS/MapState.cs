@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Welririx.Core.Configuration;
 using Welririx.GISLib;
 
 namespace Welririx.GIS
@@ -20,7 +21,7 @@ namespace Welririx.GIS
         public string MapDrawerID { get; set; }
         public string MapDrawerItemID { get; set; }
         public string Title { get; set; }
-        public string LinearUnit { get; set; }
+        public LinearUnit LinearUnit { get; set; }
         public double OverlapDelta { get; set; }
 
         public MapExtent CurrentExtent { get; set; } = new MapExtent();
@@ -147,7 +148,7 @@ namespace Welririx.GIS
     {
         private static readonly JsonSerializerSettings s_oSettings = new JsonSerializerSettings
         {
-            Converters = { new StringEnumConverter() },
+            Converters = { new StringEnumConverter(), new LinearUnitConverter() },
             NullValueHandling = NullValueHandling.Ignore
         };
 
@@ -159,6 +160,21 @@ namespace Welririx.GIS
         public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
         {
             return destinationType == typeof(string) || base.CanConvertTo(context, destinationType);
+        }
+
+        /// <summary>A linear unit is written as its name.</summary>
+        private class LinearUnitConverter : JsonConverter<LinearUnit>
+        {
+            public override void WriteJson(JsonWriter writer, LinearUnit value, JsonSerializer serializer)
+            {
+                writer.WriteValue(value.UnitName);
+            }
+
+            public override LinearUnit ReadJson(JsonReader reader, Type objectType, LinearUnit existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                string sName = reader.Value as string;
+                return new[] { LinearUnit.Feet, LinearUnit.Meters }.FirstOrDefault(u => string.Equals(u.UnitName, sName, StringComparison.OrdinalIgnoreCase));
+            }
         }
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)

@@ -14,11 +14,4 @@ namespace Welririx.GIS
         /// <summary>Properties tried in turn when LocateProperty gives no location.</summary>
         string[] LocatingProperties { get; }
     }
-
-    /// <summary>
-    /// The map application as other modules see it.
-    /// </summary>
-    public interface IGISMapApplication
-    {
-    }
 }
