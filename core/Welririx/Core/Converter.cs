@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
+using Welririx.Core.Data;
 
 namespace Welririx.Core
 {
@@ -14,7 +15,7 @@ namespace Welririx.Core
         public static string CastToString(object value)
         {
             if (value == null || value is DBNull) return string.Empty;
-            return Convert.ToString(value, CultureInfo.CurrentCulture);
+            return Convert.ToString(value, ServerApplication.Culture);
         }
 
         public static int CastToInt(object value)
@@ -30,17 +31,17 @@ namespace Welririx.Core
             if (text != null)
             {
                 double d;
-                return double.TryParse(text.Trim(), NumberStyles.Any, CultureInfo.CurrentCulture, out d)
+                return double.TryParse(text.Trim(), NumberStyles.Any, ServerApplication.Culture, out d)
                     || double.TryParse(text.Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out d) ? d : 0;
             }
-            try { return Convert.ToDouble(value, CultureInfo.CurrentCulture); }
+            try { return Convert.ToDouble(value, ServerApplication.Culture); }
             catch (Exception) { return 0; }
         }
 
         public static long ConvertToInt64(string value)
         {
             long l;
-            if (value != null && long.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.CurrentCulture, out l)) return l;
+            if (value != null && long.TryParse(value.Trim(), NumberStyles.Integer, ServerApplication.Culture, out l)) return l;
             double d = CastToDouble(value);
             return d >= long.MinValue && d <= long.MaxValue ? (long)d : 0;
         }
@@ -99,7 +100,7 @@ namespace Welririx.Core
                 TypeConverter converter = TypeDescriptor.GetConverter(target);
                 if (converter != null && converter.CanConvertFrom(typeof(string)))
                 {
-                    try { return converter.ConvertFrom(null, CultureInfo.CurrentCulture, value); }
+                    try { return converter.ConvertFrom(null, ServerApplication.Culture, value); }
                     catch (Exception) when (target.IsPrimitive || target == typeof(decimal) || target == typeof(DateTime))
                     {
                         return converter.ConvertFrom(null, CultureInfo.InvariantCulture, value);
@@ -110,6 +111,22 @@ namespace Welririx.Core
             {
             }
             return value;
+        }
+
+        /// <summary>A filter operator from its sign ("=", "&lt;&gt;", "&gt;=", …), "like", or its name; an empty text is EqualTo.</summary>
+        public static ComparisonOperator StringToComparisonOperator(string text)
+        {
+            switch ((text ?? string.Empty).Trim().ToLowerInvariant())
+            {
+                case "": case "=": case "==": return ComparisonOperator.EqualTo;
+                case "<>": case "!=": return ComparisonOperator.NotEqualTo;
+                case ">": return ComparisonOperator.GreaterThan;
+                case ">=": return ComparisonOperator.GreaterThanOrEqual;
+                case "<": return ComparisonOperator.LessThan;
+                case "<=": return ComparisonOperator.LessThanOrEqual;
+                case "like": return ComparisonOperator.Like;
+                default: return (ComparisonOperator)Enum.Parse(typeof(ComparisonOperator), text.Trim(), true);
+            }
         }
     }
 }

@@ -21,13 +21,13 @@ namespace Welririx.Core
         private static Result DateString(string value, TimeSpan time, ref string date)
         {
             DateTime d;
-            if (!DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out d))
+            if (!DateTime.TryParse(value, ServerApplication.Culture, DateTimeStyles.AllowWhiteSpaces, out d))
             {
                 date = value;
                 return new Result(typeof(DateUtils), ResultEvent.INVALID_ARGUMENT, ResultSeverity.Error, "Not a date: " + value);
             }
-            DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
-            date = (d.Date + time).ToString(format.ShortDatePattern + " " + format.LongTimePattern, CultureInfo.CurrentCulture);
+            DateTimeFormatInfo format = ServerApplication.Culture.DateTimeFormat;
+            date = (d.Date + time).ToString(format.ShortDatePattern + " " + format.LongTimePattern, ServerApplication.Culture);
             return Result.Success;
         }
     }

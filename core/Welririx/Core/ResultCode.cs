@@ -19,3 +19,12 @@ namespace Welririx.Core
         public const long INVALID_ATTRIBUTE_XML = 10004;
     }
 }
+
+namespace Welririx.Core
+{
+    /// <summary>Codes of results raised for failures of the application itself.</summary>
+    public enum ApplicationExceptionID
+    {
+        ExceptionOccurred = 10005
+    }
+}

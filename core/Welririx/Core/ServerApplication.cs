@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Web;
@@ -81,8 +82,30 @@ namespace Welririx.Core
 
         #region Logging
 
-        private static string LogMinSeverity { get { return "Warning"; } }
-        private static string LogDestinationFile { get { return System.IO.Path.Combine(System.IO.Path.Combine(Path, "Log"), "Welririx.log"); } }
+        /// <summary>The culture of the settings, in which values are shown and read (the thread's when there are no settings).</summary>
+        internal static CultureInfo Culture
+        {
+            get
+            {
+                try { return SysConfig.Culture; }
+                catch (Exception) { return CultureInfo.CurrentCulture; }
+            }
+        }
+
+        /// <summary>The log's level and file from the settings; without settings, warnings and worse go to Log/Welririx.log.</summary>
+        private static void LogSettings(out string minSeverity, out string file)
+        {
+            minSeverity = "Warning";
+            file = System.IO.Path.Combine(System.IO.Path.Combine(Path, "Log"), "Welririx.log");
+            try
+            {
+                minSeverity = SysConfig.LogMinSeverity;
+                file = SysConfig.LogDestinationFile;
+            }
+            catch (Exception)
+            {
+            }
+        }
 
         private static Logger.DefaultLogger CoreLogger
         {
@@ -92,8 +115,10 @@ namespace Welririx.Core
                 {
                     if (s_Logger == null)
                     {
-                        var logger = new Logger.DefaultLogger("Welririx") { LogLevel = Result.GetLevel(LogMinSeverity) };
-                        logger.AddAppender(new RollingFileAppender { FileName = LogDestinationFile, Layout = new ResultLayout() });
+                        string minSeverity, file;
+                        LogSettings(out minSeverity, out file);
+                        var logger = new Logger.DefaultLogger("Welririx") { LogLevel = Result.GetLevel(minSeverity) };
+                        logger.AddAppender(new RollingFileAppender { FileName = file, Layout = new ResultLayout() });
                         s_Logger = logger;
                     }
                     return s_Logger;

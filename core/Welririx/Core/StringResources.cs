@@ -99,7 +99,7 @@ namespace Welririx.Core
         private static string Format(string text, string[] args)
         {
             if (args == null || args.Length == 0) return text;
-            try { return string.Format(CultureInfo.CurrentCulture, text, args); }
+            try { return string.Format(ServerApplication.Culture, text, args); }
             catch (FormatException) { return text; }
         }
     }
