@@ -65,7 +65,8 @@ namespace Welririx.Core
         public static string ObjectToParamTag(object value)
         {
             if (value == null || value is DBNull) return "<PARAM/>";
-            return string.Format("<PARAM val='{0}' type='{1}'/>", XmlUtils.XmlEscapeString(CastToString(value)), value.GetType().FullName);
+            string text = XmlUtils.XmlEscapeString(CastToString(value)).Replace("\r", "&#13;").Replace("\n", "&#10;").Replace("\t", "&#9;");
+            return string.Format("<PARAM val='{0}' type='{1}'/>", text, value.GetType().FullName);
         }
 
         public static object StringToObject(string value, string typeName)
