@@ -29,6 +29,7 @@ namespace Welririx.UI.Web.Controls
 		private IWelririxPage m_Page;
 		private object m_DataSource;
 		private int m_PageSize;
+		private int m_PageCount;
 		private string m_AppletID;
 		private string m_Moniker;
 		private CmdModifyGrid m_RefreshCommand;
@@ -140,7 +141,12 @@ namespace Welririx.UI.Web.Controls
 		public List<GridPreferences> Preferences { get; private set; } = new List<GridPreferences>();
 
 		public int CurrentPage { get; set; }
-		public int PageCount { get; set; }
+		/// <summary>Pages sent at once; a grid's state takes the grid's setting when none is set.</summary>
+		public int PageCount
+		{
+			get { return m_PageCount > 0 || m_Grid == null ? m_PageCount : m_Grid.PageCount; }
+			set { m_PageCount = value; }
+		}
 		public int PageSize
 		{
 			get { return m_PageSize > 0 || m_Grid == null ? m_PageSize : m_Grid.MaxRows; }
@@ -325,6 +331,10 @@ namespace Welririx.UI.Web.Controls
 				if (Filters == null)
 					Filters = saved.Filters;
 				CurrentlyPaging = CurrentPage != saved.CurrentPage;
+				if (m_PageSize <= 0)
+					m_PageSize = saved.PageSize;
+				if (m_PageCount <= 0)
+					m_PageCount = saved.PageCount;
 				OriginalCanAdd = saved.OriginalCanAdd;
 				OriginalCanEdit = saved.OriginalCanEdit;
 				OriginalCanDelete = saved.OriginalCanDelete;
