@@ -126,3 +126,117 @@ INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, 
     ('Welririx.Start.RecordNote', 'Welririx.Start.RecordNoteCollection', 'start.recordnote', 'recordnotekey', 'recordkey');
 
 INSERT INTO CORE.CODEDEFINITION (TABLENAME, ADDACCESS, EDITACCESS, DELETEACCESS) VALUES ('start.recordtype', 1099, 1099, 1099);
+
+-- Business records of other modules that the controls read: asset types and their lists, assets, roadways with
+-- their attributes and distance markers, work orders, contacts, and the blocks of resources' schedules.
+CREATE SCHEMA assetmanagement;
+CREATE SCHEMA workmanagement;
+CREATE SCHEMA resources;
+CREATE SCHEMA resourcesmanager;
+
+-- LICENSE names the licence a type needs (none for a type the agency configured: SYSTEMTYPE false);
+-- DETAILMONIKER the component of the assets' own rows.
+CREATE TABLE ASSETMANAGEMENT.ASSETTYPE (
+    ASSETTYPE       integer PRIMARY KEY,
+    FAMILY          varchar(60),
+    FULLDISPLAYNAME varchar(100) NOT NULL,
+    APPLETMONIKER   varchar(200),
+    DETAILMONIKER   varchar(200),
+    LICENSE         varchar(100),
+    SYSTEMTYPE      boolean NOT NULL DEFAULT true
+);
+
+CREATE TABLE ASSETMANAGEMENT.ASSETTYPELIST (
+    LISTID varchar(60) PRIMARY KEY,
+    NAME   varchar(100)
+);
+
+CREATE TABLE ASSETMANAGEMENT.ASSETTYPELISTITEM (
+    ASSETTYPELISTITEMKEY serial PRIMARY KEY,
+    LISTID               varchar(60) NOT NULL REFERENCES ASSETMANAGEMENT.ASSETTYPELIST,
+    ASSETTYPE            integer NOT NULL REFERENCES ASSETMANAGEMENT.ASSETTYPE
+);
+
+CREATE TABLE ASSETMANAGEMENT.ASSET (
+    ASSETKEY    serial PRIMARY KEY,
+    ASSETTYPE   integer NOT NULL REFERENCES ASSETMANAGEMENT.ASSETTYPE,
+    ASSETID     varchar(60),
+    DESCRIPTION varchar(200)
+);
+
+CREATE TABLE ASSETMANAGEMENT.ROADWAY (
+    ASSETKEY            integer PRIMARY KEY REFERENCES ASSETMANAGEMENT.ASSET,
+    ROADWAYNAME         varchar(100),
+    ROADWAYLENGTHINFEET double precision
+);
+
+CREATE TABLE ASSETMANAGEMENT.RWATTRIBUTE (
+    ROADWAYATTRIBUTEKEY serial PRIMARY KEY,
+    ROADWAY             integer NOT NULL REFERENCES ASSETMANAGEMENT.ROADWAY,
+    NAME                varchar(100),
+    SCHEMATICICON       varchar(60),
+    FEETFROMENTITY      double precision,
+    FEETTOENTITY        double precision,
+    EFFECTIVEDATE       date,
+    EXPIREDATETIME      timestamp
+);
+
+CREATE TABLE ASSETMANAGEMENT.DISTMARKTYPE (
+    DISTMARKTYPEKEY serial PRIMARY KEY,
+    NAME            varchar(60)
+);
+
+CREATE TABLE ASSETMANAGEMENT.DISTANCEMARKER (
+    DISTANCEMARKERKEY serial PRIMARY KEY,
+    DISTMARKTYPEKEY   integer NOT NULL REFERENCES ASSETMANAGEMENT.DISTMARKTYPE,
+    NAME              varchar(60)
+);
+
+-- A range of a distance marker on a roadway: marker values from/to against feet from the roadway's start.
+CREATE TABLE ASSETMANAGEMENT.ATTACHEDDISTANCEMARKER (
+    ATTACHEDDISTANCEMARKERKEY serial PRIMARY KEY,
+    ROADWAY                   integer NOT NULL REFERENCES ASSETMANAGEMENT.ROADWAY,
+    DISTANCEMARKER            integer NOT NULL REFERENCES ASSETMANAGEMENT.DISTANCEMARKER,
+    DISTANCEMARKERFROM        double precision NOT NULL,
+    DISTANCEMARKERTO          double precision NOT NULL,
+    FEETFROMENTITY            double precision NOT NULL,
+    FEETTOENTITY              double precision NOT NULL
+);
+
+CREATE TABLE WORKMANAGEMENT.WORKORDER (
+    WORKORDERNUMBER serial PRIMARY KEY,
+    DESCRIPTION     varchar(200),
+    LINEARFROMFEET  double precision,
+    LINEARTOFEET    double precision
+);
+
+CREATE TABLE RESOURCES.CONTACT (
+    CONTACTKEY serial PRIMARY KEY,
+    FULLNAME   varchar(100)
+);
+
+-- A block of an employee's schedule (no employee: unassigned work); SCHEDULESOURCE is a ScheduleSource value.
+CREATE TABLE RESOURCESMANAGER.SCHEDULEBLOCK (
+    SCHEDULEBLOCKKEY serial PRIMARY KEY,
+    EMPLOYEEID       varchar(30),
+    BEGINDATETIME    timestamp NOT NULL,
+    ENDDATETIME      timestamp NOT NULL,
+    SCHEDULESOURCE   integer NOT NULL,
+    DESCRIPTION      varchar(200),
+    APPLETMONIKER    varchar(200),
+    COMPLETED        boolean NOT NULL DEFAULT false
+);
+
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Welririx.AssetManagement.AssetTypeDefinition', 'Welririx.AssetManagement.AssetTypeDefinitionCollection', 'assetmanagement.assettype', 'assettype', NULL),
+    ('Welririx.AssetManagement.AssetTypeList', 'Welririx.AssetManagement.AssetTypeListCollection', 'assetmanagement.assettypelist', 'listid', NULL),
+    ('Welririx.AssetManagement.AssetTypeListItem', 'Welririx.AssetManagement.AssetTypeListItemCollection', 'assetmanagement.assettypelistitem', 'assettypelistitemkey', 'listid'),
+    ('Welririx.AssetManagement.Asset', 'Welririx.AssetManagement.AssetCollection', 'assetmanagement.asset', 'assetkey', NULL),
+    ('Welririx.AssetManagement.Roadway.Roadway', 'Welririx.AssetManagement.Roadway.RoadwayCollection', 'assetmanagement.roadway', 'assetkey', NULL),
+    ('Welririx.AssetManagement.Roadway.RWAttribute', 'Welririx.AssetManagement.Roadway.RWAttributeCollection', 'assetmanagement.rwattribute', 'roadwayattributekey', 'roadway'),
+    ('Welririx.AssetManagement.Roadway.DistMarkType', 'Welririx.AssetManagement.Roadway.DistMarkTypeCollection', 'assetmanagement.distmarktype', 'distmarktypekey', NULL),
+    ('Welririx.AssetManagement.Roadway.DistanceMarker', 'Welririx.AssetManagement.Roadway.DistanceMarkerCollection', 'assetmanagement.distancemarker', 'distancemarkerkey', NULL),
+    ('Welririx.AssetManagement.Roadway.AttachedDistanceMarker', 'Welririx.AssetManagement.Roadway.AttachedDistanceMarkerCollection', 'assetmanagement.attacheddistancemarker', 'attacheddistancemarkerkey', 'roadway'),
+    ('Welririx.WorkManagement.WorkOrder', 'Welririx.WorkManagement.WorkOrderCollection', 'workmanagement.workorder', 'workordernumber', NULL),
+    ('Welririx.Resources.Contact', 'Welririx.Resources.ContactCollection', 'resources.contact', 'contactkey', NULL),
+    ('Welririx.ResourcesManager.Scheduling.ScheduleBlock', 'Welririx.ResourcesManager.Scheduling.ScheduleBlockCollection', 'resourcesmanager.scheduleblock', 'scheduleblockkey', NULL);

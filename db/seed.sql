@@ -40,3 +40,45 @@ INSERT INTO METADATA.DBCOLUMN (TABLENAME, NAME, DISPLAYTITLE, COLUMNDESC, COMMON
     ('start.record', 'status', 'Status', 'Open or closed', 'Status', 'N', 'Status', 'VARCHAR', 20, NULL, NULL),
     ('start.record', 'amount', 'Amount', 'The fee', 'Amount', 'N', 'Amount', 'NUMBER', 12, 12, 2),
     ('start.record', 'opendate', 'Opened', 'When the record was opened', 'OpenDate', 'N', 'Opened', 'DATE', NULL, NULL, NULL);
+
+-- Asset types: the product's roadway and sign types need their licences; the agency's park types need none.
+INSERT INTO ASSETMANAGEMENT.ASSETTYPE (ASSETTYPE, FAMILY, FULLDISPLAYNAME, APPLETMONIKER, DETAILMONIKER, LICENSE, SYSTEMTYPE) VALUES
+    (1, 'Streets', 'Roadway', 'Welririx.AssetManagement.Roadway.RoadwayApplet', 'Welririx.AssetManagement.Roadway.Roadway', 'Roadway Management', true),
+    (2, 'Streets', 'Street Sign', 'Welririx.AssetManagement.Streets.SignApplet', NULL, 'Streets', true),
+    (101, 'Parks', 'Park Bench', 'Welririx.AssetManagement.AgencyDefinedAssetApplet', NULL, NULL, false),
+    (102, 'Parks', 'Playground', 'Welririx.AssetManagement.AgencyDefinedAssetApplet', NULL, NULL, false);
+
+INSERT INTO ASSETMANAGEMENT.ASSETTYPELIST (LISTID, NAME) VALUES ('AllAssets', 'All assets'), ('Furniture', 'Street and park furniture');
+INSERT INTO ASSETMANAGEMENT.ASSETTYPELISTITEM (LISTID, ASSETTYPE) SELECT 'AllAssets', ASSETTYPE FROM ASSETMANAGEMENT.ASSETTYPE;
+INSERT INTO ASSETMANAGEMENT.ASSETTYPELISTITEM (LISTID, ASSETTYPE) VALUES ('Furniture', 2), ('Furniture', 101);
+
+INSERT INTO ASSETMANAGEMENT.ASSET (ASSETTYPE, ASSETID, DESCRIPTION) VALUES
+    (1, 'RW-001', 'Main Street'),
+    (101, 'PB-001', 'Bench by the pond');
+
+-- Main Street is two miles long: mile markers 10 to 12, and kilometre posts 16.09 to 19.31 along it.
+INSERT INTO ASSETMANAGEMENT.ROADWAY (ASSETKEY, ROADWAYNAME, ROADWAYLENGTHINFEET) VALUES (1, 'Main Street', 10560);
+
+INSERT INTO ASSETMANAGEMENT.RWATTRIBUTE (ROADWAY, NAME, SCHEMATICICON, FEETFROMENTITY, FEETTOENTITY, EFFECTIVEDATE, EXPIREDATETIME) VALUES
+    (1, 'Speed limit 30', 'SpeedLimit', 0, 5280, '2020-01-01', NULL),
+    (1, 'School zone', 'NONE', 1000, 1500, NULL, NULL),
+    (1, 'Old speed limit 35', 'SpeedLimit', 0, 10560, '2000-01-01', '2019-12-31 23:59');
+
+INSERT INTO ASSETMANAGEMENT.DISTMARKTYPE (NAME) VALUES ('Mile marker'), ('Kilometre post');
+INSERT INTO ASSETMANAGEMENT.DISTANCEMARKER (DISTMARKTYPEKEY, NAME) VALUES (1, 'MM 10'), (1, 'MM 11'), (2, 'KP 16');
+INSERT INTO ASSETMANAGEMENT.ATTACHEDDISTANCEMARKER (ROADWAY, DISTANCEMARKER, DISTANCEMARKERFROM, DISTANCEMARKERTO, FEETFROMENTITY, FEETTOENTITY) VALUES
+    (1, 1, 10, 11, 0, 5280),
+    (1, 2, 11, 12, 5280, 10560),
+    (1, 3, 16.09, 19.31, 0, 10560);
+
+INSERT INTO WORKMANAGEMENT.WORKORDER (DESCRIPTION, LINEARFROMFEET, LINEARTOFEET) VALUES ('Repave Main Street', 300, 600);
+
+INSERT INTO RESOURCES.CONTACT (FULLNAME) VALUES ('Pat Contractor');
+
+-- A week of the employees' schedules (E100 is the clerk, E200 the administrator) and a piece of unassigned work.
+INSERT INTO RESOURCESMANAGER.SCHEDULEBLOCK (EMPLOYEEID, BEGINDATETIME, ENDDATETIME, SCHEDULESOURCE, DESCRIPTION, APPLETMONIKER, COMPLETED) VALUES
+    ('E100', '2024-06-03 08:00', '2024-06-03 12:00', 1, 'Repave Main Street', 'Welririx.WorkManagement.WorkOrderApplet', false),
+    ('E100', '2024-06-04 13:00', '2024-06-04 15:00', 2, 'Inspect the bench by the pond', 'Welririx.AssetManagement.InspectionApplet', false),
+    ('E100', '2024-06-07 00:00', '2024-06-08 00:00', 4, 'Vacation', NULL, false),
+    ('E200', '2024-06-05 10:00', '2024-06-05 11:00', 3, 'Meet the contractor', NULL, true),
+    (NULL, '2024-06-06 09:00', '2024-06-06 10:00', 1, 'Fix the playground gate', 'Welririx.WorkManagement.WorkOrderApplet', false);
