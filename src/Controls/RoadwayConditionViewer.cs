@@ -2,7 +2,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Welririx.AssetManagement.FeatureModel;
 using Welririx.UI.Web.Controls.LinearAsset;
 
 namespace Welririx.UI.Web.Controls

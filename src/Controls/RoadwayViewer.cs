@@ -13,8 +13,6 @@ using System.Web.Security;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls.LinearAsset;
 
-using Welririx.Common;
-using Welririx.BusinessLogic.FacilityMgmt.Roadway;
 
 namespace Welririx.UI.Web.Controls
 {

@@ -5,14 +5,11 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Welririx.Core;
-using Welririx.Core.BaseControls;
 using static Welririx.Core.ServerApplication;
 using Welririx.ResourcesManager.Scheduling;
 
-using Welririx.UI.Web.Controls.AsynchQueryUpdate;
 using Welririx.UI.Web.Controls.TimeViewer;
 using Welririx.UI.Web.Controls.LinearAsset;
-using Welririx.UI.Web.Controls.MapTool;
 
 
 namespace Welririx.UI.Web.Controls

@@ -4,7 +4,6 @@ using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Controls.TimeViewer;
 using Welririx.UI.Web.Controls.LinearAsset;
 using System.Web.UI.WebControls;
-using Welririx.Common;
 using System.Web.UI;
 
 namespace Welririx.UI.Web.Controls

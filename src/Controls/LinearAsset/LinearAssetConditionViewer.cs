@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Welririx.AssetManagement.FeatureModel;
 using Welririx.Core.Configuration;
 namespace Welririx.UI.Web.Controls.LinearAsset
 {

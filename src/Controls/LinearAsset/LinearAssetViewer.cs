@@ -13,14 +13,11 @@ using Welririx.Core.Business;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.GIS;
-using Welririx.GIS.Transactions;
-using Welririx.GIS.Rules;
 
 using Welririx.AssetManagement;
 
 using Welririx.Core.Configuration;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Diagnostics;
 
 namespace Welririx.UI.Web.Controls.LinearAsset
 {

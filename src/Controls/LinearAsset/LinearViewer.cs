@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel;
 using static Welririx.Core.ServerApplication;
-using Welririx.Core.SpatialDataAccess;
-using Welririx.ESRI.ArcGISServer;
-using Welririx.LED;
 using System.Collections;
 using System.Text;
 using System.Web.Script.Serialization;
