@@ -177,6 +177,9 @@ CREATE TABLE ASSETMANAGEMENT.RWATTRIBUTE (
     SCHEMATICICON       varchar(60),
     FEETFROMENTITY      double precision,
     FEETTOENTITY        double precision,
+    CHARACTERFIELDVALUE varchar(100),
+    DATEFIELDVALUE      timestamp,
+    FLOATFIELDVALUE     double precision,
     EFFECTIVEDATE       date,
     EXPIREDATETIME      timestamp
 );

@@ -1,18 +1,18 @@
 using System.Web.UI.Design;
+using System.Web.UI.WebControls;
 
 namespace Welririx.UI.Web.Controls
 {
-	/// <summary>
-	/// Design-time preview of a monthly calendar: a bordered box at the control's place that shows its id
-	/// (the calendar itself is drawn in the browser).
-	/// </summary>
-	public class CalendarDesigner : ControlDesigner
-	{
-		public override string GetDesignTimeHtml()
-		{
-			MonthlyCalendar calendar = (MonthlyCalendar)Component;
-			return string.Format("<div style=\"position:{0};left:{1};top:{2};width:200px;height:160px;border:solid 1px gray;\">{3}</div>",
-				calendar.Style["POSITION"], calendar.Style["LEFT"], calendar.Style["TOP"], calendar.ID);
-		}
-	}
+    /// <summary>
+    /// Design-time placeholder of the calendar: a bordered box sized and placed like the control, showing its ID.
+    /// </summary>
+    public class CalendarDesigner : ControlDesigner
+    {
+        public override string GetDesignTimeHtml()
+        {
+            WebControl ctrl = (WebControl)Component;
+            return string.Format("<DIV style='width:{0};height:{1};border:solid blue 1px;overflow:hidden;left:{2};top:{3};position:{4}'>{5}</DIV>",
+                ctrl.Width, ctrl.Height, ctrl.Style["LEFT"], ctrl.Style["TOP"], ctrl.Style["POSITION"], ctrl.ID);
+        }
+    }
 }

@@ -1,19 +1,18 @@
 using System.Web.UI.Design;
+using System.Web.UI.WebControls;
 
 namespace Welririx.UI.Web.Controls
 {
-	/// <summary>
-	/// Design-time preview of a decision model: a bordered box of the control's size and place that shows its
-	/// id and root node text (the tree itself is drawn in the browser).
-	/// </summary>
-	public class DecisionModelDesigner : ControlDesigner
-	{
-		public override string GetDesignTimeHtml()
-		{
-			DecisionModel model = (DecisionModel)Component;
-			return string.Format("<div style=\"position:{0};left:{1};top:{2};width:{3};height:{4};border:solid 1px gray;\">{5}<br>{6}</div>",
-				model.Style["POSITION"], model.Style["LEFT"], model.Style["TOP"], model.Width, model.Height,
-				model.ID, System.Web.HttpUtility.HtmlEncode(model.RootNodeDisplayText));
-		}
-	}
+    /// <summary>
+    /// Design-time placeholder of the decision model: a bordered box sized and placed like the control, showing its ID.
+    /// </summary>
+    public class DecisionModelDesigner : ControlDesigner
+    {
+        public override string GetDesignTimeHtml()
+        {
+            WebControl ctrl = (WebControl)Component;
+            return string.Format("<DIV style='width:{0};height:{1};border:solid blue 1px;overflow:hidden;left:{2};top:{3};position:{4}'>{5}</DIV>",
+                ctrl.Width, ctrl.Height, ctrl.Style["LEFT"], ctrl.Style["TOP"], ctrl.Style["POSITION"], ctrl.ID);
+        }
+    }
 }

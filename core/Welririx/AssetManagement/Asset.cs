@@ -1,11 +1,14 @@
 using System;
 using Welririx.Core;
 using Welririx.Core.Business;
+using Welririx.GIS;
 
 namespace Welririx.AssetManagement
 {
-    /// <summary>A row of ASSETMANAGEMENT.ASSET: an asset of a type.</summary>
-    public class Asset : Component, IAsset
+    /// <summary>
+    /// A row of ASSETMANAGEMENT.ASSET: an asset of a type. The map finds it through its own kind's row (Detail).
+    /// </summary>
+    public class Asset : Component, IAsset, IGISComponent
     {
         public int AssetKey
         {
@@ -13,11 +16,14 @@ namespace Welririx.AssetManagement
             set { PrimaryKey = value; }
         }
 
-        public IBaseAsset Detail
+        public virtual IAssetType AssetType { get { return GetProperty("AssetType") as IAssetType; } }
+
+        /// <summary>The row of the component that the asset's type names, keyed by the asset's key; null when there is none.</summary>
+        public virtual IBaseAsset Detail
         {
             get
             {
-                var type = GetProperty("AssetType") as AssetTypeDefinition;
+                var type = AssetType as AssetTypeDefinition;
                 if (type == null || type.IsNullRec || string.IsNullOrEmpty(type.DetailMoniker)) return null;
                 var detail = ServerApplication.NewComponent(type.DetailMoniker, UserInfo) as IBaseAsset;
                 if (detail == null) return null;
@@ -25,20 +31,11 @@ namespace Welririx.AssetManagement
                 return detail.LoadByKey().IsSuccess ? detail : null;
             }
         }
-    }
 
-    /// <summary>A row of an asset's own kind, keyed by the asset's key; its type is the asset's.</summary>
-    public class BaseAsset : Component, IBaseAsset
-    {
-        public IAssetType AssetType
-        {
-            get
-            {
-                IComponent asset = ServerApplication.NewComponent(typeof(Asset).FullName, UserInfo);
-                asset.PrimaryKey = PrimaryKey;
-                asset.LoadByKey();
-                return asset.GetProperty("AssetType") as IAssetType;
-            }
-        }
+        public double GPSXCoordinate { get { return 0.0; } }
+        public double GPSYCoordinate { get { return 0.0; } }
+        public double GPSZCoordinate { get { return 0.0; } }
+        public virtual string LocateProperty { get { return "Detail"; } }
+        public string[] LocatingProperties { get { return null; } }
     }
 }

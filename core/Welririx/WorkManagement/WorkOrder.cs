@@ -3,14 +3,6 @@ using Welririx.Core.Business;
 
 namespace Welririx.WorkManagement
 {
-    /// <summary>A work order; on a linear asset it covers feet from/to along it.</summary>
-    public interface IWorkOrder : IComponent
-    {
-        int WorkOrderNumber { get; set; }
-        double LinearFromFeet { get; }
-        double LinearToFeet { get; }
-    }
-
     /// <summary>A row of WORKMANAGEMENT.WORKORDER.</summary>
     public class WorkOrder : Component, IWorkOrder
     {

@@ -12,7 +12,6 @@ using System.Web;
 using Newtonsoft.Json;
 using Welririx.Core;
 using static Welririx.Core.ServerApplication;
-using Welririx.UI.ServerControls.Charting;
 
 namespace Welririx.UI.Web.Controls.Charts
 {
@@ -357,8 +356,8 @@ namespace Welririx.UI.Web.Controls.Charts
                 serverRoot = HttpContext.Current.Request.PhysicalApplicationPath;
             }
 
-            string overlayPath = Path.Combine(serverRoot, _Settings.OverlayPath);
-            string backgroundPath = Path.Combine(serverRoot, _Settings.BackgroundPath);
+            string overlayPath = System.IO.Path.Combine(serverRoot, _Settings.OverlayPath);
+            string backgroundPath = System.IO.Path.Combine(serverRoot, _Settings.BackgroundPath);
 
             _OverlayImage = Image.FromFile(overlayPath);
             _BackgroundImage = Image.FromFile(backgroundPath);

@@ -5,25 +5,38 @@ using Welririx.Core.Data;
 
 namespace Welririx.AssetManagement.Roadway
 {
-    /// <summary>A row of ASSETMANAGEMENT.ROADWAY, keyed by its asset's key.</summary>
-    public class Roadway : BaseAsset, IRoadway
+    /// <summary>
+    /// A row of ASSETMANAGEMENT.ROADWAY, keyed by its asset's key; its type is its asset's. It is the record of its
+    /// own kind (no Detail) and the map finds it by itself.
+    /// </summary>
+    public class Roadway : Asset, IRoadway
     {
-        public int AssetKey
+        public override IAssetType AssetType
         {
-            get { object k = PrimaryKey; return k == null ? 0 : Convert.ToInt32(k); }
-            set { PrimaryKey = value; }
+            get
+            {
+                IComponent asset = ServerApplication.NewComponent(typeof(Asset).FullName, UserInfo);
+                asset.PrimaryKey = PrimaryKey;
+                return asset.LoadByKey().IsSuccess ? asset.GetProperty("AssetType") as IAssetType : null;
+            }
         }
+
+        public override IBaseAsset Detail { get { return null; } }
+        public override string LocateProperty { get { return null; } }
 
         public double RoadwayLengthInFeet { get { return Convert.ToDouble(Value("ROADWAYLENGTHINFEET") ?? 0.0); } }
     }
 
-    /// <summary>A row of ASSETMANAGEMENT.RWATTRIBUTE.</summary>
+    /// <summary>A row of ASSETMANAGEMENT.RWATTRIBUTE; its value is a text, a date or a number.</summary>
     public class RWAttribute : Component, IRWAttribute
     {
         public int RoadwayAttributeKey { get { return Convert.ToInt32(PrimaryKey ?? 0); } }
         public string SchematicIcon { get { return Value("SCHEMATICICON") as string ?? ""; } }
         public double FeetFromEntity { get { return Convert.ToDouble(Value("FEETFROMENTITY") ?? 0.0); } }
         public double FeetToEntity { get { return Convert.ToDouble(Value("FEETTOENTITY") ?? 0.0); } }
+        public string CharacterFieldValue { get { return Value("CHARACTERFIELDVALUE") as string ?? ""; } }
+        public DateTime DateFieldValue { get { return (DateTime?)Value("DATEFIELDVALUE") ?? NullDefault.DateTimeDefault; } }
+        public double FloatFieldValue { get { return Convert.ToDouble(Value("FLOATFIELDVALUE") ?? 0.0); } }
     }
 
     public class RWAttributeCollection : ComponentCollection, IRWAttributeCollection

@@ -45,14 +45,7 @@ namespace Welririx.Core.Business
         public virtual string PrettyName { get { return MonikerName.Substring(MonikerName.LastIndexOf('.') + 1); } }
 
         /// <summary>The product family: the moniker less "Welririx." and the component name ("CDR.Building").</summary>
-        public virtual string TablesProductFamily
-        {
-            get
-            {
-                string family = MonikerName.Substring(0, Math.Max(MonikerName.LastIndexOf('.'), 0));
-                return family.StartsWith("Welririx.", StringComparison.Ordinal) ? family.Substring("Welririx.".Length) : family;
-            }
-        }
+        public virtual string TablesProductFamily { get { return Moniker.GetFamilyName(MonikerName); } }
 
         public IAccessUser UserInfo { get { return m_User; } set { m_User = value; } }
         public virtual Component Parent { get; set; }
@@ -179,8 +172,7 @@ namespace Welririx.Core.Business
             {
                 if (target == null)
                 {
-                    target = ServerApplication.NewComponent(column.FKeyAsCommonID, m_User);
-                    if (target is Component && m_Provider != null) ((Component)target).m_Provider = m_Provider;
+                    target = NewRelated(column.FKeyAsCommonID);
                     Children.Add(target, column.Name);
                 }
                 target.Clear();
@@ -195,9 +187,17 @@ namespace Welririx.Core.Business
         {
             string moniker;
             if (new SchemaLoader(GetProvider()).FindChildCollection(MonikerName, name, out moniker).HasFailed || moniker == null) return null;
-            var collection = ServerApplication.NewComponent(moniker, this, m_User);
+            IComponent collection = NewRelated(moniker);
+            collection.Parent = this;
             Children.Add(collection, name);
+            if (!IsNullRec && collection.AutoLoad) collection.Load();
             return collection;
+        }
+
+        /// <summary>A component of another moniker for the same user, reading through the same provider.</summary>
+        private IComponent NewRelated(string moniker)
+        {
+            return ServerApplication.NewComponent(moniker, m_User, GetProvider());
         }
 
         public virtual Result SetProperty(string name, object value)
@@ -389,7 +389,7 @@ namespace Welririx.Core.Business
             return r.IsNoDataFound ? Result.Success : r;
         }
 
-        /// <summary>Writes the changed columns to the row of the key; NoDataFound when the row is gone.</summary>
+        /// <summary>Writes the changed columns (and the time, to a LASTMODIFIEDDATETIME column) to the row of the key; NoDataFound when the row is gone.</summary>
         public virtual Result Update()
         {
             SchemaTable table = GetTheSchemaTable();
@@ -404,6 +404,14 @@ namespace Welririx.Core.Business
                     p.Add(new DBParameter("@p" + p.Count, Value(column.Name)));
                 }
             if (sets.Length == 0) return Result.Success;
+            SchemaColumn stamp = table.Columns.GetByName("LASTMODIFIEDDATETIME");
+            if (stamp != null && !IsDirty(stamp.Name))
+            {
+                DateTime now = DateTime.Now;
+                m_Values[stamp.Name] = new DateTime(now.Ticks - now.Ticks % 10);
+                sets.Append(", ").Append(stamp.Name).Append(" = @p").Append(p.Count);
+                p.Add(new DBParameter("@p" + p.Count, m_Values[stamp.Name]));
+            }
             Result r = DataServices.ExecSQLNonSelect(GetProvider(), "UPDATE " + table.Name + " SET " + sets + " WHERE " + table.KeyColumn + " = @key", p);
             if (r.IsSuccess && !r.IsNoDataFound) SetClean();
             return r;
