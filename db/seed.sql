@@ -40,3 +40,16 @@ INSERT INTO METADATA.DBCOLUMN (TABLENAME, NAME, DISPLAYTITLE, COLUMNDESC, COMMON
     ('start.record', 'status', 'Status', 'Open or closed', 'Status', 'N', 'Status', 'VARCHAR', 20, NULL, NULL),
     ('start.record', 'amount', 'Amount', 'The fee', 'Amount', 'N', 'Amount', 'NUMBER', 12, 12, 2),
     ('start.record', 'opendate', 'Opened', 'When the record was opened', 'OpenDate', 'N', 'Opened', 'DATE', NULL, NULL, NULL);
+
+-- Agency extensions, detail pages and agency events.
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Welririx.Core.AgencyEvent', 'Welririx.Core.AgencyEventCollection', 'core.agencyevent', 'handlerkey', NULL),
+    ('Agency.Start.RecordExtra', 'Agency.Start.RecordExtraCollection', 'start.recordextra', 'recordextrakey', NULL),
+    ('Welririx.Start.RecordDetailPage', 'Welririx.Start.RecordDetailPageCollection', 'start.recorddetailpage', 'recorddetailpagekey', NULL);
+
+INSERT INTO START.RECORDEXTRA (RECORDKEY, INSPECTOR, PRIORITY) VALUES (1, 'Pat Inspector', 2);
+
+-- The agency component Agency.Start.RecordExtra's columns for the agency user-control generator (SQLTYPE: V text, I integer).
+INSERT INTO METADATA.DBCOLUMN (TABLENAME, NAME, DISPLAYTITLE, COLUMNDESC, COMMONID, REQUIREDFLAG, DISPLAYDESC, SQLTYPE, LENGTH, DATAPRECISION, DATASCALE) VALUES
+    ('start.recordextra', 'inspector', 'Inspector', 'Who inspects the record', 'Inspector', 'N', 'Inspector', 'V', 60, NULL, NULL),
+    ('start.recordextra', 'priority', 'Priority', 'How urgent the inspection is', 'Priority', 'N', 'Priority', 'I', 11, NULL, NULL);

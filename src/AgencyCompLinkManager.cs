@@ -786,7 +786,7 @@ namespace Welririx.UI.Web
 
                 // Get the framework directory from the location of the core library
                 string frameworkPath = typeof(System.Object).Assembly.CodeBase;
-                frameworkPath = frameworkPath.Remove(0, 8);
+                frameworkPath = new Uri(frameworkPath).LocalPath;
                 frameworkPath = Directory.GetParent(frameworkPath).ToString();
 
                 // Get references need to include in the assembly
@@ -797,7 +797,7 @@ namespace Welririx.UI.Web
                     frameworkPath + "\\System.Web.dll",
                     frameworkPath + "\\System.Data.dll",
                     frameworkPath + "\\System.Drawing.dll",
-                    frameworkPath + "\\System.XML.dll"
+                    frameworkPath + "\\System.Xml.dll"
 				};
 
 

@@ -3,8 +3,6 @@ using System.Collections;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Resources;
-using Welririx.Core.AgencyEventInjection;
 using Welririx.UI.Web.Controls;
 using Control=System.Web.UI.Control;
 using Page=System.Web.UI.Page;

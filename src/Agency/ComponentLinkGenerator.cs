@@ -8,16 +8,11 @@ using System.ComponentModel.Design;
 using System.Runtime.Remoting;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.UI.Helpers;
-using Welririx.UI.Web.Session;
 using Welririx.Core.Security;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.GridHelpers;
 using Welririx.Core.Data;
-using Welririx.UI.Web.Agency.Components;
 using System.Web.UI;
-using Welririx.UI.Integration;
 using Welririx.Core.AgencyUtils;
 using System.Web.Services;
 

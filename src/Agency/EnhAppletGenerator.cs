@@ -4,12 +4,9 @@ using System.Web;
 using System.CodeDom.Compiler;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.UI.Helpers;
-using Welririx.UI.Web.Session;
 using Welririx.Core.Security;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web;
-using Welririx.UI.Web.GridHelpers;
 using Welririx.Core.Data;
 using Welririx.Core.AgencyUtils;
 

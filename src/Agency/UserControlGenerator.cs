@@ -7,13 +7,10 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Text;
 
-using Welririx.Logging;
 using Welririx.Core.Business;
-using Welririx.Core.DataProviders;
 using Welririx.Core.Data;
 using Welririx.Core;
 using Welririx.UI.Web.ContentManager;
-using Welririx.Core.Properties;
 using Welririx.Core.AccessControl;
 using Welririx.Core.AgencyUtils;
 using Welririx.UI.Web.Controls;

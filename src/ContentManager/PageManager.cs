@@ -1008,7 +1008,7 @@ namespace Welririx.UI.Web.ContentManager
 				// source path.
 				string relativeAscxPath = pe.AppletNamespace.Replace(".","_")+"_"+pe.AppletName+"Control.ascx";
 
-				UserControlItemProxy ascxCtl = new UserControlItemProxy(AgencyUtils.AgencyConfig.RelativeSourceFilePath+relativeAscxPath, "UCCITEM"+extItemId);
+				UserControlItemProxy ascxCtl = new UserControlItemProxy(Core.AgencyUtils.AgencyConfig.RelativeSourceFilePath+relativeAscxPath, "UCCITEM"+extItemId);
 				if(hasTabPane)
 				{
 					TabPageProxy tabPage = new TabPageProxy();

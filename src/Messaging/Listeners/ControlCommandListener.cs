@@ -1,12 +1,10 @@
 using Welririx.Core;
-using Welririx.Core.Attributes;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Core.Messaging;
 using Welririx.Core.Messaging.Listeners;
 using Welririx.Core.Security;
 using Welririx.Core.Interfaces.CoreInterfaces.Messaging;
-using Welririx.Core.Interfaces.CoreInterfaces.Logging;
 using Welririx.UI.Web.Controls;
 
 namespace Welririx.UI.Web.Messaging.Listeners {
