@@ -1,0 +1,95 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+using System.Xml.Linq;
+using Welririx.Core;
+using Welririx.Core.AccessControl;
+using Welririx.Core.Data;
+
+namespace ServerControls.Tests.Agency
+{
+    /// <summary>
+    /// An ASP.NET application domain over a temporary copy of web/ (the built assemblies in its bin, the tests' database
+    /// settings in its web.config). Agency code writes its sources, assemblies and personalization file there, away from
+    /// web/ and from the application path of the other tests. Work is run there inside a request.
+    /// </summary>
+    public sealed class AgencySite : IDisposable
+    {
+        private readonly Domain m_Domain;
+
+        public string Folder { get; private set; }
+
+        public AgencySite()
+        {
+            string output = Path.GetDirectoryName(new Uri(typeof(AgencySite).Assembly.CodeBase).LocalPath);
+            string web = output;
+            while (!File.Exists(Path.Combine(web, "web", "Config", "SysConfig.config"))) web = Path.GetDirectoryName(web);
+            web = Path.Combine(web, "web");
+            Folder = Path.Combine(Path.GetTempPath(), "agency-site-" + Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(web, "*", SearchOption.AllDirectories))
+            {
+                string relative = file.Substring(web.Length + 1);
+                if (relative.StartsWith("bin" + Path.DirectorySeparatorChar)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Folder, relative)));
+                File.Copy(file, Path.Combine(Folder, relative));
+            }
+            Directory.CreateDirectory(Path.Combine(Folder, "bin"));
+            foreach (string file in Directory.GetFiles(output, "*.dll"))
+                File.Copy(file, Path.Combine(Folder, "bin", Path.GetFileName(file)));
+            new XDocument(new XElement("configuration",
+                new XElement("connectionStrings", new XElement("add", new XAttribute("name", "Welririx"),
+                    new XAttribute("connectionString", ConfigurationManager.ConnectionStrings["Welririx"].ConnectionString))),
+                new XElement("appSettings", new XElement("add", new XAttribute("key", "PreferredDataProvider"), new XAttribute("value", "Welririx"))),
+                new XElement("system.web", new XElement("compilation", new XAttribute("debug", "true")))))
+                .Save(Path.Combine(Folder, "web.config"));
+            m_Domain = (Domain)ApplicationHost.CreateApplicationHost(typeof(Domain), "/", Folder);
+        }
+
+        /// <summary>Runs the work in the site's domain, in a request for Default.aspx; an exception comes back as its text.</summary>
+        public string Run(Func<string> work)
+        {
+            return m_Domain.Run(work);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Folder, true); } catch (Exception) { }
+        }
+
+        /// <summary>The seeded clerk, signed in through the tests' provider (in the site's domain).</summary>
+        public static IAccessUser Clerk()
+        {
+            CDBProvider provider;
+            ServerApplication.GetProvider("Welririx", out provider).Assert();
+            IAccessUser user;
+            ServerApplication.NewUserComponent(provider, out user).Assert();
+            user.UserKey = 1;
+            user.LoadByKey().Assert();
+            return user;
+        }
+
+        public class Domain : MarshalByRefObject
+        {
+            public string Run(Func<string> work)
+            {
+                HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+                try
+                {
+                    return work();
+                }
+                catch (Exception e)
+                {
+                    return "Exception: " + e;
+                }
+                finally
+                {
+                    HttpContext.Current = null;
+                }
+            }
+
+            public override object InitializeLifetimeService() { return null; }
+        }
+    }
+}
