@@ -82,3 +82,16 @@ INSERT INTO RESOURCESMANAGER.SCHEDULEBLOCK (EMPLOYEEID, BEGINDATETIME, ENDDATETI
     ('E100', '2024-06-07 00:00', '2024-06-08 00:00', 4, 'Vacation', NULL, false),
     ('E200', '2024-06-05 10:00', '2024-06-05 11:00', 3, 'Meet the contractor', NULL, true),
     (NULL, '2024-06-06 09:00', '2024-06-06 10:00', 1, 'Fix the playground gate', 'Welririx.WorkManagement.WorkOrderApplet', false);
+
+-- Agency extensions, detail pages and agency events.
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Welririx.Core.AgencyEvent', 'Welririx.Core.AgencyEventCollection', 'core.agencyevent', 'handlerkey', NULL),
+    ('Agency.Start.RecordExtra', 'Agency.Start.RecordExtraCollection', 'start.recordextra', 'recordextrakey', NULL),
+    ('Welririx.Start.RecordDetailPage', 'Welririx.Start.RecordDetailPageCollection', 'start.recorddetailpage', 'recorddetailpagekey', NULL);
+
+INSERT INTO START.RECORDEXTRA (RECORDKEY, INSPECTOR, PRIORITY) VALUES (1, 'Pat Inspector', 2);
+
+-- The agency component Agency.Start.RecordExtra's columns for the agency user-control generator (SQLTYPE: V text, I integer).
+INSERT INTO METADATA.DBCOLUMN (TABLENAME, NAME, DISPLAYTITLE, COLUMNDESC, COMMONID, REQUIREDFLAG, DISPLAYDESC, SQLTYPE, LENGTH, DATAPRECISION, DATASCALE) VALUES
+    ('start.recordextra', 'inspector', 'Inspector', 'Who inspects the record', 'Inspector', 'N', 'Inspector', 'V', 60, NULL, NULL),
+    ('start.recordextra', 'priority', 'Priority', 'How urgent the inspection is', 'Priority', 'N', 'Priority', 'I', 11, NULL, NULL);

@@ -2,13 +2,13 @@ using Welririx.Core.Business;
 
 namespace Welririx.CDR
 {
-    /// <summary>A record of a CDR module that belongs to an application.</summary>
+    /// <summary>A record of a community development module that belongs to an application.</summary>
     public interface ICommonApplication : IComponent
     {
         IApplication Application { get; }
     }
 
-    /// <summary>An application of a CDR module.</summary>
+    /// <summary>An application of a community development module.</summary>
     public interface IApplication : IComponent
     {
         int ApplicationKey { get; }
