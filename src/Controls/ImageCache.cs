@@ -71,8 +71,7 @@ namespace Welririx.UI.Web.Controls
 			// Get the key (name) from the query string
 			string strCacheName = thePage.Request.QueryString[CACHEIMAGEQUERYSTRINGNAME];
 
-			// The content type says GIF, but the bitmap is written as JPEG below.
-			thePage.Response.ContentType = "image/gif";
+			thePage.Response.ContentType = "image/jpeg";
 
 			// Check if we have valid object in the cache
 			Bitmap theBitmap = thePage.Session[strCacheName] as Bitmap;

@@ -215,7 +215,7 @@ namespace Welririx.UI.Web.Controls
 		
 		public void AddImage(string key, Image image)
 		{
-			if (image != null)
+			if (image != null && key != null)
 			{
 				m_Times[key] = DateTime.Now;
 				m_Objects[key] = image;

@@ -12,7 +12,7 @@ using System.Web;
 using Newtonsoft.Json;
 using Welririx.Core;
 using static Welririx.Core.ServerApplication;
-using Welririx.UI.ServerControls.Charting;
+using Path = System.IO.Path;
 
 namespace Welririx.UI.Web.Controls.Charts
 {
@@ -68,8 +68,8 @@ namespace Welririx.UI.Web.Controls.Charts
             private bool _ShowOdometer;
             private Color _SubtitleColor = Color.Black;
             private Font _SubtitleFont = new Font("Arial", (float)Chart.FontSize, GraphicsUnit.Pixel);
-            private string _BackgroundPath = "Client\\Images\\Core\\Charts\\Gauge_Base.png";
-            private string _OverlayPath = "Client\\Images\\Core\\Charts\\Gauge_Pivot.png";
+            private string _BackgroundPath = "Client/Images/Core/Charts/Gauge_Base.png";
+            private string _OverlayPath = "Client/Images/Core/Charts/Gauge_Pivot.png";
             private float _PivotX = 125;
             private float _PivotY = 126;
             private float _PivotRadius;
@@ -653,7 +653,7 @@ namespace Welririx.UI.Web.Controls.Charts
 
                 if (isMajor)
                 {
-                    string label = string.Format(numericFormat, value, SysConfig.Culture);
+                    string label = string.Format(SysConfig.Culture, numericFormat, value);
                     SizeF labelSize = g.MeasureString(label, _Settings.ValueLabelFont);
 
                     float labelX;

@@ -8,7 +8,6 @@ using System.Globalization;
 using Welririx.Core;
 using Welririx.Core.ConfigurationNew;
 using Welririx.Core.ConfigurationNew.Derived.Dashboard;
-using Welririx.Json;
 
 namespace Welririx.UI.Web.Controls.Charts
 {

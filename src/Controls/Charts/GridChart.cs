@@ -534,7 +534,7 @@ namespace Welririx.UI.Web.Controls.Charts
 			{
 				// Label i shows i * _YMajorIncrement, formatted with the configured culture and as
 				// currency when IsCurrency is set.
-				string t = string.Format(_YLabelFormat,i * _YMajorIncrement, Core.ServerApplication.SysConfig.Culture);
+				string t = string.Format(Core.ServerApplication.SysConfig.Culture, _YLabelFormat, i * _YMajorIncrement);
 				_YLabelTexts.Add(t);
 			}
 			

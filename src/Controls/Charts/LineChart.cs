@@ -392,7 +392,9 @@ namespace Welririx.UI.Web.Controls.Charts
                     DataSet rs = data[i];
                     for (int j = 0; j < rs.Tables[0].Rows.Count; j++)
                     {
-                        double[] point = new double[] { Convert.ToDouble(rs.Tables[0].Rows[j][0]), Convert.ToDouble(rs.Tables[0].Rows[j][1]) };
+                        object x = rs.Tables[0].Rows[j][0];
+                        // A date is kept as its ticks, the X values that the date labels read.
+                        double[] point = new double[] { x is DateTime ? ((DateTime)x).Ticks : Convert.ToDouble(x), Convert.ToDouble(rs.Tables[0].Rows[j][1]) };
                         item.Points.Add(point);
                     }
                 }

@@ -166,7 +166,7 @@ namespace Welririx.UI.Web.Controls.Charts
                     {
                         label = "";
                     }
-                    Items.Add(new LinearGaugeChartItem(label, key, val));
+                    Items.Add(new LinearGaugeChartItem(key, label, val));
                 }
 
                 return Result.Success;
@@ -284,7 +284,7 @@ namespace Welririx.UI.Web.Controls.Charts
             for (int i = 0; i < _IncrementCount; i++)
             {
                 double val = i * _Increment;
-                String valueLabel = String.Format(format, val, ServerApplication.SysConfig.Culture);
+                String valueLabel = String.Format(ServerApplication.SysConfig.Culture, format, val);
                 SizeF labelSize = g.MeasureString(valueLabel, _Settings.ValueLabelFont);
                 float pos = GetValuePosition(val);
 
