@@ -47,13 +47,14 @@ namespace Welririx.Stubs.MapServer
 
             if (oQuery.QueryType == MapQueryType.buffer)
             {
-                // Buffer sources: the overlays sent, plus the source dataset's features picked by the filters.
+                // Buffer sources: the overlays sent and the source dataset's features picked by the filters, each shape once.
                 List<List<MapPoint>> oSources = oQuery.Overlays.Select(o => o.Points).Where(p => p.Count > 0).ToList();
                 Dataset oSourceDataset = FindDataset(oQuery.BufferSource);
                 if (oSourceDataset != null && oQuery.FeatureFilters.Count > 0)
                 {
                     oSources.AddRange(oSourceDataset.Features.Where(f => f.Matches(oQuery.FeatureFilters)).Select(f => f.Shape));
                 }
+                oSources = oSources.GroupBy(s => string.Join(";", s.Select(p => p.X + " " + p.Y))).Select(g => g.First()).ToList();
                 double dDistance = oQuery.BufferDistance;
                 oFeatures = oFeatures.Where(f => oSources.Any(s => Geometry.Distance(f.Shape, s) <= dDistance));
                 oQuery.Overlays = oSources.Select((s, i) => new MapOverlay("Buffer" + i, MapFeatureType.Area, Geometry.Box(Geometry.Bounds(s), dDistance))).ToList();

@@ -718,8 +718,11 @@ namespace Welririx.GIS
             GISPreferences oPref = new GISPreferences(User.Preferences);
             oPref.LayerGroup = State.SelectedGroup;
             oPref.SavePreferences(User.Preferences, User);
-            // Layers and commands are rebuilt with no marker requests after the group preference
-            // is saved.
+            // Layers, commands and datasets are rebuilt afresh, with no marker requests, after the
+            // group preference is saved.
+            State.Layers.Clear();
+            State.Commands.Clear();
+            State.Datasets.Clear();
             return InitializeConfigurationSettings(new List<MarkerRequest>());
         }
 

@@ -12,9 +12,11 @@ namespace Welririx.GIS
 {
     /// <summary>
     /// What the client map shows and posts back with each map event: layers, markers, overlays,
-    /// commands and the engine settings. It travels as a JSON string (MapStateConverter).
+    /// commands and the engine settings. It travels as a JSON string (MapStateConverter); JsonObject keeps the
+    /// serializer from handing it back to that converter.
     /// </summary>
     [TypeConverter(typeof(MapStateConverter))]
+    [JsonObject]
     public class MapState
     {
         public string MapID { get; set; }

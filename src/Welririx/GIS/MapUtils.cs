@@ -61,11 +61,11 @@ namespace Welririx.GIS
         }
 
         /// <summary>
-        /// Whether a comma-separated list holds the value ("*" holds every value).
+        /// Whether a list separated by ';' or ',' holds the value ("*" holds every value).
         /// </summary>
         public static bool ListContains(string p_sList, string p_sValue)
         {
-            return p_sList != null && p_sList.Split(',').Any(s => KeyValueMatch(s.Trim(), p_sValue));
+            return p_sList != null && p_sList.Split(';', ',').Any(s => KeyValueMatch(s.Trim(), p_sValue));
         }
 
         /// <summary>

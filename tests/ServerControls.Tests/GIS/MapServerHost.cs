@@ -25,9 +25,12 @@ namespace ServerControls.Tests.GIS
 
         public static MapServerHost Shared { get { return s_oShared ?? (s_oShared = new MapServerHost()); } }
 
+        /// <summary>The test build's folder (not the shadow copy the runner loads the tests from).</summary>
+        public static string OutputFolder { get { return Path.GetDirectoryName(new Uri(typeof(MapServerHost).Assembly.CodeBase).LocalPath); } }
+
         private MapServerHost()
         {
-            string sOutput = Path.GetDirectoryName(typeof(MapServerHost).Assembly.Location);
+            string sOutput = OutputFolder;
             Folder = Path.Combine(Path.GetTempPath(), "mapserver-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Folder, "bin"));
             Directory.CreateDirectory(Path.Combine(Folder, "mapservices810"));
