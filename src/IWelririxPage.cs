@@ -5,7 +5,6 @@ namespace Welririx.UI.Web
 	using System.ComponentModel;
 	using System.Xml.Serialization;
     using Welririx.Core.Prefs;
-    using Welririx.Core.TextPersistence;
 	using Welririx.UI.Web.Controls;
 
 
@@ -28,6 +27,8 @@ namespace Welririx.UI.Web
         /// Same session object the hosting Web Forms page exposes.
         /// </summary>
         HttpSessionState Session { get; }
+
+        System.Web.HttpRequest Request { get; }
 
         string ImagePath { get; }
 
