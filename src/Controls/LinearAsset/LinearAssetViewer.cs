@@ -637,6 +637,7 @@ namespace Welririx.UI.Web.Controls.LinearAsset
 				{
 					DistanceMarkingSection sectionAtStart = m_Markers.FindFirstSection(m_StartLineage);
 					DistanceMarkingSection sectionAtEnd = m_Markers.FindLastSection(m_EndLineage);
+					if (sectionAtStart == null || sectionAtEnd == null) return; // no section reaches into the view
 
 					// The marking and lineage spans cover all sections from the one at the view
 					// start to the one at the view end, including any gaps between them.
