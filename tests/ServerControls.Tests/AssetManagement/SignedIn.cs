@@ -31,7 +31,7 @@ namespace ServerControls.Tests.AssetManagement
 
         public static IAccessUser Clerk()
         {
-            if (!System.Web.Hosting.HostingEnvironment.IsHosted) ServerApplication.Initialize(Web);
+            ServerApplication.Initialize(Web);
             CDBProvider provider;
             ServerApplication.GetProvider("Welririx", out provider).Assert();
             IAccessUser user;
