@@ -54,7 +54,7 @@ namespace ServerControls.Tests.AssetManagement
         public static WelririxPage Page()
         {
             HttpContext context = HttpContext.Current;
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+            if (context.Session == null) SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             context.Session[SessionConstants.CurrentUser] = Clerk();
             return new WelririxPage();
