@@ -126,3 +126,34 @@ INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, 
     ('Welririx.Start.RecordNote', 'Welririx.Start.RecordNoteCollection', 'start.recordnote', 'recordnotekey', 'recordkey');
 
 INSERT INTO CORE.CODEDEFINITION (TABLENAME, ADDACCESS, EDITACCESS, DELETEACCESS) VALUES ('start.recordtype', 1099, 1099, 1099);
+
+-- Attachments: catalogs (where the files of a kind are kept, or the document management system that keeps them),
+-- the attached files, and the links of the start's records to them (one link table per business object).
+CREATE TABLE CORE.ATTACHMENTSCATALOG (
+    ATTACHMENTSCATALOGKEY serial PRIMARY KEY,
+    CATALOGID             varchar(60)  NOT NULL UNIQUE,
+    DESCRIPTION           varchar(200),
+    PROVIDER              varchar(60)  NOT NULL DEFAULT 'Fileserver Provider',
+    URIPATH               varchar(400),
+    THUMBNAILPATH         varchar(400)
+);
+
+CREATE TABLE CORE.ATTACHMENT (
+    ATTACHMENTKEY         serial PRIMARY KEY,
+    ATTACHMENTSCATALOGKEY integer NOT NULL REFERENCES CORE.ATTACHMENTSCATALOG,
+    ATTACHMENTID          varchar(260) NOT NULL,
+    DESCRIPTION           varchar(400),
+    THUMBFILE             varchar(300),
+    EDMSFILENAME          varchar(400)
+);
+
+CREATE TABLE START.RECORDATTACHMENT (
+    RECORDKEY     integer NOT NULL REFERENCES START.RECORD ON DELETE CASCADE,
+    ATTACHMENTKEY integer NOT NULL REFERENCES CORE.ATTACHMENT,
+    PRIMARY KEY (RECORDKEY, ATTACHMENTKEY)
+);
+
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Welririx.Core.Attachments.AttachmentsCatalog', 'Welririx.Core.Attachments.AttachmentsCatalogCollection', 'core.attachmentscatalog', 'attachmentscatalogkey', NULL),
+    ('Welririx.Core.Attachments.Attachment', NULL, 'core.attachment', 'attachmentkey', NULL),
+    ('Welririx.Start.RecordAttachmentLink', 'Welririx.Start.RecordAttachments', 'start.recordattachment', 'recordkey', 'recordkey');

@@ -12,7 +12,6 @@ using System.Reflection;
 using System.IO;
 using Welririx.Core.Logging;
 using Welririx.Core.Security;
-using Welririx.Core.SystemAdmin;
 
 
 namespace Welririx.UI.Web.Controls

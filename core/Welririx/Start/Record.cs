@@ -8,7 +8,7 @@ namespace Welririx.Start
     /// The start's record (START.RECORD). The map places it by itself: through the dataset configured
     /// for its moniker, else by its XCOORD/YCOORD.
     /// </summary>
-    public class Record : Component, IGISComponent
+    public partial class Record : Component, IGISComponent
     {
         public double GPSXCoordinate { get { return Coordinate("XCOORD"); } }
         public double GPSYCoordinate { get { return Coordinate("YCOORD"); } }

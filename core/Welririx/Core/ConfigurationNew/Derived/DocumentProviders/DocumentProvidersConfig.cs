@@ -54,6 +54,6 @@ namespace Welririx.Core.ConfigurationNew.Derived.DocumentProviders
         }
         public string ProviderFullClassName { get { return Attr("class") ?? ""; } }
         /// <summary>The key of the formula that builds the provider's search from the record.</summary>
-        public string SearchFormulaKey { get { return Attr("searchformulakey") ?? ""; } }
+        public int SearchFormulaKey { get { return Int("searchformulakey"); } }
     }
 }
