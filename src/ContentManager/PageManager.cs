@@ -12,7 +12,6 @@ using System.Web.UI.WebControls;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Controls.ProxyControls;
 using Welririx.Core;
-using Welririx.Logging;
 using Welririx.Core.AccessControl;
 using Welririx.Core.ContentManager;
 using Control = System.Web.UI.Control;
@@ -1008,7 +1007,7 @@ namespace Welririx.UI.Web.ContentManager
 				// source path.
 				string relativeAscxPath = pe.AppletNamespace.Replace(".","_")+"_"+pe.AppletName+"Control.ascx";
 
-				UserControlItemProxy ascxCtl = new UserControlItemProxy(AgencyUtils.AgencyConfig.RelativeSourceFilePath+relativeAscxPath, "UCCITEM"+extItemId);
+				UserControlItemProxy ascxCtl = new UserControlItemProxy(Core.AgencyUtils.AgencyConfig.RelativeSourceFilePath+relativeAscxPath, "UCCITEM"+extItemId);
 				if(hasTabPane)
 				{
 					TabPageProxy tabPage = new TabPageProxy();
