@@ -2,11 +2,14 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Web;
+using System.Threading;
 using System.Web.Hosting;
+using System.Web.SessionState;
 using System.Xml.Linq;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
 using Welririx.Core.Data;
+using Welririx.Core.Security;
 
 namespace ServerControls.Tests.Agency
 {
@@ -53,6 +56,12 @@ namespace ServerControls.Tests.Agency
             return m_Domain.Run(work);
         }
 
+        /// <summary>The page's HTML, as the site serves it.</summary>
+        public string Get(string page, string query)
+        {
+            return m_Domain.Get(page, query);
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (Exception) { }
@@ -70,8 +79,32 @@ namespace ServerControls.Tests.Agency
             return user;
         }
 
+        /// <summary>Gives the request a session in which the seeded clerk is signed in (in the site's domain).</summary>
+        public static void SignIn()
+        {
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("agency-tests",
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current.Session[UserSecurityService.SessionKey] = Clerk();
+        }
+
         public class Domain : MarshalByRefObject
         {
+            public string Get(string page, string query)
+            {
+                var output = new StringWriter();
+                var request = new Request(page, query, output);
+                HttpRuntime.ProcessRequest(request);
+                request.Done.WaitOne();
+                return output.ToString();
+            }
+
+            private class Request : SimpleWorkerRequest
+            {
+                public readonly ManualResetEvent Done = new ManualResetEvent(false);
+                public Request(string page, string query, TextWriter output) : base(page, query, output) { }
+                public override void EndOfRequest() { Done.Set(); }
+            }
+
             public string Run(Func<string> work)
             {
                 HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
