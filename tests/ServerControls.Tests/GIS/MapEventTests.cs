@@ -192,5 +192,18 @@ namespace ServerControls.Tests.GIS
             MapFeature oFeature = ((List<MapFeature>)oState.Event.Response.ObjValue).Single();
             Assert.Equal("Garage at 3 Elm Road", oFeature.GetField("NAME").FieldValue);
         }
+
+        [Fact]
+        public void MapDrawerItems_AreMenuCommandsThatOpenTheMapWindow()
+        {
+            Welririx.UI.Web.Controls.MenuCommandCollection oCommands;
+            Welririx.UI.Web.Controls.Map.GetMapDrawerItems("GIS.DummyMapDrawer", out oCommands).Assert();
+
+            Assert.Equal(1, oCommands.Count);
+            Assert.Equal("OpenMapWindow", oCommands[0].ServerRule);
+            Assert.Equal("GIS.DummyMapDrawer-_-0", oCommands[0].ServerRuleParameter);
+            Assert.Equal("Map", oCommands[0].DisplayText);
+            Assert.True(Welririx.UI.Web.Controls.Map.GetMapDrawerItems("NoSuchDrawer", out oCommands).HasFailed);
+        }
     }
 }
