@@ -58,6 +58,7 @@ namespace ServerControls.Tests.Calendar
                 var populator = new ScheduleCalendarPopulator(page.CurrentUser);
                 DateTime monday = new DateTime(2024, 6, 3), sunday = new DateTime(2024, 6, 10);
                 populator.InitView().Assert();
+                page.AddCommand(new CmdAddEmployeesToCalendar("wc", new[] { "E100" }, id => "Casey Clerk", "Unassigned work", true, true, "Vacation", "Sick leave"));
                 page.AddCommand(new CmdRefreshWeeklyCalendar("wc", monday, sunday, true, 60, "#ADDEFC", "#D1D2D6"));
                 var times = new CmdSetTimeOnCalendar("wc");
                 foreach (string employee in new[] { "E100", "" })
@@ -88,6 +89,7 @@ namespace ServerControls.Tests.Calendar
                 return writer.ToString();
             });
 
+            Assert.Contains("addEmployees({'showLink': true,'allowLeave': true,'sickLeave': \"Sick leave\",'vacation': \"Vacation\",'employees': [{'empid': \"\",'name': \"Unassigned work\"},{'empid': \"E100\",'name': \"Casey Clerk\"}]});", output);
             Assert.Contains("cview.getControl('wc', 'ipsWeeklyCalendar').refresh({'start': new Date(2024,5,3,0,0,0,0),'end': new Date(2024,5,10,0,0,0,0),'weekDayOnly': true,", output);
             Assert.Contains("setEmployeeTimes([{'empid': \"E100\",'schedule': [{'mon': \"Welririx.WorkManagement.WorkOrderApplet\",'key': \"1\",'start': new Date(2024,5,3,8,0,0,0),'end': new Date(2024,5,3,12,0,0,0),'type': \"WorkOrder\",'display': \"Repave Main Street\",'draggable': true}", output);
             Assert.Contains("'key': \"2\",'start': new Date(2024,5,4,13,0,0,0),'end': new Date(2024,5,4,15,0,0,0),'type': \"Inspection\",'display': \"Inspect the bench by the pond\",'draggable': false}", output);
