@@ -650,6 +650,7 @@ namespace Welririx.UI.Web
             Welririx.UI.Web.Controls.AgencyExtensionContainer ui = CreateAgencyExtensionContainer(ext, contentContainerID);
             cmd = new CmdSwapAgencyView(contentContainerID, context.Moniker.MonikerName, context.InstanceId);
             context.Page.AddCommand(cmd);
+            cmd.Page = cmd.DependentPage;
             result = cmd.LoadAgencyContents(ui);
 
             //Set the child and parent component id in the ComponentMetaDataCollection
@@ -683,6 +684,7 @@ namespace Welririx.UI.Web
 
             cmd = new CmdSwapAgencyView(contentContainerID, context.Moniker.MonikerName, context.InstanceId);
             context.Page.AddCommand(cmd);
+            cmd.Page = cmd.DependentPage;
 
             // exts and arrayDetails must be index-aligned and equal in length, since exts[index]
             // is paired with arrayDetails[index].

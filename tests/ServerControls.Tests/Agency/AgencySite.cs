@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Threading;
 using System.Web.Hosting;
@@ -15,7 +16,7 @@ namespace ServerControls.Tests.Agency
 {
     /// <summary>
     /// An ASP.NET application domain over a temporary copy of web/ (the built assemblies in its bin, the tests' database
-    /// settings in its web.config). Agency code writes its sources, assemblies and personalization file there, away from
+    /// in its web.config). Agency code writes its sources, assemblies and personalization file there, away from
     /// web/ and from the application path of the other tests. Work is run there inside a request.
     /// </summary>
     public sealed class AgencySite : IDisposable
@@ -41,12 +42,11 @@ namespace ServerControls.Tests.Agency
             Directory.CreateDirectory(Path.Combine(Folder, "bin"));
             foreach (string file in Directory.GetFiles(output, "*.dll"))
                 File.Copy(file, Path.Combine(Folder, "bin", Path.GetFileName(file)));
-            new XDocument(new XElement("configuration",
-                new XElement("connectionStrings", new XElement("add", new XAttribute("name", "Welririx"),
-                    new XAttribute("connectionString", ConfigurationManager.ConnectionStrings["Welririx"].ConnectionString))),
-                new XElement("appSettings", new XElement("add", new XAttribute("key", "PreferredDataProvider"), new XAttribute("value", "Welririx"))),
-                new XElement("system.web", new XElement("compilation", new XAttribute("debug", "true")))))
-                .Save(Path.Combine(Folder, "web.config"));
+            string webConfig = Path.Combine(Folder, "web.config");
+            XDocument config = XDocument.Load(webConfig);
+            config.Root.Element("connectionStrings").Elements("add").Single(e => (string)e.Attribute("name") == "Welririx")
+                .SetAttributeValue("connectionString", ConfigurationManager.ConnectionStrings["Welririx"].ConnectionString);
+            config.Save(webConfig);
             m_Domain = (Domain)ApplicationHost.CreateApplicationHost(typeof(Domain), "/", Folder);
         }
 
@@ -89,10 +89,13 @@ namespace ServerControls.Tests.Agency
 
         public class Domain : MarshalByRefObject
         {
+            private string m_Cookie;
+
+            /// <summary>One browser's requests: the session cookie is kept from one to the next.</summary>
             public string Get(string page, string query)
             {
                 var output = new StringWriter();
-                var request = new Request(page, query, output);
+                var request = new Request(this, page, query, output);
                 HttpRuntime.ProcessRequest(request);
                 request.Done.WaitOne();
                 return output.ToString();
@@ -100,9 +103,14 @@ namespace ServerControls.Tests.Agency
 
             private class Request : SimpleWorkerRequest
             {
+                private readonly Domain m_Domain;
                 public readonly ManualResetEvent Done = new ManualResetEvent(false);
-                public Request(string page, string query, TextWriter output) : base(page, query, output) { }
+                public Request(Domain domain, string page, string query, TextWriter output) : base(page, query, output) { m_Domain = domain; }
+                public override string GetKnownRequestHeader(int index) { return index == HeaderCookie ? m_Domain.m_Cookie : base.GetKnownRequestHeader(index); }
+                public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) Keep(value); base.SendKnownResponseHeader(index, value); }
+                public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie") Keep(value); base.SendUnknownResponseHeader(name, value); }
                 public override void EndOfRequest() { Done.Set(); }
+                private void Keep(string cookie) { m_Domain.m_Cookie = cookie.Split(';')[0]; }
             }
 
             public string Run(Func<string> work)
