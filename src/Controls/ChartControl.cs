@@ -69,7 +69,7 @@ namespace Welririx.UI.Web.Controls
 			ControlBag objBag = new ControlBag("ipsChart");
 			// Example: with application path "/app" the URL becomes
 			// "/app/core/dashboardImages/ChartImages.aspx".
-			objBag.Add("baseUrl", string.Format("{0}/{1}/{2}", Page.Request.ApplicationPath,
+			objBag.Add("baseUrl", string.Format("{0}/{1}/{2}", Page.Request.ApplicationPath.TrimEnd('/'),
                     "core/dashboardImages", ("ChartImages.aspx")), true).
                 Add("chartId", strChartId, true).
                 Add("width", PixelWidth, true).

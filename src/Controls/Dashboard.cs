@@ -126,9 +126,8 @@ namespace Welririx.UI.Web.Controls
       this.LoadConfig();
       ControlBag bag = new ControlBag("ipsDashboard");
       IWelririxPage page = (IWelririxPage)this.Page;
-      // The title entry uses the title as both key and value.
       bag.Add("id", this.ClientID, true, "").
-          Add(this.Title, m_Title, true, "").
+          Add("title", m_Title, true, "").
           Add("configName", m_UserConfig.UserConfigId, true, "").
           Add("refresh", m_Refresh * 60000, true, "").
           Add("width", this.Width.ToString(), true, "").
@@ -138,7 +137,7 @@ namespace Welririx.UI.Web.Controls
           Add("top", "0px", true, "").
           AddNotEmpty("serverRule", this._ServerRule, true, "").
           Add("vid", page.ViewId, true, "").
-          Add("imagePath", this.Page.Request.ApplicationPath + "/Core/DashboardImages/", true, "");
+          Add("imagePath", this.Page.Request.ApplicationPath.TrimEnd('/') + "/Core/DashboardImages/", true, "");
 
       writer.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
       writer.RenderBeginTag("div");

@@ -58,7 +58,7 @@ namespace Welririx.UI.Web.Controls
 
 		public static string GetCachedImageURL(Page thePage, string CacheName)
 		{
-			return thePage.Request.ApplicationPath + CACHEASPXPAGE + "?" + CACHEIMAGEQUERYSTRINGNAME + "=" + CacheName;
+			return thePage.Request.ApplicationPath.TrimEnd('/') + CACHEASPXPAGE + "?" + CACHEIMAGEQUERYSTRINGNAME + "=" + CacheName;
 		}
 
 

@@ -1,0 +1,99 @@
+using System.Drawing;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ServerControls.Tests.Charts
+{
+    /// <summary>
+    /// The chart pages of the start (needs the database: db/start): ChartImages.aspx draws what ChartControl stored
+    /// and what a dashboard panel's query finds on the seeded rows; CachedImageRequest.aspx sends a cached image.
+    /// </summary>
+    public class ChartImagesTests
+    {
+        private static Bitmap GetImage(string url)
+        {
+            string type;
+            byte[] body = WebHost.Shared.Get(url, out type);
+            Assert.Equal("image/png", type);
+            return new Bitmap(new MemoryStream(body));
+        }
+
+        [Theory]
+        [InlineData("pie")]
+        [InlineData("bar")]
+        [InlineData("line")]
+        [InlineData("lineargauge")]
+        [InlineData("angulargauge")]
+        public void Chart_stored_by_ChartControl_is_drawn_with_its_image_map(string type)
+        {
+            string page = WebHost.Shared.GetText("/test/ChartPage.aspx?type=" + type);
+            Match bag = Regex.Match(page, @"ipsChart.*?chartId\W+([0-9a-f]{32})", RegexOptions.Singleline);
+            Assert.True(bag.Success, page);
+            string url = "/core/dashboardImages/ChartImages.aspx?chartId=" + bag.Groups[1].Value + "&w=400&h=300&id=CHART&mapname=m" + type;
+
+            string map = WebHost.Shared.GetText(url + "&map=1");
+            Assert.StartsWith("<map name=\"m" + type + "\">", map);
+            Assert.Contains("getControl('CHART', 'ipsDashboard').requestReport(null,null,\"k1\")", map.Replace("&#39;", "'").Replace("&quot;", "\""));
+            Assert.Contains("\"k2\"", map.Replace("&quot;", "\""));
+            using (Bitmap image = GetImage(url))
+            {
+                Assert.Equal(400, image.Width);
+                Assert.Equal(300, image.Height);
+            }
+        }
+
+        [Theory]
+        [InlineData("RecordsByStatus", "Open", "Open (2)")]
+        [InlineData("RecordsByMonth", "2024-05", "May 2024 (1)")]
+        [InlineData("Fees", "Fees", "Fees")]
+        [InlineData("OpenByType", "1", "Permit")]
+        [InlineData("OpenFees", "Open fees", null)]
+        public void Dashboard_panel_is_drawn_from_its_query_on_seeded_rows(string panel, string key, string title)
+        {
+            string url = "/core/dashboardImages/ChartImages.aspx?dashboard=Main&panel=" + panel + "&w=400&h=300&id=DASH&mapname=d" + panel;
+            using (Bitmap image = GetImage(url))
+                Assert.Equal(400, image.Width);
+
+            string map = WebHost.Shared.GetText(url + "&map=1").Replace("&quot;", "\"");
+            Assert.Contains(".requestReport(\"" + panel + "\",", map);
+            Assert.Contains(",\"" + key + "\");\"" + (title == null ? "" : " title=\"" + title + "\""), map);
+        }
+
+        [Fact]
+        public void Panel_of_a_right_the_user_lacks_is_an_error_image_without_areas()
+        {
+            string url = "/core/dashboardImages/ChartImages.aspx?dashboard=Main&panel=UsersByRole&w=200&h=100&mapname=dUsers";
+            string map = WebHost.Shared.GetText(url + "&map=1");
+            Assert.StartsWith("<map name=\"dUsers\">", map);
+            Assert.DoesNotContain("<area", map);
+            using (Bitmap image = GetImage(url))
+                Assert.Equal(200, image.Width);
+        }
+
+        [Fact]
+        public void Cached_image_is_sent_by_CachedImageRequest()
+        {
+            string url = WebHost.Shared.GetText("/test/CachePage.aspx");
+            Assert.Matches("^/CachedImageRequest.aspx\\?n=[0-9]+$", url);
+            string type;
+            using (Bitmap image = new Bitmap(new MemoryStream(WebHost.Shared.Get(url, out type))))
+            {
+                Assert.Equal("image/jpeg", type);
+                Assert.Equal(120, image.Width);
+                Assert.True(image.GetPixel(60, 40).R > 200);
+            }
+        }
+
+        [Fact]
+        public void Dashboard_control_sends_its_user_configuration()
+        {
+            string page = WebHost.Shared.GetText("/test/DashboardPage.aspx");
+            Match bag = Regex.Match(page, @"type: 'ipsDashboard', options: (\{.*?\}) \}");
+            Assert.True(bag.Success, page);
+            Assert.Contains("'title': \"My dashboard\"", bag.Groups[1].Value);
+            Assert.Contains("'configName': \"MyMain\"", bag.Groups[1].Value);
+            Assert.Contains("'refresh': 300000", bag.Groups[1].Value);
+        }
+    }
+}
