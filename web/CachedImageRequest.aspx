@@ -7,3 +7,4 @@
         ImageCache.SendCachedImage(this);
     }
 </script>
+<html><body><form runat="server"></form></body></html>

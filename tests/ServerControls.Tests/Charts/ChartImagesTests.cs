@@ -43,6 +43,19 @@ namespace ServerControls.Tests.Charts
             }
         }
 
+        [Fact]
+        public void Chart_sent_by_CmdChartUpdate_is_drawn()
+        {
+            string page = WebHost.Shared.GetText("/test/ChartPage.aspx?type=pie&update=1");
+            Match command = Regex.Match(page, @"getControl\(""CHART"", 'ipsChart'\)\.setChartId \( ""([0-9a-f]{32})"" \)");
+            Assert.True(command.Success, page);
+            string url = "/core/dashboardImages/ChartImages.aspx?chartId=" + command.Groups[1].Value + "&w=300&h=200&mapname=u";
+
+            using (Bitmap image = GetImage(url))
+                Assert.Equal(300, image.Width);
+            Assert.Contains("&quot;k2&quot;", WebHost.Shared.GetText(url + "&map=1"));
+        }
+
         [Theory]
         [InlineData("RecordsByStatus", "Open", "Open (2)")]
         [InlineData("RecordsByMonth", "2024-05", "May 2024 (1)")]

@@ -55,3 +55,4 @@
         }
     }
 </script>
+<html><body><form runat="server"></form></body></html>

@@ -1,7 +1,9 @@
 <%@ Page Language="C#" Inherits="Welririx.UI.Web.Controls.Page" %>
+<%@ Import Namespace="Welririx.UI.Web.Controls" %>
 <%@ Import Namespace="Welririx.UI.Web.Controls.Charts" %>
 <script runat="server">
-    // A ChartControl showing a chart of the type that the query names, with items keyed k1, k2.
+    // A ChartControl showing a chart of the type that the query names, with items keyed k1, k2; with "update",
+    // the same chart sent again by CmdChartUpdate.
     protected void Page_Load(object sender, EventArgs e)
     {
         switch (Request.QueryString["type"])
@@ -40,6 +42,8 @@
                 break;
         }
         CHART.Chart.Title = Request.QueryString["type"];
+        if (Request.QueryString["update"] != null)
+            AddCommand(new CmdChartUpdate("CHART", CHART.Chart));
     }
 </script>
 <html><body><form runat="server"><ips:ChartControl id="CHART" runat="server" Width="400px" Height="300px" /></form></body></html>
