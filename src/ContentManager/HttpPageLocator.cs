@@ -34,7 +34,7 @@ namespace Welririx.UI.Web.ContentManager
             }
 
             containerName = containerName.Replace(HttpRuntime.AppDomainAppVirtualPath + "/", "");
-            string path = Path.Combine(HttpRuntime.AppDomainAppPath, containerName);
+            string path = Path.Combine(HttpRuntime.AppDomainAppPath, containerName.TrimStart('/'));
             if (IsInsideApplication(path) && File.Exists(path))
             {
                 return path;

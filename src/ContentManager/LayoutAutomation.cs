@@ -83,7 +83,7 @@ namespace Welririx.UI.Web.ContentManager
                             pageName = "GenericSearch.aspx";
                         }
                     }
-                    if (!String.IsNullOrWhiteSpace(pagePath) && !String.IsNullOrWhiteSpace(pageName))
+                    if (pagePath != null && !String.IsNullOrWhiteSpace(pageName))
                     {
                         if (FindPage(appletNode, pageName) != null)
                         {

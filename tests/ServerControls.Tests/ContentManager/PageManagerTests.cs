@@ -33,18 +33,13 @@ namespace ServerControls.Tests.ContentManager
             return file;
         }
 
-        private static WelririxPage Load(string file, string changes)
+        /// <summary>The page as the editor is sent it (the navigation bar aside), less the ids made up for elements that have none.</summary>
+        private static string Editor(string file, string changes)
         {
             var page = new WelririxPage();
             var manager = new PageManager(page, false);
             manager.LoadAS_X(page, file).Assert();
             if (changes != null) manager.MergeChanges(changes).Assert();
-            return page;
-        }
-
-        /// <summary>The page as the editor is sent it, less the ids made up for elements that have none.</summary>
-        private static string Editor(Control page)
-        {
             var text = new StringWriter();
             var writer = new HtmlTextWriter(text);
             foreach (Control control in page.Controls) control.RenderControl(writer);
@@ -68,10 +63,10 @@ namespace ServerControls.Tests.ContentManager
                 manager.MergeChanges(Move).Assert();
                 manager.Save().Assert();
 
-                string saved = File.ReadAllText(file), editor = Editor(Load(file, null));
-                return (editor == Editor(Load(file + ".backup", Move))) + " " + (editor != Editor(Load(file + ".backup", null))) + " " +
+                string saved = File.ReadAllText(file), editor = Editor(file, null);
+                return (editor == Editor(file + ".backup", Move)) + " " + (editor != Editor(file + ".backup", null)) + " " +
                        (File.ReadAllText(file + ".backup") == original) + " " + Tag(saved, "NAME").Contains("LabelText=\"Full name\"") + " " +
-                       Tag(editor, "NAME").Contains("Top=\"45px\"") + " " + Tag(editor, "CloseButton").Contains("isButton") + " " +
+                       Tag(editor, "NAME").Contains("Top=\"45px\"") + " " + Tag(saved, "CloseButton").Contains("PredefinedType=\"Close\"") + " " +
                        ManagedChanges(file + ".changes");
             });
 
@@ -142,7 +137,7 @@ namespace ServerControls.Tests.ContentManager
                 manager.Save().Assert();
                 string saved = File.ReadAllText(file);
                 return heard.Text + Regex.IsMatch(Tag(saved, "NOTE"), "^<hwc:LABEL", RegexOptions.IgnoreCase) + " " +
-                       (saved.IndexOf("id=\"NOTE\"") > saved.IndexOf("id=\"RecordGroup\"")) + " " + (Tag(saved, "STATUS") == "");
+                       Regex.IsMatch(saved, "id=\"RecordGroup\"((?!</hwc:GROUPBOX>).)*id=\"NOTE\"", RegexOptions.Singleline) + " " + (Tag(saved, "STATUS") == "");
             });
 
             Assert.Equal("Warning:GONE True True True", seen);
