@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Web;
 using System.Web.SessionState;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
 using System.Xml;
 using Welririx.Core;
 using Welririx.UI.Web.Events;
@@ -12,38 +12,41 @@ namespace Welririx.UI.Web
 {
 	/// <summary>
 	/// The rule endpoint: the browser posts an applet's rule (apid, monk, method, vid, src, the form data XML as
-	/// data, and the arguments as PARAM tags in args). The rule runs through VisualApplet.CallEventProc on a page
-	/// object, and the answer is the script of the commands that the call queued.
+	/// data, and the arguments as PARAM tags in args). The rule runs through VisualApplet.CallEventProc on this
+	/// page, and the answer is the script of the commands that the call queued. The page's form carries the view
+	/// id and whether the rule came from the menu (fromMenu), as a view page's form does.
 	/// </summary>
-	public class ProcessMessage : IHttpHandler, IRequiresSessionState
+	public class ProcessMessage : Controls.Page, IRequiresSessionState
 	{
-		public bool IsReusable { get { return true; } }
-
-		public void ProcessRequest(HttpContext context)
+		protected override void OnLoad(EventArgs e)
 		{
-			HttpRequest request = context.Request;
-			string vid = request.Form["vid"];
-			var page = new Controls.Page();
-			page.DataValues = request.Form["data"];
+			string vid = Request.Form["vid"], method = Request.Form["method"];
+			DataValues = Request.Form["data"];
 			LocalStorage.Storage.ViewId = vid;
+			var form = new HtmlForm();
+			form.Attributes["vid"] = vid;
+			form.Attributes["fromMenu"] = Request.Form["fromMenu"] ?? "false";
+			Controls.Add(form);
+			form.Controls.Add(Commands);
 
-			var rule = new VisualContext(request.Form["src"], page, null, request.Form["apid"], request.Form["monk"], null, null, vid);
-			string method = request.Form["method"];
-			Result r = page.Commands.RunWithinView(vid, () =>
-			{
-				Result res = VisualApplet.CallEventProc(rule, method, (EventDelegate)null, ReadArguments(request.Form["args"]));
-				// The result of KillAppletInstance is not reported: the view is going away.
-				if (res.HasFailed && method != VisualApplet.KillAppletInstanceName)
-					VisualApplet.OpenErrorBox(res, page);
-				return res;
-			});
+			var rule = new VisualContext(Request.Form["src"], this, null, Request.Form["apid"], Request.Form["monk"], null, null, vid);
+			Result r = VisualApplet.CallEventProc(rule, method, (EventDelegate)null, ReadArguments(Request.Form["args"]));
+			// The result of KillAppletInstance is not reported: its view is going away.
+			if (r.HasFailed && method != VisualApplet.KillAppletInstanceName)
+				VisualApplet.OpenErrorBox(r, this);
+		}
 
-			context.Response.ContentType = "text/javascript";
-			context.Response.AddHeader("Cache-Control", "no-cache");
-			using (var writer = new HtmlTextWriter(context.Response.Output))
-				page.Commands.RenderContent(writer, false);
-			if (page.CurrentUser != null)
-				page.CurrentUser.UsersDefaultProvider.CloseConnection();
+		protected override void OnPreRender(EventArgs e)
+		{
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
+			Response.ContentType = "text/javascript";
+			Response.AddHeader("Cache-Control", "no-cache");
+			Commands.RenderContent(writer, false);
+			if (CurrentUser != null)
+				CurrentUser.UsersDefaultProvider.CloseConnection();
 		}
 
 		/// <summary>The rule's arguments from their PARAM tags (Converter.ObjectToParamTag); an empty tag is null.</summary>

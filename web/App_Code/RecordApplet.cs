@@ -1,0 +1,28 @@
+using Welririx.Core;
+using Welririx.Core.Business;
+using Welririx.UI.Web;
+
+namespace Welririx.Start
+{
+    /// <summary>
+    /// The start's record viewer (the moniker the configuration names): shows the START.RECORD row of the key it is
+    /// opened with on Record.aspx, as the component "Record".
+    /// </summary>
+    public class RecordApplet : InfoViewerApplet
+    {
+        protected override string PageUrl { get { return "Record.aspx"; } }
+
+        public override Result InitView(object key)
+        {
+            IComponent record = NewComponent("Welririx.Start.Record");
+            record.PrimaryKey = key;
+            Result result = record.LoadByKey();
+            if (result.IsSuccess)
+            {
+                AddComponent(record, "Record");
+                result = InitInfoViewer(key, "Record");
+            }
+            return result.IsSuccess ? base.InitView(key) : result;
+        }
+    }
+}
