@@ -3,10 +3,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Web.Configuration;
 
-// The tests share process-wide state (ServerApplication's application folder and configuration, the thread's and the
-// request's user, ConfigurationManager), so test classes run one after another.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace ServerControls.Tests
 {
     internal static class TestSettings
