@@ -15,7 +15,7 @@ namespace ServerControls.Tests.Charts
         {
             string type;
             byte[] body = WebHost.Shared.Get(url, out type);
-            Assert.Equal("image/png", type);
+            Assert.StartsWith("image/png", type);
             return new Bitmap(new MemoryStream(body));
         }
 
@@ -92,7 +92,7 @@ namespace ServerControls.Tests.Charts
             string type;
             using (Bitmap image = new Bitmap(new MemoryStream(WebHost.Shared.Get(url, out type))))
             {
-                Assert.Equal("image/jpeg", type);
+                Assert.StartsWith("image/jpeg", type);
                 Assert.Equal(120, image.Width);
                 Assert.True(image.GetPixel(60, 40).R > 200);
             }

@@ -42,6 +42,7 @@ namespace ServerControls.Tests.Charts
             foreach (string sFile in Directory.GetFiles(sOutput, "*.dll"))
                 File.Copy(sFile, Path.Combine(sFolder, "bin", Path.GetFileName(sFile)), true);
             m_oDomain = (Domain)ApplicationHost.CreateApplicationHost(typeof(Domain), "/", sFolder);
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => { try { Directory.Delete(sFolder, true); } catch (Exception) { } };
         }
 
         private static void Copy(string p_sFrom, string p_sTo)
