@@ -137,7 +137,7 @@ namespace Welririx.UI.Web.Controls
           Add("top", "0px", true, "").
           AddNotEmpty("serverRule", this._ServerRule, true, "").
           Add("vid", page.ViewId, true, "").
-          Add("imagePath", this.Page.Request.ApplicationPath.TrimEnd('/') + "/Core/DashboardImages/", true, "");
+          Add("imagePath", this.Page.Request.ApplicationPath.TrimEnd('/') + "/core/dashboardImages/", true, "");
 
       writer.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
       writer.RenderBeginTag("div");

@@ -107,6 +107,7 @@ namespace ServerControls.Tests.Charts
             Assert.Contains("'title': \"My dashboard\"", bag.Groups[1].Value);
             Assert.Contains("'configName': \"MyMain\"", bag.Groups[1].Value);
             Assert.Contains("'refresh': 300000", bag.Groups[1].Value);
+            Assert.Contains("'imagePath': \"/core/dashboardImages/\"", bag.Groups[1].Value);
         }
     }
 }
