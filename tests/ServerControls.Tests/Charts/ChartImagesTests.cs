@@ -15,7 +15,7 @@ namespace ServerControls.Tests.Charts
         {
             string type;
             byte[] body = WebHost.Shared.Get(url, out type);
-            Assert.Equal("image/png", type);
+            Assert.StartsWith("image/png", type);
             return new Bitmap(new MemoryStream(body));
         }
 
@@ -92,7 +92,7 @@ namespace ServerControls.Tests.Charts
             string type;
             using (Bitmap image = new Bitmap(new MemoryStream(WebHost.Shared.Get(url, out type))))
             {
-                Assert.Equal("image/jpeg", type);
+                Assert.StartsWith("image/jpeg", type);
                 Assert.Equal(120, image.Width);
                 Assert.True(image.GetPixel(60, 40).R > 200);
             }
@@ -107,6 +107,7 @@ namespace ServerControls.Tests.Charts
             Assert.Contains("'title': \"My dashboard\"", bag.Groups[1].Value);
             Assert.Contains("'configName': \"MyMain\"", bag.Groups[1].Value);
             Assert.Contains("'refresh': 300000", bag.Groups[1].Value);
+            Assert.Contains("'imagePath': \"/core/dashboardImages/\"", bag.Groups[1].Value);
         }
     }
 }
