@@ -63,7 +63,7 @@ namespace Welririx.UI.Web.ContentManager
 					Moniker mon;
 					String appPath;
 					// Needs a live HTTP request; outside a request HttpContext.Current is null.
-					appPath = HttpContext.Current.Request.ApplicationPath;
+					appPath = HttpContext.Current.Request.ApplicationPath.TrimEnd('/');
 					result = ServerApplication.GetMoniker(moniker, true, out mon );
 					if( result.IsSuccess )
 					{

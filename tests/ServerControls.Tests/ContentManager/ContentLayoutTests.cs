@@ -1,10 +1,15 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Hosting;
 using ServerControls.Tests.Agency;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
+using Welririx.Core.Business;
+using Welririx.UI.Web;
+using Welririx.UI.Web.ContentManager;
+using Welririx.UI.Web.Controls;
 using Xunit;
 
 namespace ServerControls.Tests.ContentManager
@@ -49,6 +54,34 @@ namespace ServerControls.Tests.ContentManager
             });
 
             Assert.Equal("LaunchContentManager(Welririx.Start.RecordApplet,,Record.aspx) [] []", seen);
+        }
+
+        [Fact]
+        public void An_applet_and_its_page_are_written_into_the_content_layout_once_and_read_back_as_the_applets_pages()
+        {
+            string seen = m_Site.Run(() =>
+            {
+                IAccessUser clerk = AgencySite.Clerk();
+                VisualApplet applet;
+                VisualApplet.GetAppletInstance(out applet, new VisualContext(null, null, null, null, "Welririx.UI.Web.ChoicePageApplet"), clerk, false).Assert();
+                var list = new ComponentList(clerk);
+                list.Add("Welririx.Start.Record", "Record");
+                var form = new System.Web.UI.HtmlControls.HtmlForm();
+                form.Controls.Add(new EditBox { Bind = "Record.NAME" });
+                for (int i = 0; i < 2; i++)
+                {
+                    LayoutAutomation.ValidateApplet(applet).Assert();
+                    LayoutAutomation.ValidatePage("Choices.aspx", "Choices " + i, "/Start", form, applet, list).Assert();
+                }
+                BusObjPageCollection pages;
+                string root;
+                PageFinder.ReturnPagesForMoniker(new Page(), "Welririx.UI.Web.ChoicePageApplet", out root, out pages).Assert();
+                BusObjPageItem page = (BusObjPageItem)pages[0];
+                return root + " " + pages.Count + " " + page.PageName + " " + page.PageTitle + " " + page.RootPath + " " + page.BusinessObjects["Record"] + " " +
+                       System.Xml.Linq.XDocument.Load(LayoutAutomation.ContentFilePath).Descendants("PRODFAMILY").Count();
+            });
+
+            Assert.Equal("/ 1 Choices.aspx Choices 0 /Start/ Welririx.Start.Record 2", seen);
         }
     }
 }
