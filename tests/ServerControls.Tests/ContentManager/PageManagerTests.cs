@@ -142,5 +142,30 @@ namespace ServerControls.Tests.ContentManager
 
             Assert.Equal("Warning:GONE True True True", seen);
         }
+
+        [Fact]
+        public void The_agency_extensions_of_a_page_come_into_the_editor_and_stay_out_of_the_file()
+        {
+            string seen = m_Site.Run(() =>
+            {
+                File.WriteAllText(Welririx.Core.AgencyUtils.AgencyConfig.PhysicalConfigPath + Welririx.Core.AgencyUtils.AgencyConfig.AgencyConfigFile,
+                    "<AGENCYPERSONALIZATION><EXTCLASSES><NAMESPACE name='Agency.StartApplet'><EXTCLASS name='Probe' cont='True' /></NAMESPACE>" +
+                    "</EXTCLASSES><PAGELINKS><FAMILY name='Start'><APPLET name='RecordApplet'><PAGE name='Extended.aspx'>" +
+                    "<EXTAUTO class='Probe' namespace='Agency.StartApplet' title='Inspection' /></PAGE></APPLET></FAMILY></PAGELINKS></AGENCYPERSONALIZATION>");
+                string file = Copy("Extended.aspx");
+                var page = new WelririxPage();
+                var manager = new PageManager(page, false);
+                manager.LoadAS_X(page, file).Assert();
+                manager.AddPageExtensionsToForm("Welririx.Start.RecordApplet", "Extended.aspx").Assert();
+                var text = new StringWriter();
+                foreach (Control control in page.Controls) control.RenderControl(new HtmlTextWriter(text));
+                manager.Save().Assert();
+                string editor = text.ToString(), container = Tag(editor, "AgencyUCC_1");
+                return container.Contains("isUccProxy=\"true\"") + " " + container.Contains("monk=\"Agency.StartApplet.Probe\"") + " " +
+                       Regex.Match(Tag(editor, "AgencyUCC_1_UCCITEM0"), "loc=\"([^\"]*)\"").Groups[1].Value + " " + File.ReadAllText(file).Contains("AgencyUCC");
+            });
+
+            Assert.Equal("True True ~/Agency/Agency_StartApplet_ProbeControl.ascx False", seen);
+        }
     }
 }
