@@ -64,13 +64,16 @@ namespace ServerControls.Tests.ContentManager
                 manager.Save().Assert();
 
                 string saved = File.ReadAllText(file), editor = Editor(file, null);
-                return (editor == Editor(file + ".backup", Move)) + " " + (editor != Editor(file + ".backup", null)) + " " +
+                var output = new StringWriter();
+                System.Web.HttpRuntime.ProcessRequest(new System.Web.Hosting.SimpleWorkerRequest("RoundTrip.aspx", "", output));
+                return Regex.IsMatch(output.ToString(), "'id': \"NAME\"[^}]*'top': \"45px\"[^}]*'labelText': \"Full name\"") + " " +
+                       (editor == Editor(file + ".backup", Move)) + " " + (editor != Editor(file + ".backup", null)) + " " +
                        (File.ReadAllText(file + ".backup") == original) + " " + Tag(saved, "NAME").Contains("LabelText=\"Full name\"") + " " +
                        Tag(editor, "NAME").Contains("Top=\"45px\"") + " " + Tag(saved, "CloseButton").Contains("PredefinedType=\"Close\"") + " " +
                        ManagedChanges(file + ".changes");
             });
 
-            Assert.Equal("True True True True True True 1 NAME", seen);
+            Assert.Equal("True True True True True True True 1 NAME", seen);
         }
 
         /// <summary>The count of CHANGE entries with a time, and the id changed by the first.</summary>
