@@ -9,7 +9,7 @@
     </xsl:for-each>
     <xsl:for-each select="*">
       <tr><td style="background-color:#DDDDDD;"><xsl:value-of select="name()" /></td></tr>
-      <tr><td><pre><xsl:value-of select="." /></pre></td></tr>
+      <tr><td><pre><xsl:for-each select="descendant-or-self::*/@*"><xsl:value-of select="name()" />: <xsl:value-of select="." /><xsl:text>&#10;</xsl:text></xsl:for-each><xsl:value-of select="." /></pre></td></tr>
     </xsl:for-each>
   </xsl:template>
 </xsl:stylesheet>
