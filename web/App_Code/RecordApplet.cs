@@ -6,7 +6,7 @@ namespace Welririx.Start
 {
     /// <summary>
     /// The start's record viewer (the moniker the configuration names): shows the START.RECORD row of the key it is
-    /// opened with on Record.aspx, as the component "Record".
+    /// opened with on Record.aspx, as the component "Record"; the key "new" (the menu's New Record) gives an empty one.
     /// </summary>
     public class RecordApplet : InfoViewerApplet
     {
@@ -15,8 +15,12 @@ namespace Welririx.Start
         public override Result InitView(object key)
         {
             IComponent record = NewComponent("Welririx.Start.Record");
-            record.PrimaryKey = key;
-            Result result = record.LoadByKey();
+            Result result = Result.Success;
+            if (!"new".Equals(key))
+            {
+                record.PrimaryKey = key;
+                result = record.LoadByKey();
+            }
             if (result.IsSuccess)
             {
                 AddComponent(record, "Record");
