@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Script.Serialization;
@@ -14,8 +13,8 @@ using Xunit;
 namespace ServerControls.Tests.Start
 {
     /// <summary>
-    /// The start's endpoints in a site over a copy of web/: the rule endpoint, the record page its applet opens, the
-    /// AJAX endpoint, and the error report written under Log/ and mailed.
+    /// The start's endpoints as it serves them (bash web/start first): the rule endpoint, the record page its applet
+    /// opens, the AJAX endpoint, and the error report written under Log/ and mailed to the SMTP stand-in.
     /// </summary>
     public class StartTests : IClassFixture<StartSite>
     {
@@ -94,17 +93,8 @@ namespace ServerControls.Tests.Start
 
             ServerApplication.Initialize(SignedIn.Web);
             string title = "Report " + Guid.NewGuid().ToString("N");
-            SmtpListener listener = null;
-            try { listener = new SmtpListener(25, SmtpListener.DefaultFolder); } catch (SocketException) { } // the start's listener is serving
-            try
-            {
-                Result sent = VisualApplet.SendErrorMessage(ServerApplication.SysConfig.ErrorAddress, title, "detail", report, "Unexpected.");
-                Assert.True(sent.IsSuccess, sent.ToString());
-            }
-            finally
-            {
-                if (listener != null) listener.Dispose();
-            }
+            Result sent = VisualApplet.SendErrorMessage(ServerApplication.SysConfig.ErrorAddress, title, "detail", report, "Unexpected.");
+            Assert.True(sent.IsSuccess, sent.ToString());
 
             string mail = Directory.GetFiles(SmtpListener.DefaultFolder, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("Subject: " + title));
             Assert.Contains("X-Envelope-To: <support@localhost>", mail);
