@@ -1,6 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.SessionState;
@@ -17,21 +19,29 @@ using Xunit;
 
 namespace ServerControls.Tests.Attachments
 {
+    /// <summary>Run after the others: its requests start System.Web, which takes over the settings (see KeepAppConfig).</summary>
+    [CollectionDefinition("Attachments", DisableParallelization = true)]
+    public class AttachmentsCollection
+    {
+    }
+
     /// <summary>The attachments of the start's records (db/seed.sql): record 3 has application.txt (Documents), garage.png
     /// (Photos, no delete right) and objection.txt (Restricted, not viewable); its EDMS documents lie in web/EDMS.</summary>
+    [Collection("Attachments")]
     public class AttachmentsTests : IDisposable
     {
         private static readonly string s_Web = FindWeb();
         private readonly IAccessUser m_User;
-        private static readonly CDBProvider s_Provider = Provider();
-        private readonly CDBProvider m_Provider = s_Provider;
+        private readonly CDBProvider m_Provider;
         private readonly Welririx.UI.Web.Controls.Page m_Page;
         private int m_Attachment;
 
         public AttachmentsTests()
         {
             ServerApplication.Initialize(s_Web);
-            HttpContext.Current = null;
+            KeepAppConfig();
+            ServerApplication.GetProvider("Welririx", out m_Provider).Assert();
+            // Made outside a request: under one, the page reads the settings of the (absent) web application.
             m_Page = new Welririx.UI.Web.Controls.Page();
             var context = new HttpContext(new HttpRequest("Default.aspx", "http://127.0.0.1:8080/Default.aspx", ""), new HttpResponse(new StringWriter()));
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", new SessionStateItemCollection(),
@@ -54,12 +64,15 @@ namespace ServerControls.Tests.Attachments
             HttpContext.Current = null;
         }
 
-        /// <summary>Read once: when System.Web has read its settings, Mono no longer reads the tests' App.config.</summary>
-        private static CDBProvider Provider()
+        /// <summary>
+        /// Mono's System.Web, when first used (a request, a page, an application host), puts the settings of a web
+        /// application in place of those of the tests' App.config for the rest of the run; the latter are put back.
+        /// </summary>
+        private static void KeepAppConfig()
         {
-            CDBProvider provider;
-            ServerApplication.GetProvider("Welririx", out provider).Assert();
-            return provider;
+            FieldInfo settings = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            if (settings != null && settings.GetValue(null).GetType().Name == "HttpConfigurationSystem")
+                settings.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
         }
 
         private static string FindWeb()
@@ -158,16 +171,16 @@ namespace ServerControls.Tests.Attachments
 
             new AttachmentService().DeleteAttachment("ATTACH", Posted("2"), page, Components(record), key.ToString(), "System.Int32").Assert();
 
-            Assert.Equal(1, record.Attachments.Count);
+            Assert.Single(record.Attachments);
             Assert.Equal(4, ((Welririx.Core.Attachments.IAttachmentLink)record.Attachments[0]).Attachment.AttachmentKey);
-            Assert.Equal(1, LoadRecord(2).Attachments.Count);
+            Assert.Single(LoadRecord(2).Attachments);
             object found;
             Assert.True(DataServices.ExecSQLScalar(m_Provider, "SELECT 1 FROM CORE.ATTACHMENT WHERE ATTACHMENTKEY = @a",
                 new DBParameterCollection { new DBParameter("@a", key) }, out found).IsSuccess && found != null);
         }
 
         [Fact]
-        public void DeleteAttachment_of_a_record_not_yet_saved_only_removes_it_on_the_page()
+        public void DeleteAttachment_without_a_saved_key_only_removes_it_from_the_page()
         {
             int key = LinkNewAttachment();
             Record record = LoadRecord(2);
@@ -176,7 +189,7 @@ namespace ServerControls.Tests.Attachments
             new AttachmentService().DeleteAttachment("ATTACH", Posted(""), page, Components(record), key.ToString(), "System.String").Assert();
 
             Assert.Contains("temp.removeAttachment(\"" + key + "\");", Script(page));
-            Assert.Equal(1, record.Attachments.Count);
+            Assert.Single(record.Attachments);
             Assert.Equal(2, LoadRecord(2).Attachments.Count);
         }
 
