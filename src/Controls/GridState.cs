@@ -233,7 +233,7 @@ namespace Welririx.UI.Web.Controls
 
 		private void LocateApplet()
 		{
-			if (m_AppletID == null && m_Grid != null && m_Grid.Page != null)
+			if (m_AppletID == null && m_Grid != null && m_Grid.Page != null && m_Grid.Page.Form != null)
 				ServerControlUtils.FindAppletBase(out m_AppletID, out m_Moniker, m_Grid);
 		}
 

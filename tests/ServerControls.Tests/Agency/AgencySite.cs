@@ -116,6 +116,8 @@ namespace ServerControls.Tests.Agency
             public string Run(Func<string> work)
             {
                 HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", "", new StringWriter()));
+                // As the site's Application_Start does on its first request.
+                if (!ServerApplication.IsInitialized) ServerApplication.Initialize(HttpRuntime.AppDomainAppPath);
                 try
                 {
                     return work();

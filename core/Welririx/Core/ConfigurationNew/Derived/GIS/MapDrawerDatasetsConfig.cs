@@ -116,7 +116,7 @@ namespace Welririx.Core.ConfigurationNew.Derived.GIS
         public string Alias { get { return Attr("alias"); } }
         public string Name { get { return Attr("name"); } }
         public string Moniker { get { return Attr("moniker"); } }
-        /// <summary>The kind of feature (point, line, polygon, image, none).</summary>
+        /// <summary>The kind of feature (point, line, area, image, none).</summary>
         public string FeatureType { get { return Attr("featuretype") ?? "none"; } }
         public string DataLinkField { get { return Attr("datalinkfield"); } }
         public string DataFilterField { get { return Attr("datafilterfield"); } }
