@@ -85,7 +85,7 @@ namespace ServerControls.Tests.Start
         {
             string apid = Open(3, "VID_14");
             string script = m_Site.Rule(Applet, apid, "NoSuchRule", "VID_14", null, null, null);
-            Match box = Regex.Match(script, @"openErrorMsg\('Error Result','([^']*)','','support@localhost','\\/\\/Log\\/([0-9a-f-]+e[0-9a-f]{32}\.XML)'");
+            Match box = Regex.Match(script, @"openErrorMsg\('Error Result','([^']*)','','support@localhost','\\/welririx\\/Log\\/([0-9a-f-]+e[0-9a-f]{32}\.XML)'");
             Assert.True(box.Success, script);
             Assert.Contains("has no method NoSuchRule", box.Groups[1].Value);
             string report = Path.Combine(m_Site.Folder, "Log", box.Groups[2].Value);
