@@ -253,23 +253,9 @@ namespace Welririx.Core.Business
 
         public FilterField GenerateFilterField(string bind, string comparisonOperator, object value)
         {
-            return new FilterField { Family = Family, Table = CompName, Field = bind, Operator = ParseOperator(comparisonOperator), Value = value };
+            return new FilterField { Family = Family, Table = CompName, Field = bind, Operator = Converter.StringToComparisonOperator(comparisonOperator), Value = value };
         }
 
-        private static ComparisonOperator ParseOperator(string text)
-        {
-            switch ((text ?? "=").Trim().ToLowerInvariant())
-            {
-                case "<>": case "!=": return ComparisonOperator.NotEqualTo;
-                case ">": return ComparisonOperator.GreaterThan;
-                case ">=": return ComparisonOperator.GreaterThanOrEqual;
-                case "<": return ComparisonOperator.LessThan;
-                case "<=": return ComparisonOperator.LessThanOrEqual;
-                case "like": return ComparisonOperator.Like;
-                case "=": case "==": case "": return ComparisonOperator.EqualTo;
-                default: return (ComparisonOperator)Enum.Parse(typeof(ComparisonOperator), text, true);
-            }
-        }
         #endregion
     }
 }
