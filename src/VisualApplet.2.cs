@@ -1000,16 +1000,13 @@ namespace Welririx.UI.Web
 		
 		public virtual Result GetSearchParams(DBOperativeCollection select, DBOperativeCollection where, DBOperativeCollection order, bool keysOnly)
 		{
-			// The order collection is dropped by default. Derived applets must override this
-			// overload to use ordering.
-			return GetSearchParams(select, where, keysOnly);
+			// An applet gives no search parameters unless it overrides this overload.
+			return Result.Success;
 		}
 
 		public Result GetSearchParams(DBOperativeCollection select, DBOperativeCollection where, bool keysOnly)
 		{
-			// This call resolves to the virtual four-argument overload, which by default calls
-			// back into this method. Unless a derived class overrides one of them, the two recurse
-			// until the stack overflows.
+			// The parameters come from the virtual four-argument overload, without an order.
 			return GetSearchParams(select, where, null, keysOnly);
 		}
 

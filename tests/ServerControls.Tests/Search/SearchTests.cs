@@ -1,0 +1,135 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Web;
+using ServerControls.Tests.Grid;
+using Xunit;
+
+namespace ServerControls.Tests.Search
+{
+    /// <summary>
+    /// Searches: a browser search applet (BrowserSearchApplet.DoSearch over DataSource.GetSearchResults) on its page, the
+    /// SearchRange control posted through its converter, and the popup search that the record applet opens and is called
+    /// back by.
+    /// </summary>
+    public class SearchTests : IClassFixture<RecordSite>
+    {
+        internal const string SearchPage =
+            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n" +
+            "<%@ Register TagPrefix=\"hwc\" Namespace=\"Welririx.UI.Web.Controls\" Assembly=\"ServerControls\" %>\n" +
+            "<html><body><form id=\"Form1\" runat=\"server\">\n" +
+            "<hwc:EditBox id=\"SearchName\" runat=\"server\" Bind=\"Record.NAME\" style=\"position:absolute;left:10px;top:10px\" />\n" +
+            "<hwc:EditBox id=\"SearchStatus\" runat=\"server\" Bind=\"Record.STATUS\" style=\"position:absolute;left:10px;top:40px\" />\n" +
+            "<hwc:SearchRange id=\"Effective\" runat=\"server\" style=\"position:absolute;left:10px;top:70px\">\n" +
+            "<hwc:EditBox id=\"EffectiveFrom\" runat=\"server\" Bind=\"RecordType.EFFECTIVEDATE\" FormatType=\"DateAndTime\" width=\"150px\" />\n" +
+            "<hwc:EditBox id=\"EffectiveTo\" runat=\"server\" Bind=\"RecordType.EXPIREDATE\" FormatType=\"DateAndTime\" width=\"150px\" />\n" +
+            "</hwc:SearchRange>\n" +
+            "<hwc:Grid id=\"Results\" runat=\"server\" KeyColumn=\"RECORDKEY\" style=\"position:absolute;left:10px;top:100px\"><Columns>\n" +
+            "<hwc:GridColumn ID=\"RECORDKEY\" Bind=\"RECORDKEY\" DisplayName=\"Key\" /><hwc:GridColumn ID=\"NAME\" Bind=\"NAME\" DisplayName=\"Name\" />\n" +
+            "</Columns></hwc:Grid>\n</form></body></html>\n";
+        /// <summary>The page of the stand-in search applet of the popup searches.</summary>
+        private const string PopupPage =
+            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n<html><body><form id=\"Form1\" runat=\"server\"></form></body></html>\n";
+        private readonly RecordSite m_Site;
+
+        public SearchTests(RecordSite site)
+        {
+            m_Site = site;
+            File.WriteAllText(Path.Combine(site.Site.Folder, "RecordSearch.aspx"), SearchPage);
+            File.WriteAllText(Path.Combine(site.Site.Folder, "Search.aspx"), PopupPage);
+        }
+
+        private static string Param(string value, string type)
+        {
+            return "<PARAM val='" + HttpUtility.HtmlAttributeEncode(value) + "' type='" + type + "'/>";
+        }
+
+        /// <summary>Opens the search applet (of this namespace) with the name: its page.</summary>
+        private string Open(string applet, string name, string vid, out string apid)
+        {
+            string monk = "ServerControls.Tests.Search." + applet;
+            apid = m_Site.Site.Get("Open.aspx", "monk=" + monk + "&args=" + HttpUtility.UrlEncode(Param(name, "System.String")));
+            return m_Site.Site.Get("RecordSearch.aspx", "monk=" + monk + "&apid=" + HttpUtility.UrlEncode(apid) + "&vid=" + vid);
+        }
+
+        [Fact]
+        public void The_record_search_lists_the_records_whose_name_starts_with_the_name_in_its_bound_box()
+        {
+            string apid;
+            string html = Open("RecordSearchApplet", "Garage", "VID_51", out apid);
+
+            Assert.Contains("'bind': \"Record.NAME\"", html);
+            Assert.Contains("'textValueNoFire': \"Garage\"", html);
+            Assert.Contains("'dataset': [{'RECORDKEY': 3,'NAME': \"Garage at 3 Elm Road\"}]", html);
+        }
+
+        [Fact]
+        public void A_search_applet_that_gives_no_search_parameters_gets_an_error_and_not_a_stack_overflow()
+        {
+            string apid;
+            string html = Open("RecordListApplet", "Garage", "VID_52", out apid);
+
+            Assert.Contains("openErrorMsg('Error Result','A search needs at least one field.'", html);
+            Assert.DoesNotContain("grid.refresh", html);
+        }
+
+        [Fact]
+        public void A_posted_date_range_sets_its_component_from_the_first_minute_to_the_last_of_its_days_and_is_sent_back()
+        {
+            string apid;
+            string html = Open("RecordSearchApplet", "Garage", "VID_54", out apid);
+            Assert.Contains("{ type: 'ipsSearchRange', options: {'id': \"Effective\",", html);
+            Assert.Contains("'bind': \"RecordType.EXPIREDATE\"", html);
+            Assert.Contains("showDualQuickDates(\\u0027EffectiveFrom\\u0027, \\u0027EffectiveTo\\u0027, e);", html);
+
+            string data = "<DATA><COMP id='RecordType' apid='" + apid + "'><SEARCHRANGE name='Effective' type='Welririx.UI.Web.Controls.SearchRange'>" +
+                          "<ITEM name='EffectiveFrom' dest='EFFECTIVEDATE' val='03/01/2024' type='System.DateTime' op='&gt;='/>" +
+                          "<ITEM name='EffectiveTo' dest='EXPIREDATE' val='03/05/2024 10:30 AM' type='System.DateTime' op='&lt;='/></SEARCHRANGE></COMP></DATA>";
+            string script = m_Site.Site.Get("Rule.aspx", "monk=ServerControls.Tests.Search.RecordSearchApplet&apid=" + HttpUtility.UrlEncode(apid) +
+                                                         "&method=FinishProcessingEvent&vid=VID_54&data=" + HttpUtility.UrlEncode(data));
+
+            Assert.Contains("getControl(\"EffectiveFrom\"); if (", script);
+            Assert.Contains(".setControlValue(\"03\\/01\\/2024 12:00 AM\"); }", script);
+            Assert.Contains(".setControlValue(\"03\\/05\\/2024 10:30 AM\"); }", script);
+
+            data = data.Replace("03/05/2024 10:30 AM", "03/05/2024");
+            script = m_Site.Site.Get("Rule.aspx", "monk=ServerControls.Tests.Search.RecordSearchApplet&apid=" + HttpUtility.UrlEncode(apid) +
+                                                  "&method=FinishProcessingEvent&vid=VID_54&data=" + HttpUtility.UrlEncode(data));
+            Assert.Contains(".setControlValue(\"03\\/05\\/2024 11:59 PM\"); }", script);
+        }
+
+        [Fact]
+        public void The_popup_search_opens_the_search_applet_modal_for_its_control_and_the_search_page_calls_the_opener_back()
+        {
+            string record = m_Site.OpenRecord(1);
+            m_Site.Page(record, "VID_55");
+            string script = m_Site.Post(record, "SystemPopupSearch", "VID_55", "STATUS", null,
+                Param("Welririx.Start.Record", "System.String") + Param("Record.STATUS", "System.String"));
+
+            Match open = Regex.Match(script, "openModalChild\\(\"Search.aspx\",\"Welririx.Search.SearchApplet\",\"(Welririx.Search.SearchApplet:\\w+)\",\"STATUS\",null,null,\"Search Welririx.Start.Record for Record.STATUS\"");
+            Assert.True(open.Success, script);
+            string popup = m_Site.Site.Get("Search.aspx", "monk=Welririx.Search.SearchApplet&apid=" + HttpUtility.UrlEncode(open.Groups[1].Value) + "&vid=VID_56");
+            string form = Regex.Match(popup, "<form .*?>").Value;
+            Assert.Contains(" pmtd=\"SystemPopupClosed\"", form);
+            Assert.Contains(" paid=\"" + record + "\"", form);
+            Assert.Contains(" pmon=\"" + RecordSite.Monk + "\"", form);
+        }
+
+        [Fact]
+        public void Closing_the_popup_search_puts_the_chosen_key_or_the_chosen_column_into_the_control_it_was_opened_for()
+        {
+            string record = m_Site.OpenRecord(1);
+            m_Site.Page(record, "VID_57");
+            string found = Param("<GRID name='Found'><COLS><COL id='KEY' type='System.Int32' primary='true'/><COL id='STATUS' type='System.String'/></COLS>" +
+                                 "<SEL val='2' type='System.Int32'/><SEL_ROW><FIELD id='KEY' val='2'/><FIELD id='STATUS' val='Closed'/></SEL_ROW></GRID>",
+                                 "Welririx.UI.Web.Controls.GridState");
+
+            string key = m_Site.Post(record, "SystemPopupClosed", "VID_57", "STATUS", null, found);
+            string column = m_Site.Post(record, "SystemPopupClosed", "VID_57", "STATUS", null, found + Param("STATUS", "System.String"));
+
+            Assert.Contains("getControl(\"STATUS\"); if (", key);
+            Assert.Contains(".setControlValue(\"2\"); }", key);
+            Assert.Contains("var temp = GetControl(\"STATUS\",document, 'VID_57');", key);
+            Assert.Contains(".setControlValue(\"Closed\"); }", column);
+        }
+    }
+}
