@@ -19,10 +19,14 @@ using Xunit;
 
 namespace ServerControls.Tests.Attachments
 {
-    /// <summary>Run after the others: its requests start System.Web, which takes over the settings (see KeepAppConfig).</summary>
+    /// <summary>Run after the others, and with the tests' settings put back first (see KeepAppConfig).</summary>
     [CollectionDefinition("Attachments", DisableParallelization = true)]
-    public class AttachmentsCollection
+    public class AttachmentsCollection : ICollectionFixture<AttachmentsCollection>
     {
+        public AttachmentsCollection()
+        {
+            AttachmentsTests.KeepAppConfig();
+        }
     }
 
     /// <summary>The attachments of the start's records (db/seed.sql): record 3 has application.txt (Documents), garage.png
@@ -68,7 +72,7 @@ namespace ServerControls.Tests.Attachments
         /// Mono's System.Web, when first used (a request, a page, an application host), puts the settings of a web
         /// application in place of those of the tests' App.config for the rest of the run; the latter are put back.
         /// </summary>
-        private static void KeepAppConfig()
+        internal static void KeepAppConfig()
         {
             FieldInfo settings = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
             if (settings != null && settings.GetValue(null).GetType().Name == "HttpConfigurationSystem")
