@@ -32,9 +32,17 @@ namespace Welririx.Core.Attachments
         }
     }
 
-    /// <summary>A business object's attachment links: the rows of its link table under its key.</summary>
+    /// <summary>A business object's attachment links: the rows of its link table under its key, in the order of the attachments' keys.</summary>
     public class AttachmentLinkCollection : ComponentCollection, IAttachmentLinkCollection
     {
+        /// <summary>One order for every load, so a link's position in one loaded collection is its position in another.</summary>
+        public override Result Initialize(string moniker, AccessControl.IAccessUser user, CDBProvider provider)
+        {
+            Result r = base.Initialize(moniker, user, provider);
+            SetOrderBy("ATTACHMENTKEY", OrderByDirection.ASC);
+            return r;
+        }
+
         /// <summary>The owner's key column reads as the parent's key while no value is set for it.</summary>
         public override object GetProperty(string name)
         {
