@@ -20,8 +20,7 @@ namespace ServerControls.Tests.Attachments
         }
     }
 
-    /// <summary>The record page of the start with an attachments control bound to the record's attachments.</summary>
-    [Collection("Attachments")]
+    /// <summary>A record page with an attachments control bound to the record's attachments (deleting needs a right the clerk lacks).</summary>
     public class AttachmentsPageTests : IClassFixture<AgencySite>
     {
         private const string Page =
@@ -37,18 +36,21 @@ namespace ServerControls.Tests.Attachments
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Record.aspx"), Page);
+            File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
         }
 
         [Fact]
         public void The_record_page_shows_the_attachments_the_clerk_may_view()
         {
-            string html = m_Site.Get("Record.aspx", "monk=ServerControls.Tests.Attachments.AttachmentsTestApplet&apid=attachments-tests");
+            const string monk = "monk=ServerControls.Tests.Attachments.AttachmentsTestApplet";
+            string html = m_Site.Get("Record.aspx", monk + "&apid=" + m_Site.Get("Open.aspx", monk));
 
             Assert.Contains("ipsAttachment", html);
-            Assert.Contains("application.txt", html);
-            Assert.Contains("garage.png", html);
+            Assert.Contains("'parentKey': \"3\",'parent': \"Welririx.Start.RecordAttachments\",'keyType': \"System.Int32\"", html);
+            Assert.Contains("'canAdd': true,'canView': true,'canDelete': false,'inquireToolTip': \"Search for documents in Plans\"", html);
+            Assert.Contains("'filename': \"application.txt\"", html);
+            Assert.Contains("'filename': \"garage.png\",'thumbnailUrl': \"/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\"", html);
             Assert.DoesNotContain("objection.txt", html);
-            Assert.Contains("Search for documents in Plans", html);
         }
     }
 }

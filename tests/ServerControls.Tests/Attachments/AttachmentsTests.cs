@@ -1,8 +1,6 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.SessionState;
@@ -19,19 +17,8 @@ using Xunit;
 
 namespace ServerControls.Tests.Attachments
 {
-    /// <summary>Run after the others, and with the tests' settings put back first (see KeepAppConfig).</summary>
-    [CollectionDefinition("Attachments", DisableParallelization = true)]
-    public class AttachmentsCollection : ICollectionFixture<AttachmentsCollection>
-    {
-        public AttachmentsCollection()
-        {
-            AttachmentsTests.KeepAppConfig();
-        }
-    }
-
     /// <summary>The attachments of the start's records (db/seed.sql): record 3 has application.txt (Documents), garage.png
     /// (Photos, no delete right) and objection.txt (Restricted, not viewable); its EDMS documents lie in web/EDMS.</summary>
-    [Collection("Attachments")]
     public class AttachmentsTests : IDisposable
     {
         private static readonly string s_Web = FindWeb();
@@ -43,7 +30,6 @@ namespace ServerControls.Tests.Attachments
         public AttachmentsTests()
         {
             ServerApplication.Initialize(s_Web);
-            KeepAppConfig();
             ServerApplication.GetProvider("Welririx", out m_Provider).Assert();
             // Made outside a request: under one, the page reads the settings of the (absent) web application.
             m_Page = new Welririx.UI.Web.Controls.Page();
@@ -66,17 +52,6 @@ namespace ServerControls.Tests.Attachments
                 DataServices.ExecSQLNonSelect(m_Provider, "DELETE FROM START.RECORDATTACHMENT WHERE ATTACHMENTKEY = @a; DELETE FROM CORE.ATTACHMENT WHERE ATTACHMENTKEY = @a",
                     new DBParameterCollection { new DBParameter("@a", m_Attachment) });
             HttpContext.Current = null;
-        }
-
-        /// <summary>
-        /// Mono's System.Web, when first used (a request, a page, an application host), puts the settings of a web
-        /// application in place of those of the tests' App.config for the rest of the run; the latter are put back.
-        /// </summary>
-        internal static void KeepAppConfig()
-        {
-            FieldInfo settings = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            if (settings != null && settings.GetValue(null).GetType().Name == "HttpConfigurationSystem")
-                settings.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
         }
 
         private static string FindWeb()
