@@ -13,7 +13,7 @@ namespace Welririx.UI.Web.Controls
 		/// <summary>
 		/// Initialize instance of CmdCollapseExpandAttachments class.
 		/// </summary>
-        public CmdCollapseExpandAttachments(string gridClientID) : base(gridClientID, "ipsAttachement")
+        public CmdCollapseExpandAttachments(string gridClientID) : base(gridClientID, "ipsAttachment")
 		{
            
 		}

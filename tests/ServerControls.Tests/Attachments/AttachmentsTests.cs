@@ -196,5 +196,15 @@ namespace ServerControls.Tests.Attachments
             Assert.True(url.Success, script);
             Assert.Same(data, HttpContext.Current.Session[url.Groups[2].Value]);
         }
+
+        [Fact]
+        public void Collapsing_toggles_the_attachments_control()
+        {
+            var text = new StringWriter();
+
+            new CmdCollapseExpandAttachments("ATTACH").RenderControl(new HtmlTextWriter(text));
+
+            Assert.Equal("cview.getControl(\"ATTACH\", \"ipsAttachment\").toggleExpandCollapse();", text.ToString());
+        }
     }
 }
