@@ -96,8 +96,9 @@ INSERT INTO METADATA.DBCOLUMN (TABLENAME, NAME, DISPLAYTITLE, COLUMNDESC, COMMON
     ('start.recordextra', 'inspector', 'Inspector', 'Who inspects the record', 'Inspector', 'N', 'Inspector', 'V', 60, NULL, NULL),
     ('start.recordextra', 'priority', 'Priority', 'How urgent the inspection is', 'Priority', 'N', 'Priority', 'I', 11, NULL, NULL);
 
--- Attachments: three catalogs of files below the application (web/Attachments/<catalog>) and one that the stand-in
--- document management system "Folder EDMS" keeps (its documents of record 3 lie in web/EDMS/Welririx.Start.Record/3).
+-- Attachments: three catalogs of files below the application (web/Attachments/<catalog>, thumbnails in its Thumbnails
+-- folder, served under the start's /welririx) and one that the stand-in document management system "Folder EDMS"
+-- keeps (its documents of record 3 lie in web/EDMS/Welririx.Start.Record/3).
 -- The clerk may view Documents, Photos and Plans, and delete in Documents only.
 INSERT INTO CORE.ACCESSRIGHT (ACCESSKEY, NAME) VALUES
     (1010, 'Start/Records/Attachments'),
@@ -112,9 +113,9 @@ INSERT INTO CORE.ROLERIGHT (ROLEKEY, ACCESSKEY)
     WHERE (r.ROLENAME = 'Clerk' AND a.ACCESSKEY IN (1010, 1011, 1012, 1013, 1016)) OR (r.ROLENAME = 'Administrator' AND a.ACCESSKEY BETWEEN 1010 AND 1016);
 
 INSERT INTO CORE.ATTACHMENTSCATALOG (CATALOGID, DESCRIPTION, PROVIDER, URIPATH, THUMBNAILPATH) VALUES
-    ('Documents', 'Letters and forms', 'Fileserver Provider', 'Attachments/Documents', 'Attachments/Documents/Thumbnails'),
-    ('Photos', 'Site photographs', 'Fileserver Provider', 'Attachments/Photos', 'Attachments/Photos/Thumbnails'),
-    ('Restricted', 'Files for administrators', 'Fileserver Provider', 'Attachments/Restricted', 'Attachments/Restricted/Thumbnails'),
+    ('Documents', 'Letters and forms', 'Fileserver Provider', 'Attachments/Documents', 'welririx/Attachments/Documents/Thumbnails'),
+    ('Photos', 'Site photographs', 'Fileserver Provider', 'Attachments/Photos', 'welririx/Attachments/Photos/Thumbnails'),
+    ('Restricted', 'Files for administrators', 'Fileserver Provider', 'Attachments/Restricted', 'welririx/Attachments/Restricted/Thumbnails'),
     ('Plans', 'Plans filed in the document management system', 'Folder EDMS', NULL, NULL);
 
 INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID, DESCRIPTION, THUMBFILE) VALUES

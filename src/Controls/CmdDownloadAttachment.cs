@@ -61,7 +61,7 @@ namespace Welririx.UI.Web.Controls
 				// GUID = Global Unique Identifier.  It is a 128-bit integer number
 				// used to identify a resource, in this case for a given
 				// session.  No two GUID will be the same.
-				string file = Welririx.Core.Web.HttpUtility.PrependApplicationPathToUrl("/Core/DownloadAttachment/Download.aspx");
+				string file = HttpContext.Current.Request.ApplicationPath + "/Core/DownloadAttachment/Download.aspx";
 
 				// store attachment in Session, because attachment is
 				// downloaded via a seperate html page that doesn't have

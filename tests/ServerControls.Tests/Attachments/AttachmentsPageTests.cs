@@ -49,7 +49,7 @@ namespace ServerControls.Tests.Attachments
             Assert.Contains("'parentKey': \"3\",'parent': \"Welririx.Start.RecordAttachments\",'keyType': \"System.Int32\"", html);
             Assert.Contains("'canAdd': true,'canView': true,'canDelete': false,'inquireToolTip': \"Search for documents in Plans\"", html);
             Assert.Contains("'filename': \"application.txt\"", html);
-            Assert.Contains("'filename': \"garage.png\",'thumbnailUrl': \"/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\"", html);
+            Assert.Contains("'filename': \"garage.png\",'thumbnailUrl': \"/welririx/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\"", html);
             Assert.DoesNotContain("objection.txt", html);
         }
     }

@@ -73,7 +73,7 @@ namespace ServerControls.Tests.Attachments
         private int LinkNewAttachment()
         {
             object key;
-            DataServices.ExecSQLScalar(m_Provider, "INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID, THUMBFILE) VALUES (1, 'complaint.txt', 'x.thumb.png') RETURNING ATTACHMENTKEY",
+            DataServices.ExecSQLScalar(m_Provider, "INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID) VALUES (1, 'complaint.txt') RETURNING ATTACHMENTKEY",
                 new DBParameterCollection(), out key).Assert();
             m_Attachment = Convert.ToInt32(key);
             DataServices.ExecSQLNonSelect(m_Provider, "INSERT INTO START.RECORDATTACHMENT (RECORDKEY, ATTACHMENTKEY) VALUES (2, @a)",
@@ -113,12 +113,33 @@ namespace ServerControls.Tests.Attachments
             new AttachmentService().DisplayAttachments("A1", "ATTACH", "Png", record.Attachments, record.Attachments, page).Assert();
 
             string script = Script(page);
-            Assert.Contains("temp.addAttachment(\"1\",\"1\",\"application.txt\",\"/Attachments/Documents/Thumbnails/1_application.txt.thumb.png\",\"The application form\",\"0\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"1\");", script);
-            Assert.Contains("temp.addAttachment(\"2\",\"2\",\"garage.png\",\"/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\",\"The garage from the street\",\"1\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"0\");", script);
+            Assert.Contains("temp.addAttachment(\"1\",\"1\",\"application.txt\",\"/welririx/Attachments/Documents/Thumbnails/1_application.txt.thumb.png\",\"The application form\",\"0\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"1\");", script);
+            Assert.Contains("temp.addAttachment(\"2\",\"2\",\"garage.png\",\"/welririx/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\",\"The garage from the street\",\"1\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"0\");", script);
             Assert.DoesNotContain("objection.txt", script);
             Assert.Contains("temp.parentkey = \"3\";", script);
             Assert.DoesNotContain("addEDMSDocument", script);
-            Assert.True(File.Exists(Path.Combine(s_Web, "Attachments", "Photos", "Thumbnails", "2_garage.png.thumb.png")));
+        }
+
+        [Fact]
+        public void An_attachment_without_a_thumbnail_gets_one_when_shown()
+        {
+            int key = LinkNewAttachment();
+            string thumbnail = Path.Combine(s_Web, "Attachments", "Documents", "Thumbnails", key + "_complaint.txt.thumb.png");
+            try
+            {
+                Record record = LoadRecord(2);
+                new AttachmentService().DisplayAttachments("A1", "ATTACH", "Png", record.Attachments, record.Attachments, m_Page).Assert();
+
+                Assert.True(File.Exists(thumbnail));
+                object saved;
+                DataServices.ExecSQLScalar(m_Provider, "SELECT THUMBFILE FROM CORE.ATTACHMENT WHERE ATTACHMENTKEY = @a",
+                    new DBParameterCollection { new DBParameter("@a", key) }, out saved).Assert();
+                Assert.Equal(key + "_complaint.txt.thumb.png", saved);
+            }
+            finally
+            {
+                File.Delete(thumbnail);
+            }
         }
 
         [Fact]

@@ -3,7 +3,7 @@ using Welririx.Core.Business;
 
 namespace Welririx.Core.Attachments
 {
-    /// <summary>A catalog of attachments: where its files lie (URIPath), where their thumbnails are served from, and its provider.</summary>
+    /// <summary>A catalog of attachments: the folder of its files (URIPath; their thumbnails in its Thumbnails folder), the URL of the thumbnails, and its provider.</summary>
     public interface IAttachmentsCatalog : IComponent
     {
         int AttachmentsCatalogKey { get; }
@@ -11,7 +11,7 @@ namespace Welririx.Core.Attachments
         /// <summary>"Fileserver Provider" for files kept by the application, else the name of a document provider.</summary>
         string Provider { get; }
         string URIPath { get; }
-        /// <summary>The folder of the thumbnails below the application, also their URL below the site.</summary>
+        /// <summary>The URL path below the site (no leading slash) that serves the thumbnails.</summary>
         string ThumbnailPath { get; }
     }
 

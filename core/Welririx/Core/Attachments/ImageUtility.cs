@@ -30,21 +30,21 @@ namespace Welririx.Core.Attachments
         }
 
         /// <summary>
-        /// Makes the thumbnail of an attachment in its catalog's thumbnail folder when it is missing; an attachment
-        /// without one is given "key_name.thumb.png" and saved.
+        /// Makes the thumbnail of an attachment in the Thumbnails folder of its catalog's folder when it is missing; an
+        /// attachment without one is given "key_name.thumb.png" and saved.
         /// </summary>
         public static Result CheckAndFixThumbnail(IAttachment attachment)
         {
-            IAttachmentsCatalog catalog = attachment.Catalog;
+            string folder = Path.Combine(ServerApplication.Path, attachment.Catalog.URIPath ?? "");
             Result r = Result.Success;
             if (string.IsNullOrEmpty(attachment.ThumbFile))
             {
                 attachment.ThumbFile = attachment.AttachmentKey + "_" + attachment.AttachmentID + ".thumb.png";
                 if (attachment.IsLoaded) r = attachment.Update();
             }
-            string thumbnail = Path.Combine(Path.Combine(ServerApplication.Path, catalog.ThumbnailPath ?? ""), attachment.ThumbFile);
+            string thumbnail = Path.Combine(folder, "Thumbnails", attachment.ThumbFile);
             if (r.IsSuccess && !File.Exists(thumbnail))
-                r = WriteThumbnail(Path.Combine(Path.Combine(ServerApplication.Path, catalog.URIPath ?? ""), attachment.AttachmentID), thumbnail);
+                r = WriteThumbnail(Path.Combine(folder, attachment.AttachmentID), thumbnail);
             return r;
         }
 
