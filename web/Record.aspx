@@ -43,6 +43,7 @@
 </Children>
 </RootNode>
 </hwc:Tree>
+<hwc:AttachmentsCtl id="ATTACH" runat="server" Bind="Record.Attachments" ViewAccessId="1010" AddAccessId="1010" DeleteAccessId="1010" style="position: absolute; left: 8px; top: 420px"></hwc:AttachmentsCtl>
 </form>
 </body>
 </html>

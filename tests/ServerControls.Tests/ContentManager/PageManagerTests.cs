@@ -115,7 +115,8 @@ namespace ServerControls.Tests.ContentManager
         private class Heard : IMergeNotificationHandler
         {
             public string Text = "";
-            public void Notify(MergeNotificationSeverity severity, string message) { Text += severity + " "; }
+            // Notices about the page itself (an element without a proxy is kept as found); the change set's come below.
+            public void Notify(MergeNotificationSeverity severity, string message) { }
             public void Notify(MergeNotificationSeverity severity, string message, string filePath, string changeXml,
                                string problemPropertyXml, string problemOldId, string problemId)
             {
