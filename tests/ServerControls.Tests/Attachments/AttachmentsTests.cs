@@ -1,8 +1,6 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.SessionState;
@@ -19,15 +17,8 @@ using Xunit;
 
 namespace ServerControls.Tests.Attachments
 {
-    /// <summary>Run after the others: its requests start System.Web, which takes over the settings (see KeepAppConfig).</summary>
-    [CollectionDefinition("Attachments", DisableParallelization = true)]
-    public class AttachmentsCollection
-    {
-    }
-
     /// <summary>The attachments of the start's records (db/seed.sql): record 3 has application.txt (Documents), garage.png
     /// (Photos, no delete right) and objection.txt (Restricted, not viewable); its EDMS documents lie in web/EDMS.</summary>
-    [Collection("Attachments")]
     public class AttachmentsTests : IDisposable
     {
         private static readonly string s_Web = FindWeb();
@@ -39,7 +30,6 @@ namespace ServerControls.Tests.Attachments
         public AttachmentsTests()
         {
             ServerApplication.Initialize(s_Web);
-            KeepAppConfig();
             ServerApplication.GetProvider("Welririx", out m_Provider).Assert();
             // Made outside a request: under one, the page reads the settings of the (absent) web application.
             m_Page = new Welririx.UI.Web.Controls.Page();
@@ -64,17 +54,6 @@ namespace ServerControls.Tests.Attachments
             HttpContext.Current = null;
         }
 
-        /// <summary>
-        /// Mono's System.Web, when first used (a request, a page, an application host), puts the settings of a web
-        /// application in place of those of the tests' App.config for the rest of the run; the latter are put back.
-        /// </summary>
-        private static void KeepAppConfig()
-        {
-            FieldInfo settings = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            if (settings != null && settings.GetValue(null).GetType().Name == "HttpConfigurationSystem")
-                settings.SetValue(null, Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-        }
-
         private static string FindWeb()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
@@ -94,7 +73,7 @@ namespace ServerControls.Tests.Attachments
         private int LinkNewAttachment()
         {
             object key;
-            DataServices.ExecSQLScalar(m_Provider, "INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID, THUMBFILE) VALUES (1, 'complaint.txt', 'x.thumb.png') RETURNING ATTACHMENTKEY",
+            DataServices.ExecSQLScalar(m_Provider, "INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID) VALUES (1, 'complaint.txt') RETURNING ATTACHMENTKEY",
                 new DBParameterCollection(), out key).Assert();
             m_Attachment = Convert.ToInt32(key);
             DataServices.ExecSQLNonSelect(m_Provider, "INSERT INTO START.RECORDATTACHMENT (RECORDKEY, ATTACHMENTKEY) VALUES (2, @a)",
@@ -134,12 +113,33 @@ namespace ServerControls.Tests.Attachments
             new AttachmentService().DisplayAttachments("A1", "ATTACH", "Png", record.Attachments, record.Attachments, page).Assert();
 
             string script = Script(page);
-            Assert.Contains("temp.addAttachment(\"1\",\"1\",\"application.txt\",\"/Attachments/Documents/Thumbnails/1_application.txt.thumb.png\",\"The application form\",\"0\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"1\");", script);
-            Assert.Contains("temp.addAttachment(\"2\",\"2\",\"garage.png\",\"/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\",\"The garage from the street\",\"1\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"0\");", script);
+            Assert.Contains("temp.addAttachment(\"1\",\"1\",\"application.txt\",\"/welririx/Attachments/Documents/Thumbnails/1_application.txt.thumb.png\",\"The application form\",\"0\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"1\");", script);
+            Assert.Contains("temp.addAttachment(\"2\",\"2\",\"garage.png\",\"/welririx/Attachments/Photos/Thumbnails/2_garage.png.thumb.png\",\"The garage from the street\",\"1\",\"Welririx.Core.Attachments.AttachmentsCatalog\",\"0\");", script);
             Assert.DoesNotContain("objection.txt", script);
             Assert.Contains("temp.parentkey = \"3\";", script);
             Assert.DoesNotContain("addEDMSDocument", script);
-            Assert.True(File.Exists(Path.Combine(s_Web, "Attachments", "Photos", "Thumbnails", "2_garage.png.thumb.png")));
+        }
+
+        [Fact]
+        public void An_attachment_without_a_thumbnail_gets_one_when_shown()
+        {
+            int key = LinkNewAttachment();
+            string thumbnail = Path.Combine(s_Web, "Attachments", "Documents", "Thumbnails", key + "_complaint.txt.thumb.png");
+            try
+            {
+                Record record = LoadRecord(2);
+                new AttachmentService().DisplayAttachments("A1", "ATTACH", "Png", record.Attachments, record.Attachments, m_Page).Assert();
+
+                Assert.True(File.Exists(thumbnail));
+                object saved;
+                DataServices.ExecSQLScalar(m_Provider, "SELECT THUMBFILE FROM CORE.ATTACHMENT WHERE ATTACHMENTKEY = @a",
+                    new DBParameterCollection { new DBParameter("@a", key) }, out saved).Assert();
+                Assert.Equal(key + "_complaint.txt.thumb.png", saved);
+            }
+            finally
+            {
+                File.Delete(thumbnail);
+            }
         }
 
         [Fact]
@@ -216,6 +216,16 @@ namespace ServerControls.Tests.Attachments
             Match url = Regex.Match(script, "instance.frames.downloadFrame.location.href = '(/Core/DownloadAttachment/Download.aspx\\?contentType=image%2Fpng&sessionKey=([^&]+)&showOpenDialog=True&fileName=site%20plan.png)';");
             Assert.True(url.Success, script);
             Assert.Same(data, HttpContext.Current.Session[url.Groups[2].Value]);
+        }
+
+        [Fact]
+        public void Collapsing_toggles_the_attachments_control()
+        {
+            var text = new StringWriter();
+
+            new CmdCollapseExpandAttachments("ATTACH").RenderControl(new HtmlTextWriter(text));
+
+            Assert.Equal("cview.getControl(\"ATTACH\", \"ipsAttachment\").toggleExpandCollapse();", text.ToString());
         }
     }
 }
