@@ -231,5 +231,26 @@ namespace ServerControls.Tests.Grid
                 RecordSite.Delete(record);
             }
         }
+
+        [Fact(Skip = "Core: ComponentCollection.AutoPage is off by default, so the grid keeps the collection of the record it showed before")]
+        public void The_next_record_shows_its_own_notes_in_the_grid()
+        {
+            int record = RecordSite.NewRecord("Grid first", "First A", "First B");
+            int next = RecordSite.NewRecord("Grid next", "Second A");
+            try
+            {
+                string html;
+                string[] ids = Open(record, "VID_30", out html);
+                string script = m_Site.Post(ids[0], "InfoNextButtonClicked", "VID_30", "NextButton", Grid(ids[0], ids[1], "", ""),
+                    "<PARAM val='" + next + "' type='System.Int32'/><PARAM val='False' type='System.Boolean'/>");
+
+                Assert.Equal("{'NOTE': \"Second A\",'DISPLAYORDER': 1}", Dataset(script));
+            }
+            finally
+            {
+                RecordSite.Delete(record);
+                RecordSite.Delete(next);
+            }
+        }
     }
 }
