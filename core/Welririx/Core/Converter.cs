@@ -65,7 +65,11 @@ namespace Welririx.Core
         public static string ObjectToParamTag(object value)
         {
             if (value == null || value is DBNull) return "<PARAM/>";
-            string text = XmlUtils.XmlEscapeString(CastToString(value)).Replace("\r", "&#13;").Replace("\n", "&#10;").Replace("\t", "&#9;");
+            // A type with its own TypeConverter is written through it, as StringToObject reads it back.
+            TypeConverter converter = value is IConvertible ? null : TypeDescriptor.GetConverter(value);
+            string raw = converter != null && converter.GetType() != typeof(TypeConverter) && converter.CanConvertTo(typeof(string))
+                ? converter.ConvertToString(null, ServerApplication.Culture, value) : CastToString(value);
+            string text = XmlUtils.XmlEscapeString(raw).Replace("\r", "&#13;").Replace("\n", "&#10;").Replace("\t", "&#9;");
             return string.Format("<PARAM val='{0}' type='{1}'/>", text, value.GetType().FullName);
         }
 

@@ -59,7 +59,8 @@ namespace Welririx.Core
         public Result Load(string sessionId, string appletId, string dataKey)
         {
             SetProperty("SESSIONID", sessionId);
-            if (appletId != null) SetProperty("APPLETID", appletId);
+            // A key without an applet is a session-wide value: the applets' values under that key are left out.
+            if (appletId != null || dataKey != null) SetProperty("APPLETID", appletId);
             if (dataKey != null) SetProperty("DATAKEY", dataKey);
             return Load();
         }

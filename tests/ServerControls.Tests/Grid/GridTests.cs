@@ -213,7 +213,7 @@ namespace ServerControls.Tests.Grid
             }
         }
 
-        [Fact(Skip = "Core: ComponentCollection.AutoPage is off by default, so the grid sorts the notes in memory and the filter then reloads them from the database unsorted")]
+        [Fact]
         public void A_filtered_refresh_keeps_the_posted_sort()
         {
             int record = RecordSite.NewRecord("Grid filter sort", "One", "Two", "Three", "Four");
@@ -232,7 +232,7 @@ namespace ServerControls.Tests.Grid
             }
         }
 
-        [Fact(Skip = "Core: ComponentCollection.AutoPage is off by default, so the grid keeps the collection of the record it showed before")]
+        [Fact]
         public void The_next_record_shows_its_own_notes_in_the_grid()
         {
             int record = RecordSite.NewRecord("Grid first", "First A", "First B");

@@ -122,7 +122,7 @@ namespace ServerControls.Tests.Session
             Assert.Equal("42 True other:-:k", seen);
         }
 
-        [Fact(Skip = "Core: Component.ValuesAreSimilar takes any two byte arrays as equal, so SessionData.Update writes no new DATAVALUE")]
+        [Fact]
         public void A_value_set_again_replaces_the_kept_one()
         {
             string seen = SignedIn.In(m_Site, () =>
@@ -139,7 +139,7 @@ namespace ServerControls.Tests.Session
             Assert.Equal("second", seen);
         }
 
-        [Fact(Skip = "Core: SessionDataCollection.Load(session, null, key) loads the applets' rows of the key as well")]
+        [Fact]
         public void A_value_of_the_session_and_one_of_an_applet_under_the_same_key_are_kept_apart()
         {
             string seen = SignedIn.In(m_Site, () =>

@@ -284,6 +284,7 @@ namespace Welririx.Core.Business
                 if (b is string && ((string)b).Length == 0) b = null;
             }
             if (a == null || b == null) return a == null && b == null;
+            if (a is byte[] && b is byte[]) return System.Linq.Enumerable.SequenceEqual((byte[])a, (byte[])b);
             if (a.Equals(b)) return true;
             if (a is DateTime || b is DateTime)
             {

@@ -221,7 +221,7 @@ namespace Welririx.Core.Business
         #endregion
 
         #region paging, filtering and sorting through the database
-        public bool AutoPage { get; set; }
+        public bool AutoPage { get; set; } = true;
         public bool IsPagingSupported { get { return true; } }
         public bool? HasMoreRecords { get { return m_HasMore; } }
         public void Reset() { m_HasMore = null; }
