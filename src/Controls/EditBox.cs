@@ -1588,9 +1588,8 @@ namespace Welririx.UI.Web.Controls
                         {
                             // Derives the largest value that fits in MaxLength digits, e.g.
                             // MaxLength 4 gives 10^4 - 1 = 9999. The bound of 20 keeps 10^n within
-                            // double precision, but the int cast can only hold up to 10 digits, so
-                            // lengths from 10 to 19 do not yield n nines.
-                            m_RangeMaxValid = ((int)Math.Pow(10, curMaxLength) - 1).ToString();
+                            // double precision, and a decimal holds all n nines.
+                            m_RangeMaxValid = ((decimal)Math.Pow(10, curMaxLength) - 1).ToString();
                             // If the user did not set a minvalid range, set one for them.
                             if ((m_RangeMinValid == null) || (m_RangeMinValid == string.Empty))
                                 m_RangeMinValid = "-" + m_RangeMaxValid;

@@ -184,6 +184,10 @@ namespace Welririx.UI.Web.Controls
 
 	        foreach (Button btn in this.Items)
 	        {
+		        // A button that is not shown takes no place in a group, so no spacer is made for it.
+		        if (!btn.Visible || !AccessUtils.HasRight(btn, btn.ViewAccessId))
+			        continue;
+
 		        groupingName = String.Empty;
 
 		        switch (btn.PredefinedType)
