@@ -445,7 +445,7 @@ namespace Welririx.UI.Web.Controls
 				{
 					// These are the same (first, second) arguments used in the write-back loop
 					// below, so both loops visit the same controls.
-					var ctrl = m_Controls.GetAtPosition(iRow, iColumn) as EditBox;
+					var ctrl = m_Controls.GetAtPosition(iColumn, iRow) as EditBox;
 					// if not an editbox, we can't do anything
 					if (ctrl != null)
 					{
@@ -459,7 +459,7 @@ namespace Welririx.UI.Web.Controls
 				// iterate through the columns
 				for (int iColumn = 0; iColumn < m_Controls.ColumnCount; iColumn++)
 				{
-					var ctrl = m_Controls.GetAtPosition(iRow, iColumn) as EditBox;
+					var ctrl = m_Controls.GetAtPosition(iColumn, iRow) as EditBox;
 					// if not an editbox, we can't do anything
 					if (ctrl != null)
 					{

@@ -356,7 +356,7 @@ namespace Welririx.UI.Web.Controls
                 int iMaxTextWidth = 0;
                 for (int col = 0; col < m_Controls.ColumnCount; col++)
                 {
-                    EditBox oEditBox = m_Controls.GetAtPosition(row, col) as EditBox;
+                    EditBox oEditBox = m_Controls.GetAtPosition(col, row) as EditBox;
                     if (oEditBox != null)
                     {
                         int iWidth = (int)oEditBox.Width.Value;
@@ -367,7 +367,7 @@ namespace Welririx.UI.Web.Controls
                 }
                 for (int col = 0; col < m_Controls.ColumnCount; col++)
                 {
-                    EditBox oEditBox = m_Controls.GetAtPosition(row, col) as EditBox;
+                    EditBox oEditBox = m_Controls.GetAtPosition(col, row) as EditBox;
                     if (oEditBox != null)
                     {
                         oEditBox.LabelOffset = new Unit(iMaxLabelWidth, UnitType.Pixel);
@@ -457,9 +457,8 @@ namespace Welririx.UI.Web.Controls
                         if (m_bIndentAutoLayout)
                             iColIndex++;
 
-                        // Arguments are passed as (column, row) here, while DoAlignEditBoxSizes
-                        // calls GetAtPosition(row, col). If the cell is already taken, the control
-                        // stays unpositioned and is rendered after the table.
+                        // Arguments are passed as (column, row). If the cell is already taken, the
+                        // control stays unpositioned and is rendered after the table.
                         if (m_Controls.GetAtPosition(iColIndex, iRowIndex) == null)
                             m_Controls.SetPosition(ctrl, iColIndex, iRowIndex);
                     }

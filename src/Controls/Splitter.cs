@@ -379,7 +379,7 @@ namespace Welririx.UI.Web.Controls
 		{
 			if (control is EditBox)
 			{
-				((Button)control).Enabled = false;
+				((EditBox)control).Enabled = false;
 			}
 			else if (control is CheckBox)
 			{

@@ -1,0 +1,21 @@
+using Welririx.Core;
+using Welririx.Core.Business;
+using Welririx.UI.Web;
+
+namespace ServerControls.Tests.Controls
+{
+    /// <summary>The contained applet of Note.ascx: the record note of the key its container hands it, as "Note".</summary>
+    public class NoteApplet : ContainedVisualApplet
+    {
+        protected override string PageUrl { get { return "/Note.ascx"; } }
+
+        protected override Result InitialLoad()
+        {
+            IComponent note = NewComponent("Welririx.Start.RecordNote");
+            note.PrimaryKey = PrimaryKey;
+            Result result = note.LoadByKey();
+            if (result.IsSuccess) AddComponent(note, "Note");
+            return result.HasFailed ? result : base.InitialLoad();
+        }
+    }
+}

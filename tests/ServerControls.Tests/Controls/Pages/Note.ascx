@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<ips:EditBox id="NOTETEXT" runat="server" Bind="Note.NOTE" />
