@@ -65,8 +65,8 @@ namespace Welririx.UI.Web.Controls
 
                 jsonNodeId = new JSONObject();
                                  
-                // The node id is escaped and then stored in JSON.
-                jsonNodeId.Add("nodeId", JSUtils.EscapeString(m_NodeId))
+                // The node id is stored in JSON as it is, as the tree keeps it.
+                jsonNodeId.Add("nodeId", m_NodeId)
                             .Add("menu", m_Commands.ToJs(((IWelririxPage)Page).CurrentUser));
              
                 jsonTreeMenu.Add(jsonNodeId);
@@ -92,7 +92,7 @@ namespace Welririx.UI.Web.Controls
 
                 jsonNodeId = new JSONObject();
 
-                jsonNodeId.Add("nodeId", JSUtils.EscapeString(m_NodeId))
+                jsonNodeId.Add("nodeId", m_NodeId)
                             .Add("menu", m_Commands.ToJs(((IWelririxPage)Page).CurrentUser));
 
                 jsonTreeMenu.Add(jsonNodeId);

@@ -57,10 +57,11 @@ namespace Welririx.UI.Web.Controls
             {
                 string targetId = (string)de.Key;
                 IList lstCommand = de.Value as IList;
+                writer.WriteLine("var temp = cview.getControl(\"{0}\", \"ipsTree\");", targetId);
                 
                 foreach (CmdTreeCommand cmd in lstCommand)
                 {
-                    // Every command receives the same variable name.
+                    // Every command receives the same variable name, which holds the tree.
                     cmd.Render(writer, "temp");
                 }
             }

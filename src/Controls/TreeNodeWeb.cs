@@ -427,10 +427,8 @@ namespace Welririx.UI.Web.Controls
             JSONArray jcontextmenu = GetJSONContextMenu(user);
             JSONObject jnodeparam = new JSONObject();
             jnodeparam.Add("id", parentNodeId, true);
-            // expandParent is formatted as "True" or "False" inside quotes. The client receives a
-            // string, not a JSON boolean.
-            writer.Write(string.Format("cview.getControl(\"{0}\", \"ipsTree\").addChildNode({1}, \"{2}\", {3}, {4});",
-                ControlId, jnodeparam, expandParent, jnode, jcontextmenu));
+            writer.Write(string.Format("cview.getControl(\"{0}\", \"ipsTree\").addChildNode({1}, {2}, {3}, {4});",
+                ControlId, jnodeparam, expandParent ? "true" : "false", jnode, jcontextmenu));
         }
 
         public JSONObject GetJSONNode()
