@@ -84,6 +84,7 @@ namespace Welririx.UI.Web.Controls
 
             foreach (ItemConfigElement item in section.Items)
             {
+                appletParmsJavascript = appletMonikerJavascript = "";
                 // Every item carries the submenu title so the click handler knows which top-level
                 // menu it came from.
                 itemsJavascript = string.Format("valueTitle=\"{0}\"", submenuTitle);
@@ -277,7 +278,7 @@ namespace Welririx.UI.Web.Controls
 				delegate(int accid) { return AccessUtils.HasRight(this, accid); },
 				delegate(string requiredLicense, string excludedLicense)
 				{										
-					return (AccessUtils.HasPurchasedLicense(this, requiredLicense) & string.IsNullOrWhiteSpace(excludedLicense) ||
+					return AccessUtils.HasPurchasedLicense(this, requiredLicense) & (string.IsNullOrWhiteSpace(excludedLicense) ||
 					!AccessUtils.HasPurchasedLicense(this, excludedLicense));
 				}
 			);
