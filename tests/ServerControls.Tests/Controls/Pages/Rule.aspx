@@ -9,6 +9,7 @@
         Welririx.UI.Web.Storage.LocalStorage.Storage.ViewId = vid;
         var form = new HtmlForm();
         form.Attributes["vid"] = vid;
+        form.Attributes["fromMenu"] = Request.QueryString["fromMenu"] ?? "false";
         Controls.Add(form);
         form.Controls.Add(Commands);
         var rule = new Welririx.UI.Web.VisualContext(Request.QueryString["src"], this, null, Request.QueryString["apid"], Request.QueryString["monk"], null, null, vid);
