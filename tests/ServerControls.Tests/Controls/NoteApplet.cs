@@ -4,7 +4,10 @@ using Welririx.UI.Web;
 
 namespace ServerControls.Tests.Controls
 {
-    /// <summary>The contained applet of Note.ascx: the record note of the key its container hands it, as "Note".</summary>
+    /// <summary>
+    /// The contained applet of Note.ascx: the record note of the key its container hands it, as "Note"; its save updates
+    /// the note.
+    /// </summary>
     public class NoteApplet : ContainedVisualApplet
     {
         protected override string PageUrl { get { return "/Note.ascx"; } }
@@ -16,6 +19,11 @@ namespace ServerControls.Tests.Controls
             Result result = note.LoadByKey();
             if (result.IsSuccess) AddComponent(note, "Note");
             return result.HasFailed ? result : base.InitialLoad();
+        }
+
+        public override Result DefaultUpdateRule()
+        {
+            return CompList.GetByID("Note").Update();
         }
     }
 }
