@@ -133,7 +133,7 @@ namespace Welririx.UI.Web
                   }
                else
                   {
-                  cleanString = "'" + input.Value.ToString().Replace("'", "&apos;") + "'";
+                  cleanString = "'" + Convert.ToString(input.Value).Replace("'", "&apos;") + "'";
                   }
 
                inputs.Add(string.Format("'{0}': {1}", input.Key, cleanString));

@@ -15,9 +15,11 @@ namespace ServerControls.Tests.Controls
         /// <summary>The record test applet: the seeded record 1 as "Record".</summary>
         public const string RecordApplet = "ServerControls.Tests.Agency.RecordTestApplet";
 
+        /// <summary>Puts the pages into the site once (a page written again would be compiled again).</summary>
         public static void CopyTo(AgencySite site)
         {
             string pages = Path.Combine(Charts.WebHost.WebFolder, "..", "tests", "ServerControls.Tests", "Controls", "Pages");
+            if (File.Exists(Path.Combine(site.Folder, "Open.aspx"))) return;
             foreach (string file in Directory.GetFiles(pages))
                 File.Copy(file, Path.Combine(site.Folder, Path.GetFileName(file)), true);
             File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
