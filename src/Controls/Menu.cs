@@ -180,8 +180,7 @@ namespace Welririx.UI.Web.Controls
             var sUser = (IAccessUser)Page.Session[SessionConstants.CurrentUser];
             foreach (Welririx.Core.ConfigurationNew.Derived.ChoicePageMenu.SubmenuConfigElement submenu in CPmenu.Submenus)
             {
-                // The count is reset per submenu but checked per section. Markup collected so far
-                // in the submenu is appended again at each later section that has items.
+                // The items of all the submenu's sections are collected, then appended once.
                 submenuItemsCount = 0;
                 submenuItemsMarkup.Clear();
                 foreach (Welririx.Core.ConfigurationNew.Derived.ChoicePageMenu.SectionConfigElement section in submenu.Sections)
@@ -190,10 +189,12 @@ namespace Welririx.UI.Web.Controls
                     {
                         foreach (Welririx.Core.ConfigurationNew.Derived.ChoicePageMenu.ItemConfigElement item in row.Items)
                         {
-                            if (sUser.HasAccess(item.AccessId))
+                            if (AccessUtils.HasRight(this, item.AccessId))
                             {
                                 itemsJavascript = string.Format("valueTitle=\"{0}\"", submenu.Name);
                                 navigateUrl = "ruleId=\"menuclick\"";
+                                appletMonikerJavascript = "";
+                                appletParmsJavascript = string.IsNullOrEmpty(item.AppletInitParam) ? "" : "appletParams=\"" + item.AppletInitParam.Replace("\"", "\\\"") + "\"";
                                 if ((item.Moniker != null) && (item.Moniker.Length > 0))
                                     appletMonikerJavascript = "value=\"" + item.Moniker + "\" moniker=\"" + item.Moniker + "\"";
 
@@ -211,10 +212,10 @@ namespace Welririx.UI.Web.Controls
                             }
                         }
                     }
-                    if (submenuItemsCount > 0)
-                    {
-                        sectionMarkup.Append(submenuItemsMarkup);
-                    }
+                }
+                if (submenuItemsCount > 0)
+                {
+                    sectionMarkup.Append(submenuItemsMarkup);
                 }
 
             }
