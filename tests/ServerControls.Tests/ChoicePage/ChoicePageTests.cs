@@ -1,3 +1,4 @@
+using System.IO;
 using System.Web;
 using ServerControls.Tests.Agency;
 using ServerControls.Tests.Controls;
@@ -7,7 +8,8 @@ namespace ServerControls.Tests.ChoicePage
 {
     /// <summary>
     /// The choice page applet on web/ChoicePage.aspx, opened and driven by rules as the browser fires them: the "Main"
-    /// choice page of Config/Menu.config, its tabs, the items the clerk may open, the remembered tab.
+    /// choice page of Config/Menu.config, its tabs, the items the clerk may open, the remembered tab. The site's copy of
+    /// the configuration has a tab besides that needs a licence.
     /// </summary>
     public class ChoicePageTests : IClassFixture<AgencySite>
     {
@@ -18,6 +20,10 @@ namespace ServerControls.Tests.ChoicePage
         {
             m_Site = site;
             TestPages.CopyTo(site);
+            string config = Path.Combine(site.Folder, "Config", "Menu.config");
+            string menu = File.ReadAllText(config);
+            if (!menu.Contains("Parks"))
+                File.WriteAllText(config, menu.Replace("    <SUBMENU name=\"Reports\"", "    <SUBMENU name=\"Parks\" license=\"Parks\">\n      <SECTION title=\"Parks\"><ROW><ITEM name=\"Park search\" /></ROW></SECTION>\n    </SUBMENU>\n    <SUBMENU name=\"Reports\""));
         }
 
         /// <summary>Opens the choice page (InitView) as the menu does; its applet id.</summary>
@@ -47,6 +53,7 @@ namespace ServerControls.Tests.ChoicePage
             Assert.Contains("<div tbt=\"Records\" isTabPage=\"true\" id=\"Recordstab1\" containerUrl>", html);
             Assert.Contains("'tabs': [{'id': \"Records\",'tabid': \"\",'ServerSideId': \"Records\",'title': \"Records\",'appletId': \"" + apid + "\",'moniker': \"" + Applet + "\",'method': \"Rule_SwapTab\",", tabs);
             Assert.Contains("{'id': \"Reports\",", tabs);
+            Assert.DoesNotContain("Parks", html);
             Assert.Contains("ShowHeader('VID_21',\"Main\", 63, 'clerk (Casey Clerk)');", html);
 
             string script = SwapTab(apid, "VID_21", "Records");
