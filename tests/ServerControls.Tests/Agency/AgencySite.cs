@@ -62,6 +62,12 @@ namespace ServerControls.Tests.Agency
             return m_Domain.Get(page, query);
         }
 
+        /// <summary>The answer to a body posted to the page, in the same session as <see cref="Get"/>.</summary>
+        public string Post(string page, string contentType, string body)
+        {
+            return m_Domain.Post(page, contentType, body);
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (Exception) { }
@@ -101,12 +107,32 @@ namespace ServerControls.Tests.Agency
                 return output.ToString();
             }
 
+            public string Post(string page, string contentType, string body)
+            {
+                var output = new StringWriter();
+                var request = new Request(this, page, "", output) { ContentType = contentType, Body = System.Text.Encoding.UTF8.GetBytes(body) };
+                HttpRuntime.ProcessRequest(request);
+                request.Done.WaitOne();
+                return output.ToString();
+            }
+
             private class Request : SimpleWorkerRequest
             {
                 private readonly Domain m_Domain;
                 public readonly ManualResetEvent Done = new ManualResetEvent(false);
+                public string ContentType;
+                public byte[] Body;
                 public Request(Domain domain, string page, string query, TextWriter output) : base(page, query, output) { m_Domain = domain; }
-                public override string GetKnownRequestHeader(int index) { return index == HeaderCookie ? m_Domain.m_Cookie : base.GetKnownRequestHeader(index); }
+                public override string GetHttpVerbName() { return Body == null ? base.GetHttpVerbName() : "POST"; }
+                public override byte[] GetPreloadedEntityBody() { return Body ?? base.GetPreloadedEntityBody(); }
+                public override bool IsEntireEntityBodyIsPreloaded() { return Body != null || base.IsEntireEntityBodyIsPreloaded(); }
+                public override string GetKnownRequestHeader(int index)
+                {
+                    if (index == HeaderCookie) return m_Domain.m_Cookie;
+                    if (Body != null && index == HeaderContentType) return ContentType;
+                    if (Body != null && index == HeaderContentLength) return Body.Length.ToString();
+                    return base.GetKnownRequestHeader(index);
+                }
                 public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) Keep(value); base.SendKnownResponseHeader(index, value); }
                 public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie") Keep(value); base.SendUnknownResponseHeader(name, value); }
                 public override void EndOfRequest() { Done.Set(); }
