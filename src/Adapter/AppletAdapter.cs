@@ -525,7 +525,7 @@ namespace Welririx.UI.Web.Adapter
                     if (name.ToLower() == "isclean")
                     {
                         isClean = false;
-                        if (bool.TryParse(val.ToString(), out isClean))
+                        if (bool.TryParse(val, out isClean))
                         {
                             if (CurrentApplet.VContext.Page != null)
                             {

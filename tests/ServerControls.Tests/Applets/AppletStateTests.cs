@@ -31,6 +31,16 @@ namespace ServerControls.Tests.Applets
             return result.HasFailed ? result : Children();
         }
 
+        /// <summary>What the posted form gave: control values, the view's width, the clean flag, a child's record.</summary>
+        public Result Show(string child)
+        {
+            string bind = "[" + child + "," + RecordMonk + "]Record.";
+            return Page.AddCommand(new CmdRenderScript(string.Format("show('{0}','{1}','{2}','{3}',{4},{5},'{6}','{7}','{8}');",
+                ControlValues["Tabs"], ControlValues["NAME"], ControlValues["STATUS!"], ControlValues["Photo"],
+                Page.ViewWidth, IsClean,
+                GetComponentProperty(bind + "NAME"), GetComponentProperty(bind + "STATUS"), GetComponentProperty(bind + "AMOUNT"))));
+        }
+
         public Result Children()
         {
             return Page.AddCommand(new CmdRenderScript("children([" + string.Join(",", ChildDelegates.Cast<VisualDelegate>().Select(d => "'" + d.AppletID + "'")) + "]);"));
@@ -133,6 +143,25 @@ namespace ServerControls.Tests.Applets
                 "<PARAM val='" + record + "' type='System.String'/><PARAM val='" + ParentTestApplet.RecordMonk + "' type='System.String'/><PARAM val='Children' type='System.String'/>");
             Assert.DoesNotContain("openErrorMsg", answer);
             Assert.Contains("Session has been lost", RecordPage(record, "VID_6"));
+        }
+
+        [Fact]
+        public void A_posted_form_gives_control_values_and_page_state_and_its_items_reach_the_component_of_the_applet_they_name()
+        {
+            string parent = Loaded(Rule(m_Site, typeof(ParentTestApplet).FullName, null, "InitView", "VID_7", null, null), typeof(ParentTestApplet).FullName);
+            string child = Children(Rule(m_Site, typeof(ParentTestApplet).FullName, parent, "AddRecord", "VID_7", null, Key(1))).Single();
+            string data = "<DATA><TABPANE id='Tabs' currentTab='Notes'/><PAGEPROP name='viewwidth' value='640'/><PAGEPROP name='isclean' value='false'/>" +
+                          "<COMP id='Record' apid='" + child + "'><ITEM name='NAME' dest='NAME' val='Fence moved'/><ITEM name='STATUS!' dest='STATUS' val='Gone'/></COMP>" +
+                          "<ITEM name='AMOUNT' dest='AMOUNT' val='1'/><DOWNLOADONLYITEM name='Photo'/></DATA>";
+
+            string script = Rule(m_Site, typeof(ParentTestApplet).FullName, parent, "Show", "VID_7", data, "<PARAM val='" + child + "' type='System.String'/>");
+
+            // Items outside a COMP, and names with '!', are control values only.
+            Assert.Contains("show('Notes','Fence moved','Gone','',640,False,'Fence moved','Open','150.00');", script);
+
+            // A page property without a value is passed over: the clean flag stays as the last rule left it.
+            script = Rule(m_Site, typeof(ParentTestApplet).FullName, parent, "Show", "VID_7", "<DATA><PAGEPROP name='isclean'/></DATA>", "<PARAM val='" + child + "' type='System.String'/>");
+            Assert.Contains("show('','','','',0,False,'Fence moved','Open','150.00');", script);
         }
 
         [Fact]
