@@ -105,11 +105,11 @@ namespace Welririx.Core.Network {
                         oIconSb.Append(Welririx.UI.Web.Controls.JSUtils.Quote(sIcon));
                         oIconSet[sIcon] = iIconId;
                     }
+                }
 
-                    // A row without an icon leaves iIcon at 0 and writes no ic.
-                    if (iIconId != iIcon) {
-                        oSb.AppendFormat("ic:{0},", iIconId.ToString());
-                    }
+                // A row without an icon has icon 0, written when the row before it had another.
+                if (iIconId != iIcon) {
+                    oSb.AppendFormat("ic:{0},", iIconId.ToString());
                 }
 
                 bUpstream = oConnection.UpStream;

@@ -19,9 +19,9 @@ namespace Welririx.Core.Network
             //we need to unescape the string (commas are escaped as "`'" and backticks as "``")
             for (int i = 0; i < sValues.Length; i++)
             {
-                // "`'" is replaced before "``". For example, "a`'b" becomes "a,b" and "a``b"
-                // becomes "a`b".
-                sValues[i] = sValues[i].Replace("`'", ",").Replace("``", "`");
+                // Both escapes are undone in one pass from the left. For example, "a`'b" becomes
+                // "a,b", "a``b" becomes "a`b" and "a``'b" becomes "a`'b".
+                sValues[i] = System.Text.RegularExpressions.Regex.Replace(sValues[i], "`([`'])", m => m.Groups[1].Value == "'" ? "," : "`");
             }
 
             return sValues;
