@@ -54,7 +54,8 @@ namespace Welririx.Core
             {
                 SchemaTable table;
                 if (new SchemaLoader(provider).Load(moniker, out table).IsSuccess)
-                    component = string.Equals(table.CollectionMoniker, moniker, StringComparison.OrdinalIgnoreCase) ? new ComponentCollection() : new Component();
+                    component = string.Equals(table.CollectionMoniker, moniker, StringComparison.OrdinalIgnoreCase) ? new ComponentCollection()
+                        : moniker.StartsWith(AgencyName + ".", StringComparison.Ordinal) ? new EnhancedComponent() : new Component();
             }
             if (component == null)
             {
