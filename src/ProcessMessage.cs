@@ -14,7 +14,8 @@ namespace Welririx.UI.Web
 	/// The rule endpoint: the browser posts an applet's rule (apid, monk, method, vid, src, the form data XML as
 	/// data, and the arguments as PARAM tags in args). The rule runs through VisualApplet.CallEventProc on this
 	/// page, and the answer is the script of the commands that the call queued. The page's form carries the view
-	/// id and whether the rule came from the menu (fromMenu), as a view page's form does.
+	/// id and whether the rule came from the menu (fromMenu), as a view page's form does. web.config serves it at
+	/// CBlock.aspx, the name under which VisualApplet.GetPageName takes the page from the view's stored URL.
 	/// </summary>
 	public class ProcessMessage : Controls.Page, IRequiresSessionState
 	{
@@ -38,6 +39,7 @@ namespace Welririx.UI.Web
 
 		protected override void OnPreRender(EventArgs e)
 		{
+			Commands.Items.Insert(0, new Controls.CmdShowUserWarnings());
 		}
 
 		protected override void Render(HtmlTextWriter writer)

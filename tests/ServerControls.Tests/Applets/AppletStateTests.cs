@@ -55,7 +55,7 @@ namespace ServerControls.Tests.Applets
     }
 
     /// <summary>
-    /// Applets from the browser's rules (ProcessMessage.ashx) and pages: their state in the session between requests,
+    /// Applets from the browser's rules (CBlock.aspx) and pages: their state in the session between requests,
     /// from creation through restoring to clean-up, of a view and of its children.
     /// </summary>
     public class AppletStateTests : IClassFixture<AgencySite>
@@ -70,7 +70,7 @@ namespace ServerControls.Tests.Applets
         internal static string Rule(AgencySite site, string monk, string apid, string method, string vid, string data, string args)
         {
             var form = new Dictionary<string, string> { { "monk", monk }, { "apid", apid }, { "method", method }, { "vid", vid }, { "data", data }, { "args", args } };
-            return site.Post("ProcessMessage.ashx", "application/x-www-form-urlencoded",
+            return site.Post("CBlock.aspx", "application/x-www-form-urlencoded",
                 string.Join("&", form.Where(p => p.Value != null).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value))));
         }
 

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" Inherits="Welririx.UI.Web.ProcessMessage" %>
 <script runat="server">
-    // A rule as the browser posts it to ProcessMessage.ashx (apid, monk, method, vid, src, data, args), taken from the
+    // A rule as the browser posts it to CBlock.aspx (apid, monk, method, vid, src, data, args), taken from the
     // query: the applet method runs through VisualApplet.CallEventProc and the answer is the commands' script.
     protected override void OnLoad(EventArgs e)
     {
