@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
+using ServerControls.Tests.Applets;
 using ServerControls.Tests.Grid;
 using Xunit;
 
@@ -13,28 +14,15 @@ namespace ServerControls.Tests.Search
     /// </summary>
     public class SearchTests : IClassFixture<RecordSite>
     {
-        internal const string SearchPage =
-            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n" +
-            "<%@ Register TagPrefix=\"hwc\" Namespace=\"Welririx.UI.Web.Controls\" Assembly=\"ServerControls\" %>\n" +
-            "<html><body><form id=\"Form1\" runat=\"server\">\n" +
-            "<hwc:EditBox id=\"SearchName\" runat=\"server\" Bind=\"Record.NAME\" style=\"position:absolute;left:10px;top:10px\" />\n" +
-            "<hwc:EditBox id=\"SearchStatus\" runat=\"server\" Bind=\"Record.STATUS\" style=\"position:absolute;left:10px;top:40px\" />\n" +
-            "<hwc:SearchRange id=\"Effective\" runat=\"server\" style=\"position:absolute;left:10px;top:70px\">\n" +
-            "<hwc:EditBox id=\"EffectiveFrom\" runat=\"server\" Bind=\"RecordType.EFFECTIVEDATE\" FormatType=\"DateAndTime\" width=\"150px\" />\n" +
-            "<hwc:EditBox id=\"EffectiveTo\" runat=\"server\" Bind=\"RecordType.EXPIREDATE\" FormatType=\"DateAndTime\" width=\"150px\" />\n" +
-            "</hwc:SearchRange>\n" +
-            "<hwc:Grid id=\"Results\" runat=\"server\" KeyColumn=\"RECORDKEY\" style=\"position:absolute;left:10px;top:100px\"><Columns>\n" +
-            "<hwc:GridColumn ID=\"RECORDKEY\" Bind=\"RECORDKEY\" DisplayName=\"Key\" /><hwc:GridColumn ID=\"NAME\" Bind=\"NAME\" DisplayName=\"Name\" />\n" +
-            "</Columns></hwc:Grid>\n</form></body></html>\n";
         /// <summary>The page of the stand-in search applet of the popup searches.</summary>
         private const string PopupPage =
             "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n<html><body><form id=\"Form1\" runat=\"server\"></form></body></html>\n";
+        private const string Search = "Welririx.Start.RecordSearchApplet";
         private readonly RecordSite m_Site;
 
         public SearchTests(RecordSite site)
         {
             m_Site = site;
-            File.WriteAllText(Path.Combine(site.Site.Folder, "RecordSearch.aspx"), SearchPage);
             File.WriteAllText(Path.Combine(site.Site.Folder, "Search.aspx"), PopupPage);
         }
 
@@ -43,10 +31,9 @@ namespace ServerControls.Tests.Search
             return "<PARAM val='" + HttpUtility.HtmlAttributeEncode(value) + "' type='" + type + "'/>";
         }
 
-        /// <summary>Opens the search applet (of this namespace) with the name: its page.</summary>
-        private string Open(string applet, string name, string vid, out string apid)
+        /// <summary>Opens the search applet with the name: its page (the start's RecordSearch.aspx).</summary>
+        private string Open(string monk, string name, string vid, out string apid)
         {
-            string monk = "ServerControls.Tests.Search." + applet;
             apid = m_Site.Site.Get("Open.aspx", "monk=" + monk + "&args=" + HttpUtility.UrlEncode(Param(name, "System.String")));
             return m_Site.Site.Get("RecordSearch.aspx", "monk=" + monk + "&apid=" + HttpUtility.UrlEncode(apid) + "&vid=" + vid);
         }
@@ -55,7 +42,7 @@ namespace ServerControls.Tests.Search
         public void The_record_search_lists_the_records_whose_name_starts_with_the_name_in_its_bound_box()
         {
             string apid;
-            string html = Open("RecordSearchApplet", "Garage", "VID_51", out apid);
+            string html = Open(Search, "Garage", "VID_51", out apid);
 
             Assert.Contains("'bind': \"Record.NAME\"", html);
             Assert.Contains("'textValueNoFire': \"Garage\"", html);
@@ -63,10 +50,26 @@ namespace ServerControls.Tests.Search
         }
 
         [Fact]
+        public void The_data_miner_tab_Records_opens_the_start_record_search_which_lists_every_record_when_given_no_name()
+        {
+            string mined = AppletStateTests.Rule(m_Site.Site, "ServerControls.Tests.Address.MinerTestApplet", null, "Mine", "VID_50", null,
+                Param("Address", "System.String") + Param("Main", "System.String"));
+            Match tab = Regex.Match(mined, @"tab\.TabAdd\('Records','(" + Search + @":[0-9a-f]+)','" + Search + "','InitView'");
+            Assert.True(tab.Success, mined);
+
+            // The tab's applet opened as the browser opens it, without arguments.
+            string apid = AppletStateTests.Loaded(AppletStateTests.Rule(m_Site.Site, Search, tab.Groups[1].Value, "InitView", "VID_50", null, null), Search);
+            string html = m_Site.Site.Get("RecordSearch.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) + "&vid=VID_50");
+
+            Assert.Contains("'textValueNoFire': \"%\"", html);
+            Assert.Contains("{'RECORDKEY': 1,'NAME': \"Fence at 12 Oak Street\"},{'RECORDKEY': 2,'NAME': \"Noise on Main Street\"},{'RECORDKEY': 3,'NAME': \"Garage at 3 Elm Road\"}", html);
+        }
+
+        [Fact]
         public void A_search_applet_that_gives_no_search_parameters_gets_an_error_and_not_a_stack_overflow()
         {
             string apid;
-            string html = Open("RecordListApplet", "Garage", "VID_52", out apid);
+            string html = Open("ServerControls.Tests.Search.RecordListApplet", "Garage", "VID_52", out apid);
 
             Assert.Contains("openErrorMsg('Error Result','A search needs at least one field.'", html);
             Assert.DoesNotContain("grid.refresh", html);
@@ -76,7 +79,7 @@ namespace ServerControls.Tests.Search
         public void A_posted_date_range_sets_its_component_from_the_first_minute_to_the_last_of_its_days_and_is_sent_back()
         {
             string apid;
-            string html = Open("RecordSearchApplet", "Garage", "VID_54", out apid);
+            string html = Open(Search, "Garage", "VID_54", out apid);
             Assert.Contains("{ type: 'ipsSearchRange', options: {'id': \"Effective\",", html);
             Assert.Contains("'bind': \"RecordType.EXPIREDATE\"", html);
             Assert.Contains("showDualQuickDates(\\u0027EffectiveFrom\\u0027, \\u0027EffectiveTo\\u0027, e);", html);
@@ -84,7 +87,7 @@ namespace ServerControls.Tests.Search
             string data = "<DATA><COMP id='RecordType' apid='" + apid + "'><SEARCHRANGE name='Effective' type='Welririx.UI.Web.Controls.SearchRange'>" +
                           "<ITEM name='EffectiveFrom' dest='EFFECTIVEDATE' val='03/01/2024' type='System.DateTime' op='&gt;='/>" +
                           "<ITEM name='EffectiveTo' dest='EXPIREDATE' val='03/05/2024 10:30 AM' type='System.DateTime' op='&lt;='/></SEARCHRANGE></COMP></DATA>";
-            string script = m_Site.Site.Get("Rule.aspx", "monk=ServerControls.Tests.Search.RecordSearchApplet&apid=" + HttpUtility.UrlEncode(apid) +
+            string script = m_Site.Site.Get("Rule.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) +
                                                          "&method=FinishProcessingEvent&vid=VID_54&data=" + HttpUtility.UrlEncode(data));
 
             Assert.Contains("getControl(\"EffectiveFrom\"); if (", script);
@@ -92,7 +95,7 @@ namespace ServerControls.Tests.Search
             Assert.Contains(".setControlValue(\"03\\/05\\/2024 10:30 AM\"); }", script);
 
             data = data.Replace("03/05/2024 10:30 AM", "03/05/2024");
-            script = m_Site.Site.Get("Rule.aspx", "monk=ServerControls.Tests.Search.RecordSearchApplet&apid=" + HttpUtility.UrlEncode(apid) +
+            script = m_Site.Site.Get("Rule.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) +
                                                   "&method=FinishProcessingEvent&vid=VID_54&data=" + HttpUtility.UrlEncode(data));
             Assert.Contains(".setControlValue(\"03\\/05\\/2024 11:59 PM\"); }", script);
         }

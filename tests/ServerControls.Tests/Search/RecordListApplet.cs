@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.UI.Web;
 using DataGrid = Welririx.UI.Web.Controls.Grid;
@@ -9,9 +7,8 @@ using DataGrid = Welririx.UI.Web.Controls.Grid;
 namespace ServerControls.Tests.Search
 {
     /// <summary>
-    /// A search of the start's records on RecordSearch.aspx (<see cref="SearchTests.SearchPage"/>): opened with the start of
-    /// a name, it searches when its page opens and lists the rows in the grid Results. Its components: "Record", the values
-    /// searched for, and "RecordType", the dates of a range of effective dates. It gives no search parameters of its own.
+    /// A search of the start's records on the start's search page (RecordSearch.aspx) that gives no search parameters of
+    /// its own: opened with the start of a name, it searches when its page opens.
     /// </summary>
     public class RecordListApplet : BrowserSearchApplet
     {
@@ -38,17 +35,6 @@ namespace ServerControls.Tests.Search
                 if (result.IsSuccess) result = grid.State.Refresh(true);
             }
             return result;
-        }
-    }
-
-    /// <summary>The record search whose parameters are the values of the page's controls bound to "Record".</summary>
-    public class RecordSearchApplet : RecordListApplet
-    {
-        public override Result GetSearchParams(DBOperativeCollection select, DBOperativeCollection where, DBOperativeCollection order, bool keysOnly)
-        {
-            var bound = new Dictionary<string, IList<string>>();
-            Result result = AddBoundComponentsToList(Page, bound, ExcludeControl);
-            return result.IsSuccess ? AddComponentParameters("Record", "Record", bound, where) : result;
         }
     }
 }
