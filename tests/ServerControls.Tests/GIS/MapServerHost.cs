@@ -12,7 +12,8 @@ namespace ServerControls.Tests.GIS
 {
     /// <summary>
     /// Serves the map-server stand-in (stubs/MapServer) in-process: an ASP.NET application domain over a
-    /// temporary folder holding mapservices810/mapservice.asmx, fed by an HttpListener on 127.0.0.1.
+    /// temporary folder holding mapservices810/mapservice.asmx, fed by an HttpListener on 127.0.0.1 (paths unescaped, as a
+    /// web server passes them on).
     /// </summary>
     public sealed class MapServerHost : IDisposable
     {
@@ -66,7 +67,7 @@ namespace ServerControls.Tests.GIS
                 string[] sKeys = oRequest.Headers.AllKeys;
                 int iStatus;
                 string[] sOutKeys, sOutValues;
-                byte[] rgOutput = p_oDomain.Run(oRequest.HttpMethod, oRequest.Url.AbsolutePath, oRequest.Url.Query.TrimStart('?'),
+                byte[] rgOutput = p_oDomain.Run(oRequest.HttpMethod, oRequest.Url.LocalPath, oRequest.Url.Query.TrimStart('?'),
                     sKeys, sKeys.Select(k => oRequest.Headers[k]).ToArray(), oBody.ToArray(), out iStatus, out sOutKeys, out sOutValues);
                 oContext.Response.StatusCode = iStatus;
                 for (int i = 0; i < sOutKeys.Length; i++)
