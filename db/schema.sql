@@ -305,3 +305,58 @@ INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, 
     ('Welririx.Core.Attachments.AttachmentsCatalog', 'Welririx.Core.Attachments.AttachmentsCatalogCollection', 'core.attachmentscatalog', 'attachmentscatalogkey', NULL),
     ('Welririx.Core.Attachments.Attachment', NULL, 'core.attachment', 'attachmentkey', NULL),
     ('Welririx.Start.RecordAttachmentLink', 'Welririx.Start.RecordAttachments', 'start.recordattachment', 'recordkey', 'recordkey');
+
+-- Planning applications (a community development module): their types; the detail types of a type, which a new
+-- application starts with when shown at its start, effective, in an initial or empty add-on process state and allowed
+-- by their condition formula (an agency event), their page extension named by CLASSNAME; the applications and their
+-- details; and the agency's own columns of a detail (the agency component Agency.Planning.ApplicationDetailExtra).
+CREATE SCHEMA planning;
+
+CREATE TABLE PLANNING.APPLICATIONTYPE (
+    APPLICATIONTYPEKEY serial PRIMARY KEY,
+    NAME               varchar(100)
+);
+
+CREATE TABLE PLANNING.PROCESSSTATE (
+    PROCESSSTATEKEY       serial PRIMARY KEY,
+    CODE                  varchar(20) NOT NULL,
+    ISINITIALPROCESSSTATE boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE PLANNING.APPLICATIONDETAILTYPE (
+    APPLICATIONDETAILTYPEKEY  serial PRIMARY KEY,
+    APPLICATIONTYPE           integer NOT NULL REFERENCES PLANNING.APPLICATIONTYPE,
+    NAME                      varchar(100),
+    CLASSNAME                 varchar(200),
+    ISSHOWNINSTARTAPPLICATION boolean NOT NULL DEFAULT false,
+    ADDONPROCESSSTATE         integer REFERENCES PLANNING.PROCESSSTATE,
+    ADDONCONDITIONFORMULA     integer REFERENCES CORE.AGENCYEVENT,
+    EFFECTIVEDATE             date,
+    EXPIREDATE                date
+);
+
+CREATE TABLE PLANNING.APPLICATION (
+    APPLICATIONKEY  serial PRIMARY KEY,
+    APPLICATIONTYPE integer NOT NULL REFERENCES PLANNING.APPLICATIONTYPE,
+    NAME            varchar(100)
+);
+
+CREATE TABLE PLANNING.APPLICATIONDETAIL (
+    APPLICATIONDETAILKEY  serial PRIMARY KEY,
+    APPLICATIONKEY        integer NOT NULL REFERENCES PLANNING.APPLICATION ON DELETE CASCADE,
+    APPLICATIONDETAILTYPE integer NOT NULL REFERENCES PLANNING.APPLICATIONDETAILTYPE
+);
+
+CREATE TABLE PLANNING.APPLICATIONDETAILEXTRA (
+    APPLICATIONDETAILEXTRAKEY serial PRIMARY KEY,
+    APPLICATIONDETAILKEY      integer NOT NULL UNIQUE REFERENCES PLANNING.APPLICATIONDETAIL ON DELETE CASCADE,
+    HEIGHTLIMIT               integer,
+    NOTE                      varchar(200)
+);
+
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Welririx.CDR.Planning.ApplicationType', 'Welririx.CDR.Planning.ApplicationTypeCollection', 'planning.applicationtype', 'applicationtypekey', NULL),
+    ('Welririx.CDR.Planning.ProcessState', 'Welririx.CDR.Planning.ProcessStateCollection', 'planning.processstate', 'processstatekey', NULL),
+    ('Welririx.CDR.Planning.ApplicationDetailType', 'Welririx.CDR.Planning.ApplicationDetailTypeCollection', 'planning.applicationdetailtype', 'applicationdetailtypekey', NULL),
+    ('Welririx.CDR.Planning.Application', 'Welririx.CDR.Planning.ApplicationCollection', 'planning.application', 'applicationkey', NULL),
+    ('Welririx.CDR.Planning.ApplicationDetail', 'Welririx.CDR.Planning.ApplicationDetailCollection', 'planning.applicationdetail', 'applicationdetailkey', 'applicationkey');

@@ -125,3 +125,22 @@ INSERT INTO CORE.ATTACHMENT (ATTACHMENTSCATALOGKEY, ATTACHMENTID, DESCRIPTION, T
     (1, 'complaint.txt', 'The complaint', '4_complaint.txt.thumb.png');
 
 INSERT INTO START.RECORDATTACHMENT (RECORDKEY, ATTACHMENTKEY) VALUES (3, 1), (3, 2), (3, 3), (2, 4);
+
+-- A planning application type whose detail types: a site plan and a height survey (shown at start, in an empty and
+-- an initial add-on state), an inspection (its add-on state is not initial), a neighbour notice (not shown at start)
+-- and an old form (expired); an application of the type with a site plan (its extended data: a height limit and a
+-- note) and a height survey (a note).
+INSERT INTO PLANNING.APPLICATIONTYPE (NAME) VALUES ('Fence permit');
+INSERT INTO PLANNING.PROCESSSTATE (CODE, ISINITIALPROCESSSTATE) VALUES ('NEW', true), ('REVIEW', false);
+INSERT INTO PLANNING.APPLICATIONDETAILTYPE (APPLICATIONTYPE, NAME, CLASSNAME, ISSHOWNINSTARTAPPLICATION, ADDONPROCESSSTATE, EFFECTIVEDATE, EXPIREDATE) VALUES
+    (1, 'Site plan', 'Agency.PlanningApplet.DetailExtras', true, NULL, '2020-01-01', NULL),
+    (1, 'Height survey', 'Agency.PlanningApplet.DetailExtras', true, 1, NULL, NULL),
+    (1, 'Inspection', NULL, true, 2, NULL, NULL),
+    (1, 'Neighbour notice', NULL, false, NULL, NULL, NULL),
+    (1, 'Old form', NULL, true, NULL, '2000-01-01', '2019-12-31');
+INSERT INTO PLANNING.APPLICATION (APPLICATIONTYPE, NAME) VALUES (1, 'Fence at 12 Oak Street');
+INSERT INTO PLANNING.APPLICATIONDETAIL (APPLICATIONKEY, APPLICATIONDETAILTYPE) VALUES (1, 1), (1, 2);
+
+INSERT INTO METADATA.DBTABLE (MONIKER, COLLECTIONMONIKER, TABLENAME, KEYCOLUMN, PARENTCOLUMN) VALUES
+    ('Agency.Planning.ApplicationDetailExtra', 'Agency.Planning.ApplicationDetailExtraCollection', 'planning.applicationdetailextra', 'applicationdetailextrakey', NULL);
+INSERT INTO PLANNING.APPLICATIONDETAILEXTRA (APPLICATIONDETAILKEY, HEIGHTLIMIT, NOTE) VALUES (1, 6, 'Rear fence only'), (2, NULL, 'Surveyed by the owner');

@@ -94,7 +94,7 @@ namespace ServerControls.Tests.Calendar
             Assert.Contains("setEmployeeTimes([{'empid': \"E100\",'schedule': [{'mon': \"Welririx.WorkManagement.WorkOrderApplet\",'key': \"1\",'start': new Date(2024,5,3,8,0,0,0),'end': new Date(2024,5,3,12,0,0,0),'type': \"WorkOrder\",'display': \"Repave Main Street\",'draggable': true}", output);
             Assert.Contains("'key': \"2\",'start': new Date(2024,5,4,13,0,0,0),'end': new Date(2024,5,4,15,0,0,0),'type': \"Inspection\",'display': \"Inspect the bench by the pond\",'draggable': false}", output);
             Assert.Contains("{'empid': \"\",'schedule': [{'mon': \"Welririx.WorkManagement.WorkOrderApplet\",'key': \"5\"", output);
-            Assert.Contains("setDragSuccess('E200', [{'mon': null,'key': \"4\"", output);
+            Assert.Contains("setDragSuccess('E200', [{'mon': \"\",'key': \"4\"", output);
             Assert.Contains("'key': \"1\",'start': new Date(2024,5,5,13,0,0,0),'end': new Date(2024,5,5,17,0,0,0),'type': \"WorkOrder\"", output);
         }
     }

@@ -1,8 +1,12 @@
-using System.Collections;
+using System;
+using System.Data;
 using System.IO;
+using System.Linq;
 using ServerControls.Tests.Agency;
 using Welririx.Core;
+using Welririx.Core.AccessControl;
 using Welririx.Core.Business;
+using Welririx.Core.Data;
 using Welririx.Core.Security;
 using Welririx.UI.Web;
 using Welririx.UI.Web.DetailPages;
@@ -11,8 +15,9 @@ using Xunit;
 namespace ServerControls.Tests.DetailPages
 {
     /// <summary>
-    /// The enhanced components of a detail, found through the page extension of its class (the agency's own columns of a
-    /// record, Agency.Start.RecordExtra): what the detail copy copies.
+    /// The start details of a new planning application, copied from an application's details with their extended data:
+    /// the enhanced components of a detail, found through the page extension of its class (the agency's own columns of
+    /// a detail, Agency.Planning.ApplicationDetailExtra).
     /// </summary>
     public class DetailCopyTests : IClassFixture<AgencySite>
     {
@@ -22,29 +27,40 @@ namespace ServerControls.Tests.DetailPages
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Config", "AgencyPersonalization.config"),
-                "<AGENCYPERSONALIZATION><EXTCLASSES><NAMESPACE name='Agency.StartApplet'><EXTCLASS name='RecordExtras' parmonk='Welririx.Start.Record' " +
-                "childmonk='Agency.Start.RecordExtra' plinkprop='RecordKey' clinkprop='RecordKey' parentcomplistid='Record' /></NAMESPACE></EXTCLASSES><PAGELINKS /></AGENCYPERSONALIZATION>");
-        }
-
-        private static IComponent Record(int key)
-        {
-            IComponent record = ServerApplication.NewComponent("Welririx.Start.Record", UserSecurityService.CurrentUser);
-            record.PrimaryKey = key;
-            record.LoadByKey().Assert();
-            return record;
+                "<AGENCYPERSONALIZATION><EXTCLASSES><NAMESPACE name='Agency.PlanningApplet'><EXTCLASS name='DetailExtras' parmonk='Welririx.CDR.Planning.ApplicationDetail' " +
+                "childmonk='Agency.Planning.ApplicationDetailExtra' plinkprop='ApplicationDetailKey' clinkprop='ApplicationDetailKey' parentcomplistid='Detail' /></NAMESPACE>" +
+                "</EXTCLASSES><PAGELINKS /></AGENCYPERSONALIZATION>");
         }
 
         [Fact]
-        public void A_details_enhanced_component_is_found_through_the_page_extension_of_its_class()
+        public void A_new_application_starts_with_its_types_start_details_holding_a_copy_of_the_extended_data_of_the_source_details_and_they_are_saved()
         {
-            string found = SignedIn(() =>
+            string saved = SignedIn(() =>
             {
                 Clerk();
-                ArrayList comps;
-                Result result = new CopyEnhancedCompDetails(null).GetEnhancedCompFromDetail(out comps, Record(1), "Agency.StartApplet.RecordExtras");
-                return result + "|" + comps.Count + "|" + (comps.Count > 0 ? ((IComponent)comps[0]).GetProperty("INSPECTOR") : null);
+                IAccessUser user = UserSecurityService.CurrentUser;
+                IComponent source = ServerApplication.NewComponent("Welririx.CDR.Planning.Application", user);
+                source.PrimaryKey = 1;
+                source.LoadByKey().Assert();
+                IComponent application = ServerApplication.NewComponent("Welririx.CDR.Planning.Application", user);
+                application.SetProperty("ApplicationType", 1).Assert();
+                var details = (IComponentCollection)application.GetProperty("ApplicationDetailCollection");
+                MethodSet applet = null;
+                MethodSet.CreateInstance(new Context(null, typeof(InfoViewerApplet).FullName, user), ref applet).Assert();
+
+                Result result = new CopyEnhancedCompDetails((VisualApplet)applet).CopyStartDetails<ApplicationDetailTypes>(details,
+                    (IComponentCollection)source.GetProperty("ApplicationDetailCollection"), true);
+                // Saved as a new application is: the application, then its details.
+                if (result.IsSuccess) result = application.Add();
+                if (result.IsSuccess) result = details.Add();
+
+                DataSet rows;
+                DataServices.ExecSQL(user.GetProvider(), "SELECT d.APPLICATIONKEY, d.APPLICATIONDETAILTYPE, e.HEIGHTLIMIT, e.NOTE FROM PLANNING.APPLICATIONDETAIL d " +
+                    "LEFT JOIN PLANNING.APPLICATIONDETAILEXTRA e ON e.APPLICATIONDETAILKEY = d.APPLICATIONDETAILKEY ORDER BY d.APPLICATIONDETAILKEY", null, out rows).Assert();
+                DataServices.ExecSQLNonSelect(user.GetProvider(), "DELETE FROM PLANNING.APPLICATION WHERE APPLICATIONKEY > 1", null).Assert();
+                return (result.IsSuccess ? "saved" : result.ToString()) + "|" + string.Join(";", rows.Tables[0].Rows.Cast<DataRow>().Select(r => (Convert.ToInt32(r[0]) > 1 ? "new" : "1") + ":" + r[1] + ":" + r[2] + ":" + r[3]));
             });
-            Assert.Equal(Result.Success + "|1|Pat Inspector", found);
+            Assert.Equal("saved|1:1:6:Rear fence only;1:2::Surveyed by the owner;new:1:6:Rear fence only;new:2::Surveyed by the owner", saved);
         }
 
         private string SignedIn(System.Func<string> work)
@@ -57,6 +73,15 @@ namespace ServerControls.Tests.DetailPages
         {
             AgencySite.SignIn();
             UserSecurityService.EnterUserSecurityContext(AgencySite.Clerk());
+        }
+    }
+
+    /// <summary>The detail types of planning applications.</summary>
+    public class ApplicationDetailTypes : ComponentCollection
+    {
+        public override Result Initialize(string moniker, IAccessUser user, CDBProvider provider)
+        {
+            return base.Initialize("Welririx.CDR.Planning.ApplicationDetailTypeCollection", user, provider);
         }
     }
 }

@@ -24,6 +24,9 @@ namespace Welririx.Core.Business
         private CDBProvider m_Provider;
         private SchemaTable m_Table;
         private ComponentList m_Children;
+        /// <summary>The enhancement components made for this one, and the properties (this one's, theirs) that link them.</summary>
+        private readonly Dictionary<string, IComponent> m_Enhancements = new Dictionary<string, IComponent>();
+        private readonly Dictionary<string, string[]> m_EnhancementLinks = new Dictionary<string, string[]>();
 
         public Component()
         {
@@ -157,7 +160,8 @@ namespace Welririx.Core.Business
         public T GetProperty<T>(string name)
         {
             object value = GetProperty(name);
-            if (value == null) return default(T);
+            // No value reads as the type's null default: an empty string for a string.
+            if (value == null) return typeof(T) == typeof(string) ? (T)(object)NullDefault.StringDefault : default(T);
             if (value is T) return (T)value;
             Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             return (T)Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
@@ -367,7 +371,7 @@ namespace Welririx.Core.Business
             SetClean();
         }
 
-        /// <summary>Inserts the row (the key is the database's when it is not set) and reads back what was stored.</summary>
+        /// <summary>Inserts the row (the key is the database's when it is not set or the database numbers the rows) and reads back what was stored.</summary>
         public virtual Result Add()
         {
             SchemaTable table = GetTheSchemaTable();
@@ -378,7 +382,7 @@ namespace Welririx.Core.Business
             foreach (SchemaColumn column in table.Columns)
             {
                 object v = Value(column.Name);
-                if (v == null || (column.Name == table.KeyColumn && IsEmptyValue(v))) continue;
+                if (v == null || (column.Name == table.KeyColumn && (IsEmptyValue(v) || column.IsGenerated))) continue;
                 names.Add(column.Name);
                 p.Add(new DBParameter("@p" + p.Count, v));
             }
@@ -387,7 +391,15 @@ namespace Welririx.Core.Business
             DataSet ds;
             Result r = DataServices.ExecSQL(GetProvider(), sql, p, out ds);
             if (r.IsSuccess && !r.IsNoDataFound) Fill(ds.Tables[0].Rows[0]);
-            return r.IsNoDataFound ? Result.Success : r;
+            r = r.IsNoDataFound ? Result.Success : r;
+            // The enhancement components made for it that are not in the database are added too, linked to what it now holds.
+            foreach (var e in m_Enhancements)
+                if (r.IsSuccess && !e.Value.IsLoaded)
+                {
+                    r = e.Value.SetProperty(m_EnhancementLinks[e.Key][1], GetProperty(m_EnhancementLinks[e.Key][0]));
+                    if (r.IsSuccess) r = e.Value.Add();
+                }
+            return r;
         }
 
         /// <summary>Writes the changed columns (and the time, to a LASTMODIFIEDDATETIME column) to the row of the key; NoDataFound when the row is gone.</summary>
@@ -482,23 +494,31 @@ namespace Welririx.Core.Business
         }
 
         /// <summary>
-        /// Creates the component of <paramref name="childMoniker"/> whose <paramref name="childProperty"/> (its key when
-        /// null) holds this component's <paramref name="parentProperty"/>, and loads it when that value is set.
+        /// The component of <paramref name="childMoniker"/> whose <paramref name="childProperty"/> (its key when null)
+        /// holds this component's <paramref name="parentProperty"/>: the one made before while it still links to that
+        /// value, else a new one, loaded when this component was read from the database and the value is set. It is kept,
+        /// and added with this component (see <see cref="Add"/>).
         /// </summary>
         public Result GetEnhancementComponent(string parentProperty, string childProperty, string childMoniker, out IComponent component, IAccessUser user)
         {
+            parentProperty = string.IsNullOrEmpty(parentProperty) ? "PrimaryKey" : parentProperty;
+            object value = GetProperty(parentProperty);
+            if (value is IReadOnlyComponent) value = ((IReadOnlyComponent)value).PrimaryKey;
+            string id = childMoniker + "|" + parentProperty + "|" + childProperty;
+            if (m_Enhancements.TryGetValue(id, out component) && ValuesAreSimilar(component.GetProperty(m_EnhancementLinks[id][1]), value)) return Result.Success;
             component = ServerApplication.NewComponent(childMoniker, user ?? m_User);
             if (component == null) return new Result(this, 2043, ResultSeverity.Error, "No component " + childMoniker + ".");
-            object value = GetProperty(string.IsNullOrEmpty(parentProperty) ? "PrimaryKey" : parentProperty);
-            if (value is IReadOnlyComponent) value = ((IReadOnlyComponent)value).PrimaryKey;
+            m_Enhancements[id] = component;
             if (string.IsNullOrEmpty(childProperty) || string.Equals(childProperty, "PrimaryKey", StringComparison.OrdinalIgnoreCase)
                 || string.Equals(childProperty, component.GetTheSchemaTable().KeyColumn, StringComparison.OrdinalIgnoreCase))
             {
+                m_EnhancementLinks[id] = new[] { parentProperty, "PrimaryKey" };
                 component.PrimaryKey = value;
-                return IsEmptyValue(value) ? Result.Success : component.LoadByKey();
+                return IsEmptyValue(value) || !IsLoaded ? Result.Success : component.LoadByKey();
             }
+            m_EnhancementLinks[id] = new[] { parentProperty, childProperty };
             Result r = component.SetProperty(childProperty, value);
-            if (r.IsSuccess && !IsEmptyValue(value))
+            if (r.IsSuccess && !IsEmptyValue(value) && IsLoaded)
             {
                 SchemaTable table = component.GetTheSchemaTable();
                 DataSet ds;

@@ -17,6 +17,8 @@ namespace Welririx.Core.Data
         public int Length { get; internal set; }
         /// <summary>The database type name in capitals (VARCHAR, INT4, TIMESTAMP, ...).</summary>
         public string DataType { get; internal set; }
+        /// <summary>Whether the database gives the column its value (a serial or identity column).</summary>
+        public bool IsGenerated { get; internal set; }
     }
 
     public class SchemaColumnCollection : List<SchemaColumn>
@@ -166,11 +168,12 @@ namespace Welririx.Core.Data
                 " JOIN information_schema.referential_constraints rc ON rc.constraint_schema = k.constraint_schema AND rc.constraint_name = k.constraint_name " +
                 " JOIN information_schema.table_constraints u ON u.constraint_schema = rc.unique_constraint_schema AND u.constraint_name = rc.unique_constraint_name " +
                 " JOIN METADATA.DBTABLE d ON LOWER(d.tablename) = u.table_schema || '.' || u.table_name " +
-                " WHERE k.table_schema = c.table_schema AND k.table_name = c.table_name AND k.column_name = c.column_name LIMIT 1) AS fkey " +
+                " WHERE k.table_schema = c.table_schema AND k.table_name = c.table_name AND k.column_name = c.column_name LIMIT 1) AS fkey, " +
+                "(c.is_identity = 'YES' OR COALESCE(c.column_default, '') LIKE 'nextval(%') AS generated " +
                 "FROM information_schema.columns c WHERE c.table_schema = @schema AND c.table_name = @table ORDER BY c.ordinal_position", p, out ds);
             if (r.HasFailed) return r;
             foreach (DataRow c in ds.Tables[0].Rows)
-                table.Columns.Add(new SchemaColumn { Name = (string)c[0], DataType = (string)c[1], Length = Convert.ToInt32(c[2]), FKeyAsCommonID = c[3] as string ?? string.Empty });
+                table.Columns.Add(new SchemaColumn { Name = (string)c[0], DataType = (string)c[1], Length = Convert.ToInt32(c[2]), FKeyAsCommonID = c[3] as string ?? string.Empty, IsGenerated = (bool)c[4] });
             if (table.Columns.Count == 0) return new Result(this, 2023, ResultSeverity.Error, "The table " + table.Name + " of " + moniker + " has no columns.");
             lock (s_Cache) s_Cache[key] = table;
             return Result.Success;
