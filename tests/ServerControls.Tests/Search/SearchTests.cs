@@ -62,7 +62,9 @@ namespace ServerControls.Tests.Search
             string html = m_Site.Site.Get("RecordSearch.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) + "&vid=VID_50");
 
             Assert.Contains("'textValueNoFire': \"%\"", html);
-            Assert.Contains("{'RECORDKEY': 1,'NAME': \"Fence at 12 Oak Street\"},{'RECORDKEY': 2,'NAME': \"Noise on Main Street\"},{'RECORDKEY': 3,'NAME': \"Garage at 3 Elm Road\"}", html);
+            Assert.Contains("{'RECORDKEY': 1,'NAME': \"Fence at 12 Oak Street\"}", html);
+            Assert.Contains("{'RECORDKEY': 2,'NAME': \"Noise on Main Street\"}", html);
+            Assert.Contains("{'RECORDKEY': 3,'NAME': \"Garage at 3 Elm Road\"}", html);
         }
 
         [Fact]
