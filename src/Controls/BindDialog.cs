@@ -453,10 +453,9 @@ namespace Welririx.UI.Web.Controls
 			switch (m_BindType)
 			{
 				case BindType.Primitive:
-					// Type names are lowercased and looked up by substring in this list, so Int32,
-					// String, Double and DateTime pass. Boolean is not in the list, so a bool node
-					// is rejected as a primitive.
-					if ("int32|string|double|datetime|short|float|decimal".IndexOf(tnodeType.Name.ToLower()) > -1)
+					// Type names are lowercased and looked up by substring in this list: the types
+					// FillNode shows as simple values pass.
+					if ("int32|string|double|datetime|int16|single|decimal|boolean".IndexOf(tnodeType.Name.ToLower()) > -1)
 						ok = true;
 					else
 						MessageBox.Show("Destination node must be a primitive type");

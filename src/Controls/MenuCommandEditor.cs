@@ -11,10 +11,10 @@ namespace Welririx.UI.Web.Controls {
 	public class MenuCommandEditor : System.Drawing.Design.UITypeEditor
 	{
 		/// <summary>
-		/// The context argument is dropped and the call goes to the overload without it.
+		/// The base editor gives the value back as it is.
 		/// </summary>
 		public override object EditValue( ITypeDescriptorContext context, IServiceProvider provider, object value ) {
-			return base.EditValue( provider, value );
+			return base.EditValue( context, provider, value );
 		}
 
 		/// <summary>

@@ -693,8 +693,8 @@ namespace Welririx.UI.Web.Controls
 	{
 		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
 		{
-			// The context is not passed on, so the base editor runs without it.
-			return base.EditValue (provider, value);
+			// The base editor gives the value back as it is.
+			return base.EditValue (context, provider, value);
 		}
 
 		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
