@@ -22,7 +22,7 @@ namespace Welririx.UI.Web.Controls
 			// The control on the page should be about
 			// the size when adjusted in the Properties window
 
-			double width = searchRange.Items[0].Width.Value + searchRange.Items[1].Width.Value;
+			double width = searchRange.Items.Count == 2 ? searchRange.Items[0].Width.Value + searchRange.Items[1].Width.Value : 0;
 
 			if (searchRange.Width.Value < width)
 			{

@@ -16,9 +16,7 @@ namespace Welririx.UI.Web.Controls.TimeViewer
 	{
 		public override string GetDesignTimeHtml()
 		{
-			// The cast yields null for anything that is not a ScheduleViewer, and the format
-			// arguments below then read through that null.
-			ScheduleViewer scheduleViewer = this.Component as ScheduleViewer;
+			TimeLineViewer scheduleViewer = this.Component as TimeLineViewer;
 			string html = String.Format("\r\n" +
 				"<table width='{3}' height='{4}' cellPadding='0' cellspacing='0' border=1 " +
 					"style='table-layout:fixed;overflow:hidden;word-wrap:break-word;position:{0};left:{1};top:{2};width:{3};height:{4};border:solid blue 2px;'>\r\n" +
@@ -65,7 +63,7 @@ namespace Welririx.UI.Web.Controls.TimeViewer
 	{
 		public override string GetDesignTimeHtml()
 		{
-			ScheduleViewerLegend legend = this.Component as ScheduleViewerLegend;
+			TimeLineViewerLegend legend = this.Component as TimeLineViewerLegend;
 			string html = String.Format("\r\n" +
 				"<div width = '{0}', height='{1}' " + 
 				"style = 'width:{0};height:{1};left:{3};top:{4};position:{5};border:solid black 2px;background-color:#FAFAD2'>{2}</div>\r\n",
