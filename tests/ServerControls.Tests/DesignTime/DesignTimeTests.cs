@@ -11,6 +11,7 @@ using Welririx.UI.Web.Controls;
 using Xunit;
 using Button = Welririx.UI.Web.Controls.Button;
 using Control = System.Web.UI.Control;
+using Page = Welririx.UI.Web.Controls.Page;
 
 namespace ServerControls.Tests.DesignTime
 {
@@ -52,10 +53,10 @@ namespace ServerControls.Tests.DesignTime
         [Fact]
         public void Each_designer_previews_the_controls_that_name_it_as_they_come_from_the_toolbox()
         {
-            // Header's and TextTemplate's previews read the designed page as a Welririx page (its image path, its commands).
-            var needPage = new[] { typeof(Header), typeof(TextTemplate) };
+            // A text template's preview is written through the designed page, a Welririx page; a header's reads the image
+            // path of that page from the session of a request.
             var controls = typeof(Button).Assembly.GetTypes()
-                .Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && !needPage.Any(p => p.IsAssignableFrom(t)))
+                .Where(t => typeof(Control).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null && !typeof(Header).IsAssignableFrom(t))
                 .Select(t => Tuple.Create(t, DesignerOf(t))).Where(c => c.Item2 != null)
                 .Append(Tuple.Create(typeof(GroupBox), typeof(GroupBoxDesigner))).ToList();   // no control names the group box's designer
             var failed = new List<string>();
@@ -63,6 +64,7 @@ namespace ServerControls.Tests.DesignTime
             {
                 var control = (Control)Activator.CreateInstance(c.Item1);
                 control.ID = "Preview1";
+                if (control is TextTemplate) new Page().Controls.Add(control);
                 try
                 {
                     string html = Preview(c.Item2, control).Trim();
