@@ -61,12 +61,6 @@ namespace ServerControls.Tests.Agency
             "<html><body><form id=\"Form1\" runat=\"server\">\n" +
             "<hwc:EditBox id=\"NAME\" runat=\"server\" Bind=\"Record.Name\" LabelText=\"Name\" style=\"position:absolute;left:10px;top:10px\" />\n" +
             "</form></body></html>\n";
-        /// <summary>Creates an applet instance of the moniker (as the browser's first rule does) and writes its id.</summary>
-        internal const string Open =
-            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n" +
-            "<script runat=\"server\">protected override void OnLoad(EventArgs e) { string apid = null;\n" +
-            "Welririx.Core.Result r = Welririx.UI.Web.VisualApplet.CallEventProc(ref apid, Request.QueryString[\"monk\"], \"InitView\", null, null, this, null);\n" +
-            "Response.Write(r.HasFailed ? r.ToString() : apid); Response.End(); }</script>\n";
         internal const string Monk = "monk=ServerControls.Tests.Agency.RecordTestApplet";
         private readonly AgencySite m_Site;
 
@@ -74,7 +68,6 @@ namespace ServerControls.Tests.Agency
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Record.aspx"), Page);
-            File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), Open);
         }
 
         /// <summary>The record page of a new applet instance, as the site serves it.</summary>
@@ -146,7 +139,6 @@ namespace ServerControls.Tests.Agency
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Record.aspx"), AgencyExtensionFlowTests.Page);
-            File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
         }
 
         [Fact]
@@ -193,7 +185,6 @@ namespace ServerControls.Tests.Agency
         public void A_published_context_message_queues_its_script_on_the_page()
         {
             File.WriteAllText(Path.Combine(m_Site.Folder, "Record.aspx"), AgencyExtensionFlowTests.Page);
-            File.WriteAllText(Path.Combine(m_Site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
             string sysConfig = Path.Combine(m_Site.Folder, "Config", "SysConfig.config");
             File.WriteAllText(sysConfig, File.ReadAllText(sysConfig).Replace("contextpublishing=\"false\"", "contextpublishing=\"true\""));
             File.WriteAllText(Path.Combine(m_Site.Folder, "Config", "ContextPublishing.config"),

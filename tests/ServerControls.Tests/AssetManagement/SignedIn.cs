@@ -8,7 +8,6 @@ using System.Web.UI;
 using ServerControls.Tests.Agency;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Data;
 using Welririx.Core.Security;
 using Welririx.UI.Web;
 using WelririxPage = Welririx.UI.Web.Controls.Page;
@@ -32,12 +31,7 @@ namespace ServerControls.Tests.AssetManagement
         public static IAccessUser Clerk()
         {
             ServerApplication.Initialize(Web);
-            CDBProvider provider;
-            ServerApplication.GetProvider("Welririx", out provider).Assert();
-            IAccessUser user;
-            ServerApplication.NewUserComponent(provider, out user).Assert();
-            user.UserKey = 1;
-            user.LoadByKey().Assert();
+            IAccessUser user = AgencySite.Clerk();
             UserSecurityService.EnterUserSecurityContext(user);
             return user;
         }

@@ -36,7 +36,6 @@ namespace ServerControls.Tests.Attachments
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Record.aspx"), Page);
-            File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
         }
 
         [Fact]

@@ -18,7 +18,6 @@ namespace ServerControls.Tests.AutoComplete
         public AutoCompleteTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
             string config = Path.Combine(site.Folder, "Config", "AutoComplete.config");
             if (!File.ReadAllText(config).Contains(typeof(LicensedRecord).FullName))
                 File.WriteAllText(config, File.ReadAllText(config).Replace("moniker=\"Welririx.Start.Record\"", "moniker=\"" + typeof(LicensedRecord).FullName + "\"")

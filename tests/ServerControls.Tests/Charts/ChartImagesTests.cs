@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
+using ServerControls.Tests.Agency;
 using Xunit;
 
 namespace ServerControls.Tests.Charts
@@ -9,12 +10,19 @@ namespace ServerControls.Tests.Charts
     /// The chart pages of the start (needs the database: db/start): ChartImages.aspx draws what ChartControl stored
     /// and what a dashboard panel's query finds on the seeded rows; CachedImageRequest.aspx sends a cached image.
     /// </summary>
-    public class ChartImagesTests
+    public class ChartImagesTests : IClassFixture<AgencySite>
     {
-        private static Bitmap GetImage(string url)
+        private readonly AgencySite m_Site;
+
+        public ChartImagesTests(AgencySite site)
+        {
+            m_Site = site;
+        }
+
+        private Bitmap GetImage(string url)
         {
             string type;
-            byte[] body = WebHost.Shared.Get(url, out type);
+            byte[] body = m_Site.Get(url, out type);
             Assert.StartsWith("image/png", type);
             return new Bitmap(new MemoryStream(body));
         }
@@ -27,12 +35,12 @@ namespace ServerControls.Tests.Charts
         [InlineData("angulargauge")]
         public void Chart_stored_by_ChartControl_is_drawn_with_its_image_map(string type)
         {
-            string page = WebHost.Shared.GetText("/test/ChartPage.aspx?type=" + type);
+            string page = m_Site.GetText("/test/ChartPage.aspx?type=" + type);
             Match bag = Regex.Match(page, @"ipsChart.*?chartId\W+([0-9a-f]{32})", RegexOptions.Singleline);
             Assert.True(bag.Success, page);
             string url = "/core/dashboardImages/ChartImages.aspx?chartId=" + bag.Groups[1].Value + "&w=400&h=300&id=CHART&mapname=m" + type;
 
-            string map = WebHost.Shared.GetText(url + "&map=1");
+            string map = m_Site.GetText(url + "&map=1");
             Assert.StartsWith("<map name=\"m" + type + "\">", map);
             Assert.Contains("getControl('CHART', 'ipsDashboard').requestReport(null,null,\"k1\")", map.Replace("&#39;", "'").Replace("&quot;", "\""));
             Assert.Contains("\"k2\"", map.Replace("&quot;", "\""));
@@ -46,14 +54,14 @@ namespace ServerControls.Tests.Charts
         [Fact]
         public void Chart_sent_by_CmdChartUpdate_is_drawn()
         {
-            string page = WebHost.Shared.GetText("/test/ChartPage.aspx?type=pie&update=1");
+            string page = m_Site.GetText("/test/ChartPage.aspx?type=pie&update=1");
             Match command = Regex.Match(page, @"getControl\(""CHART"", 'ipsChart'\)\.setChartId \( ""([0-9a-f]{32})"" \)");
             Assert.True(command.Success, page);
             string url = "/core/dashboardImages/ChartImages.aspx?chartId=" + command.Groups[1].Value + "&w=300&h=200&mapname=u";
 
             using (Bitmap image = GetImage(url))
                 Assert.Equal(300, image.Width);
-            Assert.Contains("&quot;k2&quot;", WebHost.Shared.GetText(url + "&map=1"));
+            Assert.Contains("&quot;k2&quot;", m_Site.GetText(url + "&map=1"));
         }
 
         [Theory]
@@ -68,7 +76,7 @@ namespace ServerControls.Tests.Charts
             using (Bitmap image = GetImage(url))
                 Assert.Equal(400, image.Width);
 
-            string map = WebHost.Shared.GetText(url + "&map=1").Replace("&quot;", "\"");
+            string map = m_Site.GetText(url + "&map=1").Replace("&quot;", "\"");
             Assert.Contains(".requestReport(\"" + panel + "\",", map);
             Assert.Contains(",\"" + key + "\");\"" + (title == null ? "" : " title=\"" + title + "\""), map);
         }
@@ -77,7 +85,7 @@ namespace ServerControls.Tests.Charts
         public void Panel_of_a_right_the_user_lacks_is_an_error_image_without_areas()
         {
             string url = "/core/dashboardImages/ChartImages.aspx?dashboard=Main&panel=UsersByRole&w=200&h=100&mapname=dUsers";
-            string map = WebHost.Shared.GetText(url + "&map=1");
+            string map = m_Site.GetText(url + "&map=1");
             Assert.StartsWith("<map name=\"dUsers\">", map);
             Assert.DoesNotContain("<area", map);
             using (Bitmap image = GetImage(url))
@@ -87,10 +95,10 @@ namespace ServerControls.Tests.Charts
         [Fact]
         public void Cached_image_is_sent_by_CachedImageRequest()
         {
-            string url = WebHost.Shared.GetText("/test/CachePage.aspx");
+            string url = m_Site.GetText("/test/CachePage.aspx");
             Assert.Matches("^/CachedImageRequest.aspx\\?n=[0-9]+$", url);
             string type;
-            using (Bitmap image = new Bitmap(new MemoryStream(WebHost.Shared.Get(url, out type))))
+            using (Bitmap image = new Bitmap(new MemoryStream(m_Site.Get(url, out type))))
             {
                 Assert.StartsWith("image/jpeg", type);
                 Assert.Equal(120, image.Width);
@@ -101,7 +109,7 @@ namespace ServerControls.Tests.Charts
         [Fact]
         public void Dashboard_control_sends_its_user_configuration()
         {
-            string page = WebHost.Shared.GetText("/test/DashboardPage.aspx");
+            string page = m_Site.GetText("/test/DashboardPage.aspx");
             Match bag = Regex.Match(page, @"type: 'ipsDashboard', options: (\{.*?\}) \}");
             Assert.True(bag.Success, page);
             Assert.Contains("'title': \"My dashboard\"", bag.Groups[1].Value);

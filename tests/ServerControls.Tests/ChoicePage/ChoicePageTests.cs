@@ -19,7 +19,6 @@ namespace ServerControls.Tests.ChoicePage
         public ChoicePageTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
             string config = Path.Combine(site.Folder, "Config", "Menu.config");
             string menu = File.ReadAllText(config);
             if (!menu.Contains("Parks"))

@@ -16,7 +16,6 @@ namespace ServerControls.Tests.Controls
         public InputControlsTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
         }
 
         [Fact]

@@ -19,7 +19,6 @@ namespace ServerControls.Tests.Controls
         public LayoutContainersTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
         }
 
         private string Layout()

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
 using ServerControls.Tests.Agency;
@@ -7,23 +6,13 @@ using Xunit;
 namespace ServerControls.Tests.Controls
 {
     /// <summary>
-    /// The tests' pages (Controls/Pages) served by an AgencySite: a page opened on a new instance of an applet, a rule
+    /// The tests' pages (Controls/Pages) as an AgencySite serves them: a page opened on a new instance of an applet, a rule
     /// fired as the browser posts it (Rule.aspx), and one control's bag picked out of the page's script.
     /// </summary>
     internal static class TestPages
     {
         /// <summary>The record test applet: the seeded record 1 as "Record".</summary>
         public const string RecordApplet = "ServerControls.Tests.Agency.RecordTestApplet";
-
-        /// <summary>Puts the pages into the site once (a page written again would be compiled again).</summary>
-        public static void CopyTo(AgencySite site)
-        {
-            string pages = Path.Combine(Charts.WebHost.WebFolder, "..", "tests", "ServerControls.Tests", "Controls", "Pages");
-            if (File.Exists(Path.Combine(site.Folder, "Open.aspx"))) return;
-            foreach (string file in Directory.GetFiles(pages))
-                File.Copy(file, Path.Combine(site.Folder, Path.GetFileName(file)), true);
-            File.WriteAllText(Path.Combine(site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
-        }
 
         /// <summary>The page served for a new instance of the applet (by default the record test applet).</summary>
         public static string Open(AgencySite site, string page, string query = "", string applet = RecordApplet)

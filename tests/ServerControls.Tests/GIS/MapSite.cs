@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Welririx.Core;
 using Welririx.Core.AccessControl;
-using Welririx.Core.Data;
 using Welririx.Core.Security;
 
 namespace ServerControls.Tests.GIS
@@ -35,12 +34,7 @@ namespace ServerControls.Tests.GIS
                 }
                 ServerApplication.Initialize(s_sFolder);
             }
-            CDBProvider oProvider;
-            ServerApplication.GetProvider("Welririx", out oProvider).Assert();
-            IAccessUser oUser;
-            ServerApplication.NewUserComponent(oProvider, out oUser).Assert();
-            oUser.PrimaryKey = 1;
-            oUser.LoadByKey().Assert();
+            IAccessUser oUser = Agency.AgencySite.Clerk();
             UserSecurityService.EnterUserSecurityContext(oUser);
             return oUser;
         }

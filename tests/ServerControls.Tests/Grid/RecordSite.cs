@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Data;
 using System.Linq;
 using System.Web;
@@ -18,27 +17,11 @@ namespace ServerControls.Tests.Grid
     public sealed class RecordSite : IDisposable
     {
         public const string Monk = "Welririx.Start.RecordApplet";
-        private const string Open =
-            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n" +
-            "<script runat=\"server\">protected override void OnLoad(EventArgs e) { string apid = null;\n" +
-            "Welririx.Core.Result r = Welririx.UI.Web.VisualApplet.CallEventProc(ref apid, Request.QueryString[\"monk\"], \"InitView\", null, null, this, null, Welririx.UI.Web.ProcessMessage.ReadArguments(Request.QueryString[\"args\"]));\n" +
-            "Response.Write(r.HasFailed ? r.ToString() : apid); Response.End(); }</script>\n";
-        private const string Rule =
-            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.ProcessMessage\" %>\n" +
-            "<script runat=\"server\">protected override void OnLoad(EventArgs e) { var q = Request.QueryString; string vid = q[\"vid\"], method = q[\"method\"];\n" +
-            "DataValues = q[\"data\"]; Welririx.UI.Web.Storage.LocalStorage.Storage.ViewId = vid;\n" +
-            "var form = new System.Web.UI.HtmlControls.HtmlForm(); form.Attributes[\"vid\"] = vid; form.Attributes[\"fromMenu\"] = \"false\"; Controls.Add(form); form.Controls.Add(Commands);\n" +
-            "var rule = new Welririx.UI.Web.VisualContext(q[\"src\"], this, null, q[\"apid\"], q[\"monk\"], null, null, vid);\n" +
-            "Welririx.Core.Result r = Welririx.UI.Web.VisualApplet.CallEventProc(rule, method, (Welririx.UI.Web.Events.EventDelegate)null, ReadArguments(q[\"args\"]));\n" +
-            "if (r.HasFailed) Welririx.UI.Web.VisualApplet.OpenErrorBox(r, this); }</script>\n";
-
         public AgencySite Site { get; private set; }
 
         public RecordSite()
         {
             Site = new AgencySite();
-            File.WriteAllText(Path.Combine(Site.Folder, "Open.aspx"), Open);
-            File.WriteAllText(Path.Combine(Site.Folder, "Rule.aspx"), Rule);
         }
 
         /// <summary>Opens the record applet on the record: its instance id.</summary>

@@ -22,7 +22,6 @@ namespace ServerControls.Tests.Help
         public HelpTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
             string config = Path.Combine(site.Folder, "HelpLookup.config");
             string lookup = File.ReadAllText(config);
             if (!lookup.Contains("Tests.Help"))

@@ -30,7 +30,6 @@ namespace ServerControls.Tests.Menu
         public MenuTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
             string config = Path.Combine(site.Folder, "Config", "Menu.config");
             string menu = File.ReadAllText(config);
             if (!menu.Contains("Licensed"))

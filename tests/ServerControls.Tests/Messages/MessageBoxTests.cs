@@ -93,7 +93,6 @@ namespace ServerControls.Tests.Messages
         public void A_pages_user_warnings_are_shown_before_its_message_in_one_box()
         {
             File.WriteAllText(Path.Combine(m_Site.Folder, "Message.aspx"), AgencyExtensionFlowTests.Page);
-            File.WriteAllText(Path.Combine(m_Site.Folder, "Open.aspx"), AgencyExtensionFlowTests.Open);
             string apid = m_Site.Get("Open.aspx", "monk=" + Monk);
 
             string html = m_Site.Get("Message.aspx", "monk=" + Monk + "&apid=" + System.Uri.EscapeDataString(apid));

@@ -21,7 +21,6 @@ namespace ServerControls.Tests.RecordViewer
         public RecordViewerTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
         }
 
         private string Open(object key, string vid, string page = "Record.aspx")

@@ -20,7 +20,6 @@ namespace ServerControls.Tests.Reports
         public ReportsTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
             string config = Path.Combine(site.Folder, "Config", "Reports.config");
             string reports = File.ReadAllText(config);
             if (!reports.Contains("Record Audit"))

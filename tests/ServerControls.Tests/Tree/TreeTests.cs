@@ -16,7 +16,6 @@ namespace ServerControls.Tests.Tree
         public TreeTests(AgencySite site)
         {
             m_Site = site;
-            TestPages.CopyTo(site);
         }
 
         [Fact]
