@@ -1168,7 +1168,7 @@ namespace Welririx.UI.Web
       }, (object[] args) =>
       {
         res = this.CallChildApplet(applet, new EventDelegate(UpdateAttachmentsAfterPopup), args);
-      });
+      }, vals);
 
       return res;
     }
@@ -1214,7 +1214,7 @@ namespace Welririx.UI.Web
         // The missing-file applet is opened with no callback delegate, and the attachment key is
         // its only argument.
         res = CallChildApplet(applet, null, AttachmentKey);
-      });
+      }, vals);
 
       return res;
     }

@@ -36,6 +36,8 @@ namespace ServerControls.Tests.Agency
             Copy(SignedIn.Web, Folder);
             Copy(Path.Combine(tests, "Controls", "Pages"), Folder);
             Copy(Path.Combine(tests, "Charts", "Pages"), Path.Combine(Folder, "test"));
+            foreach (string page in new[] { "OtherModule.aspx", "OtherModule.ascx" })
+                File.Copy(Path.Combine(SignedIn.Web, "..", "stubs", "OtherModules", page), Path.Combine(Folder, page), true);
             Directory.CreateDirectory(Path.Combine(Folder, "bin"));
             foreach (string file in Directory.GetFiles(output, "*.dll"))
                 File.Copy(file, Path.Combine(Folder, "bin", Path.GetFileName(file)));

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using ServerControls.Tests.Agency;
 using Welririx.Core;
@@ -17,7 +16,7 @@ namespace ServerControls.Tests.DetailPages
     /// <summary>
     /// The start details of a new planning application, copied from an application's details with their extended data:
     /// the enhanced components of a detail, found through the page extension of its class (the agency's own columns of
-    /// a detail, Agency.Planning.ApplicationDetailExtra).
+    /// a detail, Agency.Planning.ApplicationDetailExtra, as web/Config/AgencyPersonalization.config names it).
     /// </summary>
     public class DetailCopyTests : IClassFixture<AgencySite>
     {
@@ -26,10 +25,6 @@ namespace ServerControls.Tests.DetailPages
         public DetailCopyTests(AgencySite site)
         {
             m_Site = site;
-            File.WriteAllText(Path.Combine(site.Folder, "Config", "AgencyPersonalization.config"),
-                "<AGENCYPERSONALIZATION><EXTCLASSES><NAMESPACE name='Agency.PlanningApplet'><EXTCLASS name='DetailExtras' parmonk='Welririx.CDR.Planning.ApplicationDetail' " +
-                "childmonk='Agency.Planning.ApplicationDetailExtra' plinkprop='ApplicationDetailKey' clinkprop='ApplicationDetailKey' parentcomplistid='Detail' /></NAMESPACE>" +
-                "</EXTCLASSES><PAGELINKS /></AGENCYPERSONALIZATION>");
         }
 
         [Fact]

@@ -35,9 +35,9 @@ namespace ServerControls.Tests.GIS
             Folder = Path.Combine(Path.GetTempPath(), "mapserver-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Folder, "bin"));
             Directory.CreateDirectory(Path.Combine(Folder, "mapservices810"));
-            foreach (string sFile in new[] { "MapServer.dll", Path.GetFileName(typeof(MapServerHost).Assembly.Location) })
+            foreach (string sFile in Directory.GetFiles(sOutput, "*.dll"))
             {
-                File.Copy(Path.Combine(sOutput, sFile), Path.Combine(Folder, "bin", sFile));
+                File.Copy(sFile, Path.Combine(Folder, "bin", Path.GetFileName(sFile)));
             }
             foreach (string sFile in new[] { "mapservice.asmx", "mapdata.xml" })
             {

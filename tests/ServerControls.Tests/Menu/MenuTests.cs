@@ -1,11 +1,7 @@
 using System.IO;
-using System.Reflection;
-using System.Text;
 using System.Text.RegularExpressions;
 using ServerControls.Tests.Agency;
 using ServerControls.Tests.Controls;
-using Welririx.Core;
-using Welririx.Core.ConfigurationNew.Derived.Menu;
 using Xunit;
 
 namespace ServerControls.Tests.Menu
@@ -21,6 +17,7 @@ namespace ServerControls.Tests.Menu
             "  <SUBMENU text=\"Licensed\">\n    <SECTION text=\"Licensed\">\n" +
             "      <ITEM text=\"Parks only\" moniker=\"Welririx.Parks.ParkApplet\" license=\"Parks\" excludedlicense=\"Streets\" />\n" +
             "      <ITEM text=\"Not for streets\" moniker=\"Welririx.Start.RecordSearchApplet\" excludedlicense=\"Streets\" />\n" +
+            "    </SECTION>\n    <SECTION text=\"Choices\">\n      <ITEM text=\"Both choices\" choicepagemenu=\"Twice\" />\n" +
             "    </SECTION>\n  </SUBMENU>\n" +
             "  <CHOICEPAGEMENU name=\"Twice\" displayinmenu=\"true\">\n    <SUBMENU name=\"Both\">\n" +
             "      <SECTION title=\"A\"><ROW><ITEM name=\"First\" moniker=\"Welririx.Start.RecordApplet\" param=\"1\" /></ROW></SECTION>\n" +
@@ -74,30 +71,18 @@ namespace ServerControls.Tests.Menu
             Assert.DoesNotContain("Parks", html);
         }
 
-        /// <summary>
-        /// A choice page's items in the menu, under the item that names it; the menu lists them only for a licence, which
-        /// is never held: its markup is built directly.
-        /// </summary>
-        private static string ChoicePageItems(string name)
-        {
-            AgencySite.SignIn();
-            var menu = new Welririx.UI.Web.Controls.Menu { ID = "MENU", Page = new Welririx.UI.Web.Controls.Page() };
-            var markup = new StringBuilder();
-            typeof(Welririx.UI.Web.Controls.Menu).GetMethod("BuildChoicePageMenuMarkup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu,
-                new object[] { ((MenuConfig)ServerApplication.ConfigContext.GetConfig("Menu")).GetChoiceConfigMenuByName(name), "Records", "Choices", markup });
-            return Regex.Replace(markup.ToString(), @"\s+", " ");
-        }
-
         [Fact]
         public void A_choice_pages_items_in_the_menu_are_those_the_user_may_open_each_once_with_its_own_applet_and_parameters()
         {
-            string main = m_Site.Run(() => ChoicePageItems("Main"));
-            string twice = m_Site.Run(() => ChoicePageItems("Twice"));
+            string html = Menu("&showmenu=true");
+            string main = html.Substring(html.IndexOf(">Main Choices<"));
+            string twice = html.Substring(html.IndexOf(">Both choices<"));
 
-            Assert.Contains("<li formcode='' id=\"RcrdsChcsRcrdSrch\" onclick=\"processClick(this)\" ruleId=\"menuclick\" value=\"Welririx.Start.RecordSearchApplet\" moniker=\"Welririx.Start.RecordSearchApplet\" valueTitle=\"Records\"><a href=\"#\">Record Search</a></li>", main);
+            // A choice page names no licence, so none is asked for.
+            Assert.Contains("<li><a href=\"#\">Main Choices</a> <ul> <li formcode='' id=\"RcrdsMnChcsRcrdSrch\" onclick=\"processClick(this)\" ruleId=\"menuclick\" value=\"Welririx.Start.RecordSearchApplet\" moniker=\"Welririx.Start.RecordSearchApplet\" valueTitle=\"Records\"><a href=\"#\">Record Search</a></li>", html);
             Assert.Contains("ruleId=\"menuclick\" appletParams=\"new\" value=\"Welririx.Start.RecordApplet\" moniker=\"Welririx.Start.RecordApplet\" valueTitle=\"Records\"><a href=\"#\">New Record</a>", main);
             // Administration needs right 1099; the reports note needs none and opens no applet.
-            Assert.DoesNotContain("Administration", main);
+            Assert.DoesNotContain("Record Administration", main);
             Assert.Contains("onclick=\"processClick(this)\" ruleId=\"menuclick\" valueTitle=\"Reports\"><a href=\"#\">Reports are listed on each record page</a>", main);
             Assert.Single(Regex.Matches(twice, ">First<"));
             Assert.Single(Regex.Matches(twice, ">Second<"));

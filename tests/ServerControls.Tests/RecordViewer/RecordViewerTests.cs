@@ -124,11 +124,14 @@ namespace ServerControls.Tests.RecordViewer
                 Assert.Contains("SetCheckCleanFlag(true, 'VID_53');\nSetCleanFlag(true, 'VID_53');\nGetNaviBar('VID_53').disableEditProcess();\ncview.switchEnabledState(false);", script);
                 Assert.DoesNotContain("openErrorMsg", script);
                 Assert.Equal("Pending", Sql("SELECT STATUS FROM START.RECORD WHERE RECORDKEY = @key", key));
+                // The saved record is published (web/Config/ContextPublishing.config).
+                Assert.Contains("window.parent.postMessage({\"trigger\":\"ContextPublish\",\"verb\":\"Publish\",\"noun\":\"Welririx.Start.Record\"", script);
 
                 script = TestPages.Rule(m_Site, Applet, apid, "DefaultUpdateRule", "VID_53", "SaveButton",
                     "<DATA>" + Data(apid, Item("NAME", new string('x', 101)) + Item("STATUS", "Closed")) + "</DATA>");
                 Assert.Contains("openErrorMsg('Error Result','22001: value too long for type character varying(100)", script);
                 Assert.DoesNotContain("disableEditProcess", script);
+                Assert.DoesNotContain("postMessage", script);
                 Assert.Equal("Pool at 4 Birch Way Pending", Sql("SELECT NAME || ' ' || STATUS FROM START.RECORD WHERE RECORDKEY = @key", key));
             }
             finally

@@ -73,12 +73,14 @@ namespace ServerControls.Tests.Reports
 
             Assert.Contains("instance.Print.DefaultPrint('This tab has not been loaded yet.','There is no data to print.', 'VID_64');",
                 TestPages.Rule(m_Site, Applet, apid, "DefaultPrintRule", "VID_64", "PrintButton", null, "<PARAM val='Other.aspx' type='System.String'/>"));
-            // The report viewer and the report management applets are modules of their own, not of this library: the
-            // rule names the one it opens.
-            Assert.Contains("openErrorMsg('Error Result','Type Welririx.Core.ReportViewer.ReportViewerApplet not found'",
-                TestPages.Rule(m_Site, Applet, apid, "DefaultPrintRule", "VID_64", "PrintButton", null, "<PARAM val='Record.aspx' type='System.String'/>"));
-            Assert.Contains("openErrorMsg('Error Result','Type Welririx.Core.ReportManagement.ReportManagementApplet not found'",
-                TestPages.Rule(m_Site, Applet, apid, "OnReport", "VID_64", "btReports", null, "<PARAM val='Record.aspx:2' type='System.String'/>"));
+            // The report viewer and the report management applets, of other modules (stubs/OtherModules), open on the report.
+            string viewer = TestPages.Rule(m_Site, Applet, apid, "DefaultPrintRule", "VID_64", "PrintButton", null, "<PARAM val='Record.aspx' type='System.String'/>");
+            Assert.Contains("openModalChild(\"OtherModule.aspx\",\"Welririx.Core.ReportViewer.ReportViewerApplet\",", viewer);
+            Assert.Contains(",\"Report 1: Welririx.Start.RecordApplet, Record.aspx\"", viewer);
+            string management = TestPages.Rule(m_Site, Applet, apid, "OnReport", "VID_64", "btReports", null, "<PARAM val='Record.aspx:2' type='System.String'/>");
+            Assert.Contains("openModalChild(\"OtherModule.aspx\",\"Welririx.Core.ReportManagement.ReportManagementApplet\",", management);
+            Assert.Contains(",\"Report 2: Welririx.Start.RecordApplet, Record.aspx\"", management);
+            Assert.DoesNotContain("openErrorMsg", viewer + management);
         }
     }
 }

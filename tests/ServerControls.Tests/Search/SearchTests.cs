@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
 using ServerControls.Tests.Applets;
@@ -14,16 +13,12 @@ namespace ServerControls.Tests.Search
     /// </summary>
     public class SearchTests : IClassFixture<RecordSite>
     {
-        /// <summary>The page of the stand-in search applet of the popup searches.</summary>
-        private const string PopupPage =
-            "<%@ Page Language=\"C#\" Inherits=\"Welririx.UI.Web.Controls.Page\" %>\n<html><body><form id=\"Form1\" runat=\"server\"></form></body></html>\n";
         private const string Search = "Welririx.Start.RecordSearchApplet";
         private readonly RecordSite m_Site;
 
         public SearchTests(RecordSite site)
         {
             m_Site = site;
-            File.WriteAllText(Path.Combine(site.Site.Folder, "Search.aspx"), PopupPage);
         }
 
         private static string Param(string value, string type)
@@ -103,20 +98,31 @@ namespace ServerControls.Tests.Search
         }
 
         [Fact]
-        public void The_popup_search_opens_the_search_applet_modal_for_its_control_and_the_search_page_calls_the_opener_back()
+        public void The_popup_search_opens_the_search_window_modal_for_its_control_listing_the_rows_and_the_row_picked_calls_the_opener_back()
         {
             string record = m_Site.OpenRecord(1);
             m_Site.Page(record, "VID_55");
             string script = m_Site.Post(record, "SystemPopupSearch", "VID_55", "STATUS", null,
                 Param("Welririx.Start.Record", "System.String") + Param("Record.STATUS", "System.String"));
 
-            Match open = Regex.Match(script, "openModalChild\\(\"Search.aspx\",\"Welririx.Search.SearchApplet\",\"(Welririx.Search.SearchApplet:\\w+)\",\"STATUS\",null,null,\"Search Welririx.Start.Record for Record.STATUS\"");
+            Match open = Regex.Match(script, "openModalChild\\(\"OtherModule.aspx\",\"Welririx.Search.SearchApplet\",\"(Welririx.Search.SearchApplet:\\w+)\",\"STATUS\",null,null,\"Search Welririx.Start.Record for Record.STATUS\"");
             Assert.True(open.Success, script);
-            string popup = m_Site.Site.Get("Search.aspx", "monk=Welririx.Search.SearchApplet&apid=" + HttpUtility.UrlEncode(open.Groups[1].Value) + "&vid=VID_56");
+            string search = open.Groups[1].Value;
+            string popup = m_Site.Site.Get("OtherModule.aspx", "monk=Welririx.Search.SearchApplet&apid=" + HttpUtility.UrlEncode(search) + "&vid=VID_56");
             string form = Regex.Match(popup, "<form .*?>").Value;
             Assert.Contains(" pmtd=\"SystemPopupClosed\"", form);
             Assert.Contains(" paid=\"" + record + "\"", form);
             Assert.Contains(" pmon=\"" + RecordSite.Monk + "\"", form);
+            // The records, ordered by the bound column.
+            Assert.Contains("\"Fence at 12 Oak Street\"", popup);
+            Assert.True(popup.IndexOf("\"Closed\"") < popup.IndexOf("\"Open\""), popup);
+
+            // The row picked goes back to the opener's SystemPopupClosed.
+            string picked = m_Site.Site.Get("Rule.aspx", "monk=Welririx.Search.SearchApplet&apid=" + HttpUtility.UrlEncode(search) + "&method=Pick&vid=VID_56&args=" +
+                HttpUtility.UrlEncode(Param("<GRID name='Found'><COLS><COL id='RECORDKEY' type='System.Int32' primary='true'/></COLS><SEL val='2' type='System.Int32'/>" +
+                                            "<SEL_ROW><FIELD id='RECORDKEY' val='2'/></SEL_ROW></GRID>", "Welririx.UI.Web.Controls.GridState")));
+            Assert.Contains("closeModalWindowEvent(\"" + record + "\",\"" + RecordSite.Monk + "\",\"SystemPopupClosed\",\"<PARAM val=\\'&lt;GRID name=&quot;Found&quot;", picked);
+            Assert.Contains("&lt;SEL val=&quot;2&quot; type=&quot;System.Int32&quot; \\/&gt;&lt;SEL_ROW&gt;&lt;FIELD id=&quot;RECORDKEY&quot; val=&quot;2&quot; \\/&gt;&lt;\\/SEL_ROW&gt;&lt;\\/GRID&gt;\\' type=\\'Welririx.UI.Web.Controls.GridState\\'\\/>\", \"VID_56\");", picked);
         }
 
         [Fact]

@@ -86,7 +86,8 @@ namespace Welririx.Core.AccessControl
             return r;
         }
 
-        public bool HasLicense(string license) { return false; }
+        /// <summary>No licence is granted; a null or empty name asks for none.</summary>
+        public bool HasLicense(string license) { return string.IsNullOrEmpty(license); }
         public bool HasPurchasedServerLicense(string license) { return false; }
         public bool HasAssignedServerLicense(string license) { return false; }
 

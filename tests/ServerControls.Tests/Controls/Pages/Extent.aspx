@@ -1,0 +1,1 @@
+<%@ Page Language="C#" %><%= typeof(Welririx.GISLib.MapExtent).Assembly.GetName().Name %>
