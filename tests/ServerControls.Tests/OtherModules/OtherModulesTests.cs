@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using ServerControls.Tests.Grid;
 using Xunit;
+using static ServerControls.Tests.Search.SearchTests;
 
 namespace ServerControls.Tests.OtherModules
 {
@@ -17,11 +18,6 @@ namespace ServerControls.Tests.OtherModules
         public OtherModulesTests(RecordSite site)
         {
             m_Site = site;
-        }
-
-        private static string Param(string value, string type = null)
-        {
-            return "<PARAM val='" + HttpUtility.HtmlAttributeEncode(value) + "'" + (type == null ? "" : " type='" + type + "'") + "/>";
         }
 
         [Fact]

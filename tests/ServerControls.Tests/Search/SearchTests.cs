@@ -21,9 +21,10 @@ namespace ServerControls.Tests.Search
             m_Site = site;
         }
 
-        private static string Param(string value, string type)
+        /// <summary>An argument of a rule, as the browser posts it.</summary>
+        internal static string Param(string value, string type = null)
         {
-            return "<PARAM val='" + HttpUtility.HtmlAttributeEncode(value) + "' type='" + type + "'/>";
+            return "<PARAM val='" + HttpUtility.HtmlAttributeEncode(value) + "'" + (type == null ? "" : " type='" + type + "'") + "/>";
         }
 
         /// <summary>Opens the search applet with the name: its page (the start's RecordSearch.aspx).</summary>
