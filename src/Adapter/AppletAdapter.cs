@@ -600,6 +600,10 @@ namespace Welririx.UI.Web.Adapter
                     }
                 }
             }
+            else
+            {
+                xmlReader.Skip();
+            }
 
             return result;
         }
@@ -633,6 +637,10 @@ namespace Welririx.UI.Web.Adapter
                         }
                     }
                 }
+            }
+            else
+            {
+                xmlReader.Skip();
             }
 
             return result;
