@@ -567,8 +567,9 @@ namespace Welririx.UI.Web.Agency
 												    ctrlType = "Drop Down Box";		
 
 											    //this node represents the tag to output
-											    codeForASCX += GetCodeForASCX(familyname, tableCID, y.ToString(), "", ctrlType, ref x ,ref y, currentUser);
-											    codeForASCXDotCS += GetCodeForASCXDotCS(familyname, tableCID, y.ToString(), "", ctrlType);
+											    string containerCID = y.ToString();
+											    codeForASCX += GetCodeForASCX(familyname, tableCID, containerCID, "", ctrlType, ref x ,ref y, currentUser);
+											    codeForASCXDotCS += GetCodeForASCXDotCS(familyname, tableCID, containerCID, "", ctrlType);
 
 											    //start on child cols
 											    XmlNodeList xnodeGridCols = xnodeCol.SelectNodes("COLUMN");
@@ -738,16 +739,15 @@ namespace Welririx.UI.Web.Agency
 						ascxString += "protected Welririx.UI.Web.Controls.CheckBox " + "CB" + tableCID + "_" + columnCIDFixed + ";";	
 						break;
 					case "Drop Down Item":
-						ascxString += "protected Welririx.UI.Web.Controls.DropDownBox "+ "DDB" + tableCID + "_" + columnCIDFixed + ";";	
+						ascxString += "protected Welririx.UI.Web.Controls.DropDownBox "+ "SearchCombo_DDB" + tableCID + "_" + columnCIDFixed + ";";	
 						break;
 					case "Grid Column":
-						ascxString += "protected Welririx.UI.Web.Controls.GridColumn " + "GdCol" + tableCID + "_" + columnCIDFixed + ";";	
+						ascxString += "protected Welririx.UI.Web.Controls.GridColumn " + "GD" + tableCID + "_" + columnCIDFixed + ";";	
 						break;
-					// Grids are named with the prefix "Gd", but the markup uses "GD" for grids and
-					// grid columns alike, and "SearchCombo_DDB" for drop-downs; these ids differ
-					// from the field names.
+					// Grids and grid columns use the prefix "GD" and drop-downs use
+					// "SearchCombo_DDB", matching the ids in the markup.
 					case "Grid":
-						ascxString += "protected Welririx.UI.Web.Controls.Grid " + "Gd" + tableCID + "_" + columnCIDFixed + ";";
+						ascxString += "protected Welririx.UI.Web.Controls.Grid " + "GD" + tableCID + "_" + columnCIDFixed + ";";
 						break;
 					default:
 						break;
