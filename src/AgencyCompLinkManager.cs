@@ -667,12 +667,13 @@ namespace Welririx.UI.Web
 			//Firstly, add all the file names to an array and delete them.
 			StringCollection files = new StringCollection();
 			
-			// Throws if the bin folder does not exist. Any file whose name starts with the moniker
-			// prefix is removed, including assemblies with identity suffixes.
+			// Throws if the bin folder does not exist. Files named by the moniker, with or without an
+			// identity number after it, are removed; other components' files are kept.
 			DirectoryInfo selectedDirInfo = new DirectoryInfo(strFolderNameTemp + "\\bin");
 			foreach(FileInfo fi in selectedDirInfo.GetFiles())
 			{
-				if(fi.Name.StartsWith(mon))
+				string rest = fi.Name.StartsWith(mon) ? fi.Name.Substring(mon.Length) : null;
+				if(rest != null && System.Text.RegularExpressions.Regex.IsMatch(rest, @"^(_?\d+)?\."))
 				{
 					files.Add(fi.FullName);
 				}
@@ -864,11 +865,13 @@ namespace Welririx.UI.Web
                         results = compiler.CompileAssemblyFromFile(compilerParams, files[0]);
 
 					//Output any errors
-					if(results.Errors.Count > 0) 
+					if(results.Errors.HasErrors) 
 					{
 						StringBuilder errorDesc = new StringBuilder();
 						foreach (CompilerError error in results.Errors) 
 						{
+							if (error.IsWarning)
+								continue;
 							FileInfo fi = new FileInfo(error.FileName);
 							errorDesc.AppendLine(
 								"Compile Error: File: " + fi.Name + ", Number: " + error.ErrorNumber + ", Line: " 
