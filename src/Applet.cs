@@ -443,7 +443,7 @@ namespace Welririx.UI.Web
                         {
                             // Each embedded value is turned into text with ToString before it is
                             // appended.
-                            sb.Append(GetSingleObjectProperty(source, chunk.Substring(0, pos), out res).ToString());
+                            sb.Append(GetSingleObjectProperty(source, chunk.Substring(0, pos), out res));
                             if (pos < chunk.Length-1)
                             {
                                 sb.Append(chunk.Substring(pos + 1));
