@@ -407,17 +407,16 @@ namespace Welririx.UI.Web
 
         private Func<string, IComponent> _getComponentInstance;
         /// <summary>
-        /// Double-checked lookup: the outer test avoids the lock for cached monikers, the inner one
-        /// stops two threads creating the same component. Collections are limited to one record.
+        /// Lookup and creation run under one lock, so two threads never create the same component
+        /// and a concurrent refresh cannot interleave. Collections are limited to one record.
         /// </summary>
         private IComponent CreateComponentInstance(string moniker)
         {
             IComponent component = null;
-            if (!_monikersCache.ContainsKey(moniker))
             {
                 lock (_monikersCache)
                 {
-                    if (!_monikersCache.ContainsKey(moniker))
+                    if (!_monikersCache.TryGetValue(moniker, out component))
                     {
                         component = ServerApplication.NewComponent(moniker, Welririx.Core.Security.UserSecurityService.CurrentUser);
                         var collection = component as IComponentCollection;
@@ -431,7 +430,7 @@ namespace Welririx.UI.Web
                 }                
             }
 
-            return _monikersCache[moniker];
+            return component;
         }
 
         private void SetupControl(IAutoCompleteControl control)
