@@ -376,6 +376,7 @@ namespace Welririx.UI.Web
 	/// <summary>
 	/// Object to store user control container items info.
 	/// </summary>
+	[System.Serializable]
 	public class UserContainerPageItem
 	{
 		#region Private Members
@@ -665,9 +666,9 @@ namespace Welririx.UI.Web
 			foreach (object item in this)
 			{
 				TabContainerPageItem tempItem = (TabContainerPageItem)item;
-				// Only the stored names are uppercased, so TabPaneID and TabPageID match only when
-				// the caller passes them already in upper case.
-				if (tempItem.TabPaneName.ToUpper() == TabPaneID && tempItem.TabPageName.ToUpper() == TabPageID)
+				// Both the stored names and TabPaneID and TabPageID are uppercased, so the
+				// comparison ignores case.
+				if (tempItem.TabPaneName.ToUpper() == TabPaneID.ToUpper() && tempItem.TabPageName.ToUpper() == TabPageID.ToUpper())
 				{
 					return tempItem;
 				}
@@ -682,9 +683,9 @@ namespace Welririx.UI.Web
 			foreach (object item in this)
 			{
 				TabContainerPageItem tempItem = (TabContainerPageItem)item;
-				// The pane ID must be passed in upper case to match. The result is a new
+				// The pane ID is compared ignoring case. The result is a new
 				// collection that holds references to the same items.
-				if (tempItem.TabPaneName.ToUpper() == TabPaneID)
+				if (tempItem.TabPaneName.ToUpper() == TabPaneID.ToUpper())
 				{
 					tcpi.Add(tempItem);
 				}
