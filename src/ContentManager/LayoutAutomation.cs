@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using System.Xml;
+using System.Runtime.CompilerServices;
 
 using Welririx.Core.Configuration;
 using Welririx.Core.Business;
@@ -35,6 +36,7 @@ namespace Welririx.UI.Web.ContentManager
         {
             get { return "LOGINAPPLET || MYHANSENAPPLET || HOMEPAGEAPPLET"; }
         }
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static bool HasPage(string applet, IWelririxPage page, out string pageName, out string pagePath)
 		{
 			bool found = false;
@@ -100,6 +102,7 @@ namespace Welririx.UI.Web.ContentManager
 		/// </summary>
 		/// <param name="applet"></param>
 		/// <returns></returns>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static Result ValidateApplet(VisualApplet applet)
 		{
 			Result result = Result.Success;
@@ -222,6 +225,7 @@ namespace Welririx.UI.Web.ContentManager
 			}
 			return Result.NoDataFound;
 		}
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static Result ValidatePage(string pageName, string pageTitle, string pagePath, System.Web.UI.Control parentControl, VisualApplet vApp, ComponentList list)
 		{
 			Result result = Result.Success;
@@ -288,6 +292,7 @@ namespace Welririx.UI.Web.ContentManager
             }
 			return result;
 		}
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static Result ValidateUCCItem(string uccId, string controlUrl, VisualContext vCon, IWelririxPage page)
 		{
 			Result result = Result.Success;
@@ -368,6 +373,7 @@ namespace Welririx.UI.Web.ContentManager
             ValidateTabPaneItem(monikerName, ViewPage, tabId, tabPageId, tabTitle, controlUrl);
             return result;
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static Result ValidateTabPaneItem(string appletMoniker, string pageName, 
             string tabId, string tabPageId, string tabTitle, string controlUrl)
         {
