@@ -727,8 +727,17 @@ namespace Welririx.UI.Web.ContentManager
 					}
 					foreach (string key in attrs.Keys)
 					{
-						// Attribute values are written inside single quotes exactly as stored.
-						writer.Write(" {0}='{1}'", key, attrs[key]);
+						// Attribute values are written exactly as stored, inside single quotes, or
+						// inside double quotes when the value holds an apostrophe and no double quote.
+						string attrVal = attrs[key];
+						if (attrVal != null && attrVal.IndexOf('\'') > -1 && attrVal.IndexOf('"') == -1)
+						{
+							writer.Write(" {0}=\"{1}\"", key, attrVal);
+						}
+						else
+						{
+							writer.Write(" {0}='{1}'", key, attrVal);
+						}
 					}
 
 					writer.Write(">");
@@ -2253,7 +2262,7 @@ namespace Welririx.UI.Web.ContentManager
 							}
 							else if (xmlChange.HasAttribute("isMap"))
 							{
-								control = new GridProxy();
+								control = new MapProxy();
 							}
 							else if (xmlChange.HasAttribute("isAddressControl"))
 							{
@@ -2987,7 +2996,11 @@ namespace Welririx.UI.Web.ContentManager
 					{
 						testUrl = newUrl.Substring(0, p);
 					}
-					if (testUrl.ToLower().StartsWith("http://") || testUrl.ToLower().StartsWith(page.Request.ApplicationPath.ToLower()))
+					if (testUrl.ToLower().StartsWith("http://"))
+					{
+						testUrl = HttpUtility.UrlDecode(new Uri(testUrl).AbsolutePath);
+					}
+					if (testUrl.ToLower().StartsWith(page.Request.ApplicationPath.ToLower()))
 					{
 						testUrl = page.Server.MapPath(testUrl);
 					}
@@ -3136,6 +3149,13 @@ namespace Welririx.UI.Web.ContentManager
 									}
 								}
 							}
+							else
+							{
+								int spos = aval.IndexOf(';', vpos);
+								if (spos == -1) spos = aval.Length;
+								ppos = spos + 1;
+								vpos = aval.IndexOf(':', spos);
+							}
 						}
 					}
 					else if (elem is WebControl)
@@ -3168,6 +3188,13 @@ namespace Welririx.UI.Web.ContentManager
 										ppos = nextspos + 1;
 									}
 								}
+							}
+							else
+							{
+								int spos = aval.IndexOf(';', vpos);
+								if (spos == -1) spos = aval.Length;
+								ppos = spos + 1;
+								vpos = aval.IndexOf(':', spos);
 							}
 						}
 					}
