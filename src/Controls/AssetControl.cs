@@ -634,11 +634,12 @@ namespace Welririx.UI.Web.Controls
 
                     // On a page whose type name contains "CustomSearch", unless ManualSearch is
                     // on, the selector gets a "SearchCombo_" ID, and the client-side ID gains the
-                    // parent's UniqueID up to the first ':'. If the parent's UniqueID has no ':',
-                    // Substring throws here.
+                    // parent's UniqueID up to the first ':' or '$', or all of it when it has
+                    // neither.
                     if (this.Parent.Page != null && this.Parent.Page.ToString().IndexOf("CustomSearch") > -1 && this.ManualSearch.Equals(false))
                     {
-                        uniquePrefix = (this.Parent.UniqueID.Substring(0, this.Parent.UniqueID.IndexOf(":")) + "_");
+                        int sepIndex = this.Parent.UniqueID.IndexOfAny(new char[] { ':', '$' });
+                        uniquePrefix = ((sepIndex > -1 ? this.Parent.UniqueID.Substring(0, sepIndex) : this.Parent.UniqueID) + "_");
                         ddDropDownLookup.ID = "SearchCombo_" + ddlID;
                         ddlID = uniquePrefix + "SearchCombo_" + ddlID;
 
@@ -945,8 +946,9 @@ namespace Welririx.UI.Web.Controls
         }
 
         /// <summary>
-        /// Only with more than one type does this set the selector and container to the moniker of
-        /// the type matching AssetTypeValue; otherwise it just returns the null applet.
+        /// Only with more than one type does this set the selector to the matching type number and
+        /// the container to the moniker of the type matching AssetTypeValue; otherwise it just
+        /// returns the null applet.
         /// </summary>
         public Result GetDropDownItem(out string ddiValue)
         {
@@ -970,7 +972,7 @@ namespace Welririx.UI.Web.Controls
                 DropDownBox ddl = (DropDownBox)FindControl(ID + "_ddl");
                 if (ddl != null)
                 {
-                    ddl.DefaultValue = ddiV;
+                    ddl.DefaultValue = ddiV == m_NullApplet ? ddiV : AssetTypeValue.ToString();
                 }
                 // Set UCC's AppletMoniker value
                 UserControlContainer ucc = (UserControlContainer)FindControl(ID + "_UCC");
