@@ -84,9 +84,9 @@ namespace Welririx.UI.Web.Controls
                     monikerEndIndex = g.Bind.IndexOf('.', propStartIndex);
                     while(monikerEndIndex > -1)
                     {
-                        // Substring takes the end index as a length here, so this only matches the
-                        // segment when propStartIndex is 0.
-                        string inner = g.Bind.Substring(propStartIndex, monikerEndIndex);
+                        // Substring takes the segment length here, measured from propStartIndex
+                        // to the next dot.
+                        string inner = g.Bind.Substring(propStartIndex, monikerEndIndex - propStartIndex);
 
                         PropertyInfo info = dataType.GetProperty(inner);
                         if(info == null && dataType.IsInterface)
@@ -110,7 +110,9 @@ namespace Welririx.UI.Web.Controls
                             break;
                     }
 
-                    t = dataType.GetProperty(g.Bind.Substring(propStartIndex)).PropertyType;
+                    PropertyInfo lastInfo = dataType.GetProperty(g.Bind.Substring(propStartIndex));
+                    if(lastInfo != null)
+                        t = lastInfo.PropertyType;
                 }
             }
 
