@@ -1042,7 +1042,14 @@ namespace Welririx.UI.Web.Controls
 			IWelririxPage page = this.Page as IWelririxPage;
 			// The bag is built at render time, so properties changed after PreRender still reach
 			// the client.
-			ControlBag bag = GetControl(page);
+			ControlBag bag = (page != null) ? GetControl(page) : null;
+			if (bag == null)
+			{
+				output.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
+				output.RenderBeginTag(HtmlTextWriterTag.Div);
+				output.RenderEndTag();
+				return;
+			}
 			output.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
 
 			output.AddAttribute(HtmlTextWriterAttribute.Type, "button");
