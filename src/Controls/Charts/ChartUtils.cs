@@ -79,7 +79,7 @@ namespace Welririx.UI.Web.Controls.Charts
         internal static Color GetContrastingColor(Color color)
         {
             int sum = color.R + color.G + color.B;
-            if (sum <= 3 * 128)
+            if (sum > 3 * 128)
             {
                 return Color.FromArgb(104, 107, 115);
             }
