@@ -240,7 +240,7 @@ namespace Welririx.UI.Web.Controls.Charts
             foreach(PieChartItem item in _Items)
             {
                 // Negative values are left out of the total. Only positive wedges are filled, so a
-                // negative item still takes a share of the angle but draws nothing.
+                // negative item takes no share of the angle and draws nothing.
                 sum += Math.Max(0, item.Value);
             }
             if(sum == 0)
@@ -261,7 +261,7 @@ namespace Welririx.UI.Web.Controls.Charts
 
                 for(int i = 0; i < _Items.Count; i++)
                 {
-                    _Fractions[i] = _Items[i].Value / sum;
+                    _Fractions[i] = Math.Max(0, _Items[i].Value) / sum;
                     sweep = _Fractions[i] * 2 * Math.PI;
                     end = start + sweep;
                     // Each angle is wrapped into [-π, π), so an angle past π becomes negative. The
@@ -306,7 +306,7 @@ namespace Welririx.UI.Web.Controls.Charts
             int intPercent = 0;
             for(int i = 0; i < _Items.Count; i++)
             {
-                percent = _Items[i].Value / sum * 100;
+                percent = Math.Max(0, _Items[i].Value) / sum * 100;
                 intPercent = (int)Math.Floor(percent);
                 percents[i] = intPercent;
                 totalPercent += intPercent;
