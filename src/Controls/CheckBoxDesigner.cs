@@ -49,10 +49,10 @@ namespace Welririx.UI.Web.Controls
 			{
 				writer.AddAttribute(HtmlTextWriterAttribute.Type, "checkbox");
 			}
-			// Written as an attribute pair, so the preview shows the checked and enabled state at
-			// design time.
-			writer.AddAttribute(HtmlTextWriterAttribute.Checked, button.Checked ? "true" : "false");
-			writer.AddAttribute(HtmlTextWriterAttribute.Disabled, button.Enabled ? "false" : "true");
+			// Written only when set, since the attribute's presence alone marks the checked and
+			// disabled state at design time.
+			if (button.Checked) writer.AddAttribute(HtmlTextWriterAttribute.Checked, "checked");
+			if (!button.Enabled) writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
 			writer.RenderBeginTag(HtmlTextWriterTag.Input);
 			writer.RenderEndTag();
 
