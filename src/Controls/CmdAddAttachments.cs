@@ -342,7 +342,7 @@ namespace Welririx.UI.Web.Controls
                                         if (result.IsSuccess)
                                         {
                                             /* Prepare the metadata to search on this provider */
-                                            SortedDictionary<string, string> eDMSProviderSearchMetaData = GetEDMSMetadata(providerConfig.SearchFormulaKey, BusinessObject.Parent ?? BusinessObject);
+                                            SortedDictionary<string, string> eDMSProviderSearchMetaData = GetEDMSMetadata(providerConfig.SearchFormulaKey, BusinessObject != null ? (BusinessObject.Parent ?? BusinessObject) : null);
 
                                             /* Loop through each document they should have and add it to the list of docs in the control */
                                             StringBuilder javascriptString = new StringBuilder();
