@@ -29,12 +29,12 @@ namespace Welririx.UI.Web.Controls
 
 		protected override void Render(HtmlTextWriter writer)
 		{
-			// Emits a local variable; the reference call itself goes through cview.
+			// Emits a local variable; the reference call itself goes through it.
 			writer.WriteLine("var viewContent = {0};", ControlUtils.GetView(_viewId));
 			JavaScriptSerializer ser = new JavaScriptSerializer();
 			// _callBack is inserted as raw script, for example a function name or expression, not
 			// a string.
-			writer.WriteLine("cview.AddViewContentReference( {0}, {1} );", ser.Serialize(_scripts), _callBack);
+			writer.WriteLine("viewContent.AddViewContentReference( {0}, {1} );", ser.Serialize(_scripts), _callBack);
 		}
 	}
 }
