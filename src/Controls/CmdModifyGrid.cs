@@ -857,9 +857,9 @@ namespace Welririx.UI.Web.Controls
 
                 foreach (FilterField f in _applicationFilter)
                 {
-                    // Each filter applies only to the column with the same ID. The first filter
-                    // that fails ends the check.
-                    if (f.Id == column.ID)
+                    // Each filter applies only to the column with the same ID (Bind when UseCaption
+                    // is set). The first filter that fails ends the check.
+                    if (f.Id == (m_UseCaption ? column.Bind : column.ID))
                     {
                         if (value != null)
                         {
@@ -1056,8 +1056,8 @@ namespace Welririx.UI.Web.Controls
         private void AddFilterToList(FilterField filter, List<FilterField> list)
         {
             // An equals filter on a DateTime becomes a range from the value through the value plus
-            // one day. Both ends are inclusive. Example: the first of a month gives >= that day
-            // and <= the next day at midnight.
+            // one day. The lower end is inclusive and the upper end exclusive. Example: the first
+            // of a month gives >= that day and < the next day at midnight.
             if (filter.Operator == ComparisonOperator.Equals && filter.Value is DateTime)
             {
                 DateTime tempDate = ((DateTime)filter.Value);
@@ -1067,7 +1067,7 @@ namespace Welririx.UI.Web.Controls
                 // splitting value      
                 FilterField secondFilter = new FilterField
                     {
-                        Operator = ComparisonOperator.LessThanEquals,
+                        Operator = ComparisonOperator.LessThan,
                         Table = filter.Table,
                         Id = filter.Id,
                         Family = filter.Family,
@@ -1175,8 +1175,13 @@ namespace Welririx.UI.Web.Controls
 									}
 									SortStable<object> sorter = new SortStable<object>(collection);
 									sorter.Sort(comp, true);
-									// Only the local variable is replaced. The caller keeps the
-									// unsorted list, and alreadySorted stays false for this case.
+									// The sorted order is copied back into the caller's list when it
+									// can be written. alreadySorted stays false for this case.
+									if (!list.IsReadOnly)
+									{
+										for (int i = 0; i < collection.Count; i++)
+											list[i] = collection[i];
+									}
 									list = collection;
 								}
 							}
@@ -1457,6 +1462,7 @@ namespace Welririx.UI.Web.Controls
 
 			// Check to see if we have updated values that need to make it to the client
             CellValue val = null;
+            object rowKey = value;
             var cellAttributes = m_State.GetCellAttributes();
 
             // Cell styles are also looked up by the row key's string form.
@@ -1509,11 +1515,11 @@ namespace Welririx.UI.Web.Controls
                                 subPrimary.DataType == DataType.Float || subPrimary.DataType == DataType.Int ||
                                 subPrimary.DataType == DataType.Short)
                             {
-                                view.RowFilter = string.Format("{0}={1}", subPrimary.ID, value.ToString());
+                                view.RowFilter = string.Format("{0}={1}", subPrimary.ID, rowKey.ToString());
                             }
                             else
                             {
-                                view.RowFilter = string.Format("{0}='{1}'", subPrimary.ID, value.ToString().Replace("'", "''"));
+                                view.RowFilter = string.Format("{0}='{1}'", subPrimary.ID, rowKey.ToString().Replace("'", "''"));
                             }
                         }
                     }
