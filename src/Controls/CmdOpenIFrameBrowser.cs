@@ -46,13 +46,13 @@ namespace Welririx.UI.Web.Controls
                 {
                     // The URL follows the sentinel so the command can be located by its target,
                     // matching the URL property.
-                    return string.Format("openChildBrowserInIFrame('{0}','{1}','{2}');{3}{0}",
-                        this.m_Url, this.m_Width, this.m_Height, LocatorSentinel);
+                    return string.Format("openChildBrowserInIFrame('{0}','{1}','{2}');{3}{4}",
+                        System.Web.HttpUtility.JavaScriptStringEncode(this.m_Url), this.m_Width, this.m_Height, LocatorSentinel, this.m_Url);
                 }
                 else
                 {
-                    return string.Format("openChildBrowserInIFrame('{0}');{1}{0}",
-                        this.m_Url, LocatorSentinel);
+                    return string.Format("openChildBrowserInIFrame('{0}');{1}{2}",
+                        System.Web.HttpUtility.JavaScriptStringEncode(this.m_Url), LocatorSentinel, this.m_Url);
                 }
             }
         }
