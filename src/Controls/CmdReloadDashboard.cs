@@ -47,7 +47,7 @@ namespace Welririx.UI.Web.Controls
 				writer.Write("GetControl({0}, null, '{2}', 'ipsDataGrid').setRefreshRate({1});", JSUtils.Quote("grid" + m_Name), m_RefreshRate.ToString(), ViewId);
 
 			writer.Write("GetControl({0}, null, '{2}', 'ipsDataGrid').setTitle({1});",
-				JSUtils.Quote("welririxItem" + m_Name), JSUtils.Quote(m_Title), ViewId);
+				JSUtils.Quote("grid" + m_Name), JSUtils.Quote(m_Title), ViewId);
 		}
 	}
 }
