@@ -22,8 +22,8 @@ namespace Welririx.UI.Web.Controls
         {
             get
             {
-                // Title and view id are inserted as they are, inside single quotes.
-                return string.Format("SetCurrentTabTitle('{0}','{1}');", m_Title, m_ViewId);
+                // Title is escaped for script; view id is inserted as it is, inside single quotes.
+                return string.Format("SetCurrentTabTitle('{0}','{1}');", HttpUtility.JavaScriptStringEncode(m_Title), m_ViewId);
             }
         }
 
