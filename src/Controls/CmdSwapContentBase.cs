@@ -137,6 +137,10 @@ namespace Welririx.UI.Web.Controls {
 				}
 			}
 
+			if (retVal.HasFailed) {
+				return retVal;
+			}
+
 			// Now look for assets to be loaded
 			foreach (AssetControl assetControl in control.Controls.Cast<Control>().Where(cont => cont is AssetControl).Select(cont => (AssetControl) cont)) {
 				retVal = assetControl.LoadAssetContent();
