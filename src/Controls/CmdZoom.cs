@@ -41,13 +41,13 @@ namespace Welririx.UI.Web.Controls
 
                 if (m_NoKey)
                 {
-                    sScript = string.Format("zoom('{0}','{1}','{2}','{3}');", m_Moniker, "", "null", m_Source);
+                    sScript = string.Format("zoom('{0}','{1}','{2}','{3}');", HttpUtility.JavaScriptStringEncode(m_Moniker), "", "null", HttpUtility.JavaScriptStringEncode(m_Source));
                 }
                 else
                 {
                     // m_Key must not be null here, since both its value and its runtime type name
                     // are sent to the client.
-                    sScript = string.Format("zoom('{0}','{1}','{2}','{3}');", m_Moniker, m_Key.ToString(), m_Key.GetType().ToString(), m_Source);
+                    sScript = string.Format("zoom('{0}','{1}','{2}','{3}');", HttpUtility.JavaScriptStringEncode(m_Moniker), HttpUtility.JavaScriptStringEncode(m_Key.ToString()), HttpUtility.JavaScriptStringEncode(m_Key.GetType().ToString()), HttpUtility.JavaScriptStringEncode(m_Source));
                 }
 
                 return sScript;
