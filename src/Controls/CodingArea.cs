@@ -32,14 +32,16 @@ namespace Welririx.UI.Web.Controls
     public CodingArea() 
     {
       base.TextMode = TextBoxMode.MultiLine;
+      m_ScriptManager = new ScriptManager(this);
+      m_ScriptManager.NamespacePrefix = "h";
       m_DisabledCanEdit = false;
       m_FollowsRightEdge = false;
       m_FollowsBottomEdge = false;
     }
 
     /// <summary>
-    /// Only this constructor creates the script manager, so EnableClientScript and ScriptMgr rely
-    /// on it having been used.
+    /// Both constructors create the script manager, which EnableClientScript and ScriptMgr rely
+    /// on.
     /// </summary>
     protected internal CodingArea(bool dummy)
     {
@@ -58,8 +60,7 @@ namespace Welririx.UI.Web.Controls
     {
       get
       {
-        // Throws when the control was made with the public constructor, because the script manager
-        // is then null.
+        // Relies on the script manager created in the constructor.
         return m_ScriptManager.GetEnableClientScript(this.ViewState);
       }
       set
