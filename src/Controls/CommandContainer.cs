@@ -32,6 +32,10 @@ namespace Welririx.UI.Web.Controls
 		/// </summary>
 		private int m_InsertPoint;
 		/// <summary>
+		/// Set once failed commands have been re-queued during the current render.
+		/// </summary>
+		private bool m_FailuresRequeued;
+		/// <summary>
 		/// Keyed by control client id plus the navigation-bar flag, e.g. "grid1True". All updates
 		/// for one control share one MultipleCommand.
 		/// </summary>
@@ -220,7 +224,7 @@ namespace Welririx.UI.Web.Controls
 					// Every group declares a function controlDependentCmd_<view> and pushes its
 					// name, even when the group holds no control-dependent commands.
 					writer.Write("_namesOfFunctions.push('controlDependentCmd_{0}'); var controlDependentCmd_{0} = function () {{"
-						+"var cview=GetView('{0}'); ", HttpUtility.UrlEncode(groupCmd.Key));
+						+"var cview=GetView('{0}'); ", groupCmd.Key);
 					foreach (Command cmd in groupCmd)
 					{
 						// View-independent commands were already written by RenderViewIndependent
@@ -237,6 +241,8 @@ namespace Welririx.UI.Web.Controls
 				{
 					hasFailures = true;
 					VisualApplet.OpenErrorBox(e, (IWelririxPage)Page);
+					// The error box that OpenErrorBox has just added is the last command; it is
+					// shown in the next pass.
 					failedCommands.Add(m_Commands.Last());
 				}
 				finally
@@ -248,9 +254,9 @@ namespace Welririx.UI.Web.Controls
 					// script is passed as a second callback in the array.
 					if (renderedControlScript)
 					{
-						var scr = string.Format("[controlDependentCmd_{0} {1}]", HttpUtility.UrlEncode(groupCmd.Key), 
+						var scr = string.Format("[controlDependentCmd_{0} {1}]", groupCmd.Key, 
 							!string.IsNullOrWhiteSpace(finish) ? ", function () { "+finish+" }" : "");
-								writer.Write("whenViewReady({1}, '{0}');", HttpUtility.UrlEncode(groupCmd.Key), scr);  
+								writer.Write("whenViewReady({1}, '{0}');", groupCmd.Key, scr);  
 					} 
 				}
 			}
@@ -258,8 +264,10 @@ namespace Welririx.UI.Web.Controls
 			// Cleared before re-queueing, so that failures and CmdFinish land in a fresh list for
 			// the next pass.
 			m_Commands.Clear();
-			if (hasFailures)
+			m_ControlCommands.Clear();
+			if (hasFailures && !m_FailuresRequeued)
 			{
+				m_FailuresRequeued = true;
 				CmdFinish cf = new CmdFinish();
 				((IWelririxPage)Page).AddCommand(cf);
 				foreach (Command failedCmd in failedCommands)
@@ -280,6 +288,7 @@ namespace Welririx.UI.Web.Controls
 				writer.Write("if (!this.backButtonUsed && instance.windowUnloading == undefined){");
 				// Must run before rendering so that the modal messages are merged and their
 				// follow-up commands are moved into callbacks.
+				m_FailuresRequeued = false;
 				ManageModalMessages();
 				try
 				{
@@ -292,6 +301,7 @@ namespace Welririx.UI.Web.Controls
 				catch (Exception e)
 				{
 					m_Commands.Clear();
+					m_ControlCommands.Clear();
 					VisualApplet.OpenErrorBox(e, (IWelririxPage)Page);
 				}
 
@@ -313,7 +323,7 @@ namespace Welririx.UI.Web.Controls
 			// Pops one bag level per pass.
 			if (_controlStack.Count > 0)
 			{
-				writer.Write("whenViewReady(" + RenderControlInitialization(false) + ", '{0}');");
+				writer.Write("whenViewReady({0}, '{1}');", RenderControlInitialization(false), HttpUtility.UrlEncode(m_ViewID));
 			}
 			if (m_Commands.Count > 0)
 			{
