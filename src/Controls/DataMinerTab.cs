@@ -39,10 +39,11 @@ namespace Welririx.UI.Web.Controls
                         // fetched.
                         doc.XmlResolver = null;
                         doc.Load(path_to_file);
-                        _config = new XmlDocument();
+                        XmlDocument config = new XmlDocument();
                         // The document element is reparsed into a new document, leaving out the
                         // prolog and anything outside the root.
-                        _config.LoadXml(doc.DocumentElement.OuterXml);
+                        config.LoadXml(doc.DocumentElement.OuterXml);
+                        _config = config;
                     }
 				}
 			}
@@ -72,7 +73,7 @@ namespace Welririx.UI.Web.Controls
 				{
 					throw new ArgumentNullException("vaParent");
 				}
-				foreach (XmlElement miner_element in doc.DocumentElement.ChildNodes)
+				foreach (XmlElement miner_element in doc.DocumentElement.SelectNodes("*"))
 				{
 					if (miner_element.Name == "DATAMINER")
 					{
@@ -82,7 +83,7 @@ namespace Welririx.UI.Web.Controls
 						// included, produce tabs.
 						if (dt_type.Equals(strType) && dt_location.Equals(strLocation))
 						{
-							foreach (XmlElement element in miner_element.ChildNodes)
+							foreach (XmlElement element in miner_element.SelectNodes("*"))
 							{
 								string name = element.GetAttribute("name");
 								string moniker=element.GetAttribute("moniker");
@@ -113,7 +114,7 @@ namespace Welririx.UI.Web.Controls
 									else
 									{
 										string strParams = "";
-										foreach (XmlElement params_element in element.ChildNodes)
+										foreach (XmlElement params_element in element.SelectNodes("*"))
 										{
 											if (params_element.Name == "PARAMS")
 											{
@@ -121,7 +122,7 @@ namespace Welririx.UI.Web.Controls
 												// one PARAMS element yields a malformed query
 												// string.
 												strParams += "?";
-												foreach (XmlElement param in params_element.ChildNodes)
+												foreach (XmlElement param in params_element.SelectNodes("*"))
 												{
 													if (param.Name == "PARAM")
 													{
@@ -247,7 +248,7 @@ namespace Welririx.UI.Web.Controls
 			XmlDocument doc = GetDataMinerTabConfig();
 			if(doc != null)
 			{
-				foreach (XmlElement miner_element in doc.DocumentElement.ChildNodes)
+				foreach (XmlElement miner_element in doc.DocumentElement.SelectNodes("*"))
 				{
 					if (miner_element.Name == "DATAMINER")
 					{
@@ -255,7 +256,7 @@ namespace Welririx.UI.Web.Controls
 						string dt_location = miner_element.GetAttribute("location");
 						if (dt_type.Equals(strType) && dt_location.Equals(strLocation))
 						{
-							foreach (XmlElement element in miner_element.ChildNodes)
+							foreach (XmlElement element in miner_element.SelectNodes("*"))
 							{
 								string strAccessId=element.GetAttribute("accessid");
 								if (element.Name == "MINERTAB")
