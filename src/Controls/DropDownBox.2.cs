@@ -393,25 +393,38 @@ namespace Welririx.UI.Web.Controls
 
         /// <summary>
         /// Any current items are replaced by the saved list. The state must be an IList holding
-        /// only DropDownItem objects, or the cast in the loop throws.
+        /// DropDownItem objects or the object arrays made by SaveViewState, or the cast in the loop throws.
         /// </summary>
         public void LoadViewState(object state)
         {
             List.Clear();
 
-            foreach (DropDownItem ddi in (IList)state)
+            foreach (object o in (IList)state)
             {
+                object[] data = o as object[];
+                if (data == null)
+                {
+                    List.Add((DropDownItem)o);
+                    continue;
+                }
+                DropDownItem ddi = new DropDownItem((string)data[0], (string)data[1], (string)data[2]);
+                ddi.ViewAccessId = (int)data[3];
                 List.Add(ddi);
             }
         }
 
         /// <summary>
-        /// This returns the live inner list and does not copy it. Items are marked Serializable so
-        /// the list can be stored as view state.
+        /// This returns a new list holding text, value, image and access id of each item as
+        /// object arrays, so the list can be stored as view state.
         /// </summary>
         public object SaveViewState()
         {
-            return List;
+            ArrayList state = new ArrayList();
+            foreach (DropDownItem ddi in List)
+            {
+                state.Add(new object[] { ddi.Text, ddi.Value, ddi.Image, ddi.ViewAccessId });
+            }
+            return state;
         }
 
         #endregion
