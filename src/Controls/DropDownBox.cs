@@ -780,7 +780,7 @@ namespace Welririx.UI.Web.Controls
                 if (!m_Enabled)
                     controlBag.Add("enabled", false, true);
 
-                if (m_LabelText.Length > 0)
+                if (this.LabelTextLength > 0)
                     controlBag.Add("labelText", m_LabelText, true);
                 // An empty Unit gives an empty string from ToString, so an unset offset is sent as
                 // "0px" rather than left out.
