@@ -623,6 +623,7 @@ namespace Welririx.UI.Web.Controls
 			    {
 			        if (_sortColumns.Count == 0) return;
 			        _sortColumns.RemoveAt(0); // remove the top/primary sort column
+			        return;
 			    }
 
 			    if (_sortColumns.Count > 0)
