@@ -1329,10 +1329,9 @@ namespace Welririx.UI.Web.Controls
             {
                 JSONArray options = new JSONArray();
                 EnumerationUtil eu = Core.ServerApplication.EnumerationsConfig.GetEnumerationUtil(enumType);
-                // The "as IList<int>" cast gives null when the array is not an int array, for
-                // example an enum with a long or byte base type. The vals.Count check below would
-                // then throw.
-                IList<int> vals = Enum.GetValues(enumType) as IList<int>;
+                // The values are compared by their underlying number, whatever the enum's base
+                // type.
+                Array vals = Enum.GetValues(enumType);
                 // Labels come from the enumeration configuration's display text, while values are
                 // member names. The client therefore sends back names, not numbers.
                 foreach (Enum e in eu)
@@ -1347,8 +1346,8 @@ namespace Welririx.UI.Web.Controls
                 // underlying value, not the first declared member. With members A=3, B=1 the
                 // default becomes "B". The choice is also stored on the column, so later calls
                 // reuse it.
-                if (vals.Count > 0 && m_DefaultValue == null)
-                    m_DefaultValue = enumType.GetEnumName(vals.Min());
+                if (vals.Length > 0 && m_DefaultValue == null)
+                    m_DefaultValue = enumType.GetEnumName(vals.Cast<object>().OrderBy(v => Convert.ToDecimal(v)).First());
                 attributes.Add("defaultValue", m_DefaultValue);
                 attributes.Add("options", options);
                 
