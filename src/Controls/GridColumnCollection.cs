@@ -295,7 +295,7 @@ namespace Welririx.UI.Web.Controls
                         newOrder.Add(gridCol);
                         // Removing it here means the loop that follows appends only the columns no
                         // preference mentioned, in their original order.
-                        Remove(gridCol);
+                        List.Remove(gridCol);
                     }
                 }
 
