@@ -18,7 +18,7 @@ namespace Welririx.UI.Web.Controls
         public override Type GetChildControlType(string tagName, IDictionary attributes)
         {
             // check the tag name to determine what column we got
-            if (tagName.EndsWith("GRIDCOLUMN"))
+            if (tagName.EndsWith("GRIDCOLUMN", StringComparison.OrdinalIgnoreCase))
                 return typeof(GridColumn);
             return null;
         }
