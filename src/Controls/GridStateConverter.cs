@@ -62,7 +62,7 @@ namespace Welririx.UI.Web.Controls
                 if (gridValue != null)
                 {
                     // The GRID element and its attributes are opened only when ID is set, but COLS
-                    // and the rest are still written and the final WriteEndElement still runs.
+                    // and the rest are still written; the final WriteEndElement runs only for GRID.
                     // With a null ID the output has no single root element.
                     if (gridValue.ID != null)
                     {
@@ -324,7 +324,10 @@ namespace Welririx.UI.Web.Controls
                     }
                     // This closes the outermost open element: GRID when ID is set, otherwise
                     // nothing is left open to close.
-                    xtw.WriteEndElement();
+                    if (gridValue.ID != null)
+                    {
+                        xtw.WriteEndElement();
+                    }
                 }
                 // The writer is not flushed before the buffer is read.
                 return sb.ToString();
