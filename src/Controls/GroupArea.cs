@@ -391,6 +391,7 @@ namespace Welririx.UI.Web.Controls
             // The row count is advanced even if every entry is null, so an all-null call still
             // reserves an empty row. For example, with RowCount 2, AddControlRow(null) returns 2
             // and RowCount becomes 3.
+            EnsureSize(0, iRow);
             m_iRowCount = iRow + 1;
             return iRow;
         }
@@ -409,6 +410,7 @@ namespace Welririx.UI.Web.Controls
                     this.AddAtPosition(oControl, iCol, i);
             }
             // Like AddControlRow, this reserves the column even when every entry is null.
+            EnsureSize(iCol, 0);
             m_iColCount = iCol + 1;
             return iCol;
         }
