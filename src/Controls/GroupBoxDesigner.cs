@@ -20,8 +20,7 @@ namespace Welririx.UI.Web.Controls
             System.IO.StringWriter s = new System.IO.StringWriter(b);
             HtmlTextWriter output = new HtmlTextWriter(s);
 
-            // The fieldset tag is opened here and its closing tag is never rendered by this
-            // method.
+            // The fieldset tag is opened here and closed at the end of this method.
             output.AddAttribute("class", "inforFieldSet");			
 			output.RenderBeginTag("fieldset");
 
@@ -124,8 +123,10 @@ namespace Welririx.UI.Web.Controls
                     }
                     if (header_button != null)
                     {
-                        // The button is taken out of the child collection so it renders in the
-                        // header, not in the body.
+                        // The button is taken out of the child collection while it renders in the
+                        // header, and is put back with its styles afterwards.
+                        int header_index = gBox.Controls.IndexOf(header_button);
+                        string[] saved_pos = { header_button.Style["LEFT"], header_button.Style["TOP"], header_button.Style["POSITION"] };
                         gBox.Controls.Remove(header_button);
                         header_button.Style["LEFT"] = "";
                         header_button.Style["TOP"] = "";
@@ -140,6 +141,10 @@ namespace Welririx.UI.Web.Controls
                         output.RenderBeginTag(HtmlTextWriterTag.Td);
 
                         header_button.RenderControl(output);
+                        gBox.Controls.AddAt(header_index, header_button);
+                        RestoreStyle(header_button, "LEFT", saved_pos[0]);
+                        RestoreStyle(header_button, "TOP", saved_pos[1]);
+                        RestoreStyle(header_button, "POSITION", saved_pos[2]);
 
                         output.RenderEndTag();
 
@@ -160,11 +165,13 @@ namespace Welririx.UI.Web.Controls
             output.AddAttribute(HtmlTextWriterAttribute.Bgcolor, "#FFFEF6");
             output.RenderBeginTag(HtmlTextWriterTag.Td);
 
-            // These attributes are added but no tag is opened before the following end tag.
+            // These attributes are added for the header image tag opened below.
             output.AddAttribute(HtmlTextWriterAttribute.Onclick, gBox.ClientID + ".collapseGroupBox()");
             output.AddAttribute(HtmlTextWriterAttribute.Id, gBox.ClientID + "_imageRight");
             output.AddAttribute(HtmlTextWriterAttribute.Border, "0");
             output.AddStyleAttribute("MARGIN-RIGHT", "7px");
+            output.RenderBeginTag(HtmlTextWriterTag.Img);
+            output.RenderEndTag();
 
             output.RenderEndTag();
 
@@ -189,8 +196,6 @@ namespace Welririx.UI.Web.Controls
             output.AddAttribute(HtmlTextWriterAttribute.Id, gBox.ClientID + "_bodyDiv");
             output.AddAttribute("isGroupBoxBody", "true");
             output.RenderBeginTag(HtmlTextWriterTag.Div);
-
-            output.RenderEndTag();
 
             output.RenderEndTag();
 
@@ -223,8 +228,17 @@ namespace Welririx.UI.Web.Controls
             output.RenderBeginTag("h:GroupBox");
             output.RenderEndTag();
             output.RenderEndTag();//outer div
+            output.RenderEndTag();
 
             return b.ToString();
+        }
+
+        private static void RestoreStyle(WebControl ctrl, string key, string value)
+        {
+            if (value == null)
+                ctrl.Style.Remove(key);
+            else
+                ctrl.Style[key] = value;
         }
     }
 }
