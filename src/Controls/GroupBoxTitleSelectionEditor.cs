@@ -76,11 +76,11 @@ namespace Welririx.UI.Web.Controls
                             if (ctrl is EditBox)
                             {
                                 EditBox eb = ctrl as EditBox;
-                                // The listed ID is a ClientID but is compared with eb.ID here; if
+                                // The listed ID is a ClientID and is compared with eb.ClientID here; if
                                 // no child matches, the original value is returned.
-                                if ((eb.ID) == ((ListBoxItem)listBox.SelectedItem).ID)
+                                if ((eb.ClientID) == ((ListBoxItem)listBox.SelectedItem).ID)
                                 {
-                                    value = eb.ID;
+                                    value = eb.ClientID;
                                     break;
                                 }
                             }
