@@ -195,7 +195,9 @@ namespace Welririx.UI.Web.Controls
 			/// </summary>
 			protected override void Render(HtmlTextWriter writer)
 		{
-            writer.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
+            if (this.ID == null)
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, this.ClientID);
+            this.AddAttributesToRender(writer);
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "header");
 
 			// Client images are looked up under the page's base path plus "Header/".

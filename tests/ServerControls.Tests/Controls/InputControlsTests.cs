@@ -46,7 +46,7 @@ namespace ServerControls.Tests.Controls
             Assert.Contains("'labelText': \"Open\"", TestPages.Bag(html, "T1"));
             Assert.Contains("<a id=\"LINK\"></a>", html);
             Assert.Contains("'text': \"Link\",'clickRule': \"OnLink\"", TestPages.Bag(html, "LINK"));
-            Assert.Contains("<h:Header id=\"HEAD\" class=\"header\" ImagePath=\"//Client/Header/\" isHeader=\"true\">", html);
+            Assert.Contains("<h:Header id=\"HEAD\" src=\"\" class=\"header\" ImagePath=\"//Client/Header/\" isHeader=\"true\" style=\"POSITION:absolute;LEFT:0px;TOP:0px;\">", html);
             Assert.Contains("document.all.HEAD.Label=\"Heading\";\ndocument.all.HEAD.HeaderSize=\"Medium\";", html.Replace("\r", ""));
             Assert.Contains("'bind': \"Record.DESCRIPTION\",'initVal': \"A fence higher than six feet.\"", TestPages.Bag(html, "COMMENTS"));
             Assert.Contains("<h:CodingArea id=\"CODE\" name=\"CODE\" ImagePath=\"//Client/CodingArea/\"", html);
