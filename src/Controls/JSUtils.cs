@@ -168,10 +168,10 @@ namespace Welririx.UI.Web.Controls
 			if (content != null && content.Length > 0)
 			{
 				result = Result.Success;
-				// The closing tag is matched in the form "<\/script>", which is the form
-				// EscapeString writes for "/". Without Singleline, "." does not cross line breaks,
+				// The closing tag is matched both as "</script>" and in the form "<\/script>", which
+				// is the form EscapeString writes for "/". Without Singleline, "." does not cross line breaks,
 				// so a script body spanning lines is not matched.
-				string pattern = @"(?<tag>\<script[^\>]*?\>)(?<ins>.*?)\<\\/script\>";
+				string pattern = @"(?<tag>\<script[^\>]*?\>)(?<ins>.*?)\<\\?/script\>";
 				Regex regex = new Regex(pattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
 				MatchCollection mcoll = regex.Matches(source);
 				int length = mcoll.Count;;
