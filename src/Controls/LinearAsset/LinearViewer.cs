@@ -1652,14 +1652,34 @@ namespace Welririx.UI.Web.Controls.LinearAsset {
             StringBuilder sb = new StringBuilder();
             sb.Append("[");
             for (int i = 0; i < commandRefList.Count; i++) {
-                int refId = (int) commandRefList[i];
-                if (i != 0) {
+                int refId = GetMenuCommandPosition((int) commandRefList[i]);
+                if (refId < 0) {
+                    continue;
+                }
+                if (sb.Length > 1) {
                     sb.Append(",");
                 }
                 sb.Append(refId.ToString());
             }
             sb.Append("]");
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Position of a command in the list from GetMenuCommandsString, or -1 when the user lacks
+        /// the right for it.
+        /// </summary>
+        private int GetMenuCommandPosition(int commandId) {
+            if (!AccessUtils.HasRight(this, m_MenuCommandManager[commandId].AccessId)) {
+                return -1;
+            }
+            int position = 0;
+            for (int id = 0; id < commandId; id++) {
+                if (AccessUtils.HasRight(this, m_MenuCommandManager[id].AccessId)) {
+                    position++;
+                }
+            }
+            return position;
         }
 
 
