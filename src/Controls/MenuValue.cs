@@ -55,15 +55,15 @@ namespace Welririx.UI.Web.Controls
 					  System.Globalization.CultureInfo culture,
 					  Object value)
 		{
-			// The string must contain at least one ';'. Without one, reading the second part
-			// throws. Text after a second ';' is dropped.
+			// Without a ';' the whole string becomes the item value and the sub menu id is
+			// empty. Text after a second ';' is dropped.
 			if (value.GetType().IsAssignableFrom(typeof(string)))
 			{
 				String strValue = value as String;
 				MenuValue menuItemValue = new MenuValue();
 				string[] valueString = strValue.Split(';');
 				menuItemValue.ItemValue = valueString[0];
-				menuItemValue.SubMenuId = valueString[1];
+				menuItemValue.SubMenuId = valueString.Length > 1 ? valueString[1] : string.Empty;
 				return menuItemValue;
 			}
 			throw new NotSupportedException();
