@@ -116,9 +116,9 @@ namespace Welririx.UI.Web.Controls
                 // example, if the month begins on a Wednesday and the week starts Sunday, (3 - 0 +
                 // 7) % 7 = 3, so the grid begins 3 days earlier.
                 dtStart = new DateTime(dtStart.Year, dtStart.Month, 1);
-                // The static week start is used here even when UseLocaleDefaultWeekStart is false,
-                // so the range is computed from the locale default.
-                dtStart = dtStart.AddDays(-((((int)dtStart.DayOfWeek) - ((int)_WeekStart) + 7) % 7));
+                // The range is computed from the same week start that is sent to the client.
+                DayOfWeek weekStart = m_bUseLocalDefaultWeekStart ? _WeekStart : m_iWeekStart;
+                dtStart = dtStart.AddDays(-((((int)dtStart.DayOfWeek) - ((int)weekStart) + 7) % 7));
                 // When the month begins exactly on the week start, a full preceding week is shown,
                 // so the first day never sits in the top-left cell.
                 if (dtStart.Day == 1)
@@ -161,7 +161,7 @@ namespace Welririx.UI.Web.Controls
         public bool UseLocaleDefaultWeekStart
         {
             get { return m_bUseLocalDefaultWeekStart; }
-            set { m_bUseLocalDefaultWeekStart = value; }
+            set { m_bUseLocalDefaultWeekStart = value; InitiallySelectedDate = m_dtInitialSelection; }
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace Welririx.UI.Web.Controls
         public DayOfWeek WeekStart
         {
             get { return m_iWeekStart; }
-            set { m_iWeekStart = value; }
+            set { m_iWeekStart = value; InitiallySelectedDate = m_dtInitialSelection; }
         }
         private DayOfWeek m_iWeekStart;
 
