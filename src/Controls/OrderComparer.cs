@@ -16,16 +16,17 @@ namespace Welririx.UI.Web.Controls
 			// Nulls?
 			if((a == null) && (b == null))
 				return 0;
-			if((a == null) && (b == null))
+			if(a == null)
 				return 1;
+			if(b == null)
+				return -1;
 			if((a is IOrdered) && (b is IOrdered))
 			{
 				IOrdered i1 = a as IOrdered;
 				IOrdered i2 = b as IOrdered;
 				return -(i1.Order.CompareTo(i2.Order));
 			}
-			// Reached when either argument is not IOrdered; a single null argument throws
-			// NullReferenceException here instead.
+			// Reached when either argument is not IOrdered.
 			throw new System.ArgumentException("This comparer cannot compare types " + a.GetType().FullName + " and " + b.GetType().FullName);
 		}
 	}
