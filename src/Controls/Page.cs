@@ -740,7 +740,7 @@ namespace Welririx.UI.Web.Controls
 							}
 
 							// Add Content Manager
-							if ( CurrentUser.HasAccess( 17469 ) &&
+							if ( CurrentUser != null && CurrentUser.HasAccess( 17469 ) &&
 								CurrentUser.Preferences.ShowContentManagerButton )
 							{
 								string tabName, tabCaption;
