@@ -101,8 +101,8 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 
 		protected Result SaveBeginTag( HtmlTextWriter writer )
 		{
-			// An ID decorator prefix is stripped before the checks, but the written id is still
-			// the full undecorated ID.
+			// An ID decorator prefix is stripped before the checks, and the written id is the
+			// stripped one.
 			string prefix = ProxyUtils.GetIdDecorator(this);
 			Result result = Result.Success;
 			if( (m_Namespace != null) && (m_Namespace.Length > 0) )
@@ -114,7 +114,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 				id = id.Substring(prefix.Length);
 			// IDs starting with "REMOVETHIS__" are left out of the saved markup.
 			if(id!=null && id.Length > 0 && !id.StartsWith("REMOVETHIS__"))
-				writer.Write(" id=\"{0}\"", ID);
+				writer.Write(" id=\"{0}\"", id);
 			foreach( string key in Attributes.Keys )
 			{
 				string val = Attributes[key];
