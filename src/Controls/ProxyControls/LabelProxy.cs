@@ -106,6 +106,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
             writer.AddAttribute("Width", this.Width.ToString());
             writer.AddAttribute("Height", this.Height.ToString());
 			// Text is overwritten with the display text before rendering.
+			string savedText = Text;
+			bool savedVisible = IsVisible;
+			bool savedEnabled = Enabled;
 			Text = GetProxyText();
 			// Hidden labels are drawn disabled rather than left out, so they can still be edited.
 			if(!IsVisible)
@@ -114,6 +117,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 				Enabled = false;
 			}
 			base.Render(writer);
+			Text = savedText;
+			IsVisible = savedVisible;
+			Enabled = savedEnabled;
 		}
 
 		public Result Save(HtmlTextWriter writer)
