@@ -133,7 +133,10 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 				}
 				else if( value != null && value.Length > 0 )
 				{
-					writer.Write( " {0}{1}\"{2}\"", key, HtmlAttributeSet, value );
+					if( value.Contains( "\"" ) )
+						writer.Write( " {0}{1}'{2}'", key, HtmlAttributeSet, value );
+					else
+						writer.Write( " {0}{1}\"{2}\"", key, HtmlAttributeSet, value );
 				}
 				else
 				{
@@ -311,8 +314,15 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 
 		public static void WriteServerControlsAttributes( WebControl cont, TextWriter writer )
 		{
-			HtmlTextWriter htw = new HtmlTextWriter( writer );
+			StringWriter sw = new StringWriter();
+			HtmlTextWriter htw = new HtmlTextWriter( sw );
 			WriteServerControlsAttributes( cont, htw );
+			htw.RenderBeginTag( "x" );
+			htw.Flush();
+			string s = sw.ToString();
+			int end = s.LastIndexOf( '>' );
+			if( end > 2 )
+				writer.Write( s.Substring( 2, end - 2 ) );
 		}
 
 		public static void DrawRectangle( Pen pen, int x, int y, int width, int height, Graphics g )
@@ -511,13 +521,15 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 						left += ProxyUtils.ParseUnit( parent.Style["LEFT"] );
 
 					// This stacks earlier siblings vertically, e.g. siblings 20 and 30 high put
-					// the control 50 lower; every child must be a WebControl or the cast fails.
-					foreach( System.Web.UI.WebControls.WebControl child in parent.Controls )
+					// the control 50 lower; children that are not WebControls add nothing.
+					foreach( Control child in parent.Controls )
 					{
 						if( child == control )
 							break;
 
-						top += (int) child.Height.Value;
+						System.Web.UI.WebControls.WebControl webChild = child as System.Web.UI.WebControls.WebControl;
+						if( webChild != null )
+							top += (int) webChild.Height.Value;
 					}
 				}
 			}
