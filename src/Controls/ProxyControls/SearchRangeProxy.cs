@@ -1020,6 +1020,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
         /// </summary>
         protected override void Render(HtmlTextWriter writer)
         {
+            this.FixVSDesignerBug();
             SetControlValues();
 
             ProxyUtils.WriteServerControlsAttributes(this, writer);
