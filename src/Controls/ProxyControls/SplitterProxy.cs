@@ -155,7 +155,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			if (con != null)
 				con.RenderControl(writer);
 			writer.Write("</DIV>");
-			writer.Write("<DIV id=\"" + this.ClientID + "_center\" class=\"SplitterCenter FollowBottomEdge\" frozen=true style=\"height:100%;position:absolute;left:" + InitialLeftSideWidth.ToString() + "px;\"></div>");
+			writer.Write("<DIV id=\"" + this.ClientID + "_center\" class=\"SplitterCenter FollowBottomEdge\" frozen=true style=\"height:100%;position:absolute;left:" + InitialLeftSideWidth.ToString() + ";\"></div>");
 			writer.Write("<DIV id=\"" + this.ClientID + "_rightside\" class=\"SplitterRight FollowBottomEdge FollowRightEdge\" isSplitterDiv=\"true\" style=\"height:100%;width:100%;position:absolute;overflow:hidden;left:" + (InitialLeftSideWidth.Value + 6).ToString() + "px;\">");
 			// draw right
 			con = this.FindControl(RightSideGroupBox);
