@@ -36,8 +36,7 @@ namespace Welririx.UI.Web.Controls
 		private string m_FromOperation = ">=";
 		private string m_ToOperation = "<=";
 		/// <summary>
-		/// Visible is kept in a separate field and never reaches base.Visible, so setting it to
-		/// false does not stop this control from rendering.
+		/// Visible is kept in a separate field and is also passed on to base.Visible.
 		/// </summary>
 		private bool m_Visible = true;
 		
@@ -61,12 +60,13 @@ namespace Welririx.UI.Web.Controls
 		{
 			get
 			{
-				return m_Visible;
+				return base.Visible;
 			}
 
 			set
 			{
 				m_Visible = value;
+				base.Visible = value;
 			}
 		}
 
@@ -468,7 +468,10 @@ namespace Welririx.UI.Web.Controls
 		{
 			// Called again here so that the default boxes created on the first call are added to
 			// Controls as well.
-			this.CreateChildControls();
+			if (!this.ChildControlsCreated)
+			{
+				this.CreateChildControls();
+			}
 			base.OnPreRender(e);
 			
 			Unit eb1Width = this.Items[0].Width;
