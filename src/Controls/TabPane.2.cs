@@ -179,7 +179,7 @@ namespace Welririx.UI.Web.Controls
         }
 
         [Description("Determines where the tab buttons are placed in relation to the contents")]
-        [DefaultValue(TabOrientation.Left)]
+        [DefaultValue(TabOrientation.Top)]
         [Category("Layout")]
         public TabOrientation Orientation
         {
