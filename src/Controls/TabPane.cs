@@ -441,10 +441,10 @@ namespace Welririx.UI.Web.Controls{
             // AccessID 0 means no right is required. A tab the user lacks rights for emits no
             // script at all, though an empty command is still added.
             if (m_AccessID == 0 || AccessUtils.HasRight(this, m_AccessID)) {
-                // Values go between single quotes without escaping, so a title or rule containing
-                // a quote ends the script string early. The raw Title is sent, not VisibleTitle.
+                // Values go between single quotes, with the title and rule escaped for the
+                // script string. The raw Title is sent, not VisibleTitle.
                 sb.AppendFormat("tab.TabAdd('{0}','{1}','{2}','{3}','{4}','{5}','{6}');" ,
-                    this.m_Name , m_AppId , m_Moniker , m_Method , m_IconUrl , this.ClientID , this.m_SelectRule);
+                    JSUtils.EscapeString(this.m_Name ?? "") , m_AppId , m_Moniker , m_Method , m_IconUrl , this.ClientID , JSUtils.EscapeString(this.m_SelectRule ?? ""));
 
                 if (m_Content != null)
                 {
