@@ -262,6 +262,13 @@ namespace Welririx.UI.Web.Controls
 					n += (split[i].Length + 1);
 				}
 
+				// An opening brace that is never closed is written back with its text.
+				if(bPotentialLabel)
+				{
+					writer.Write("{");
+					writer.Write(HtmlUtils.EscapeText(split[split.Length-1], false));
+				}
+
 				//print out labels that weren't placed in the body of the text template
 				for(int i=0; i<m_LabelCollection.Count; i++)
 				{
