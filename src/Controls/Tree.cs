@@ -271,7 +271,8 @@ namespace Welririx.UI.Web.Controls
 		private TreeNodeWeb m_RootNode = new TreeNodeWeb();
 
 		/// <summary>
-		/// These three start true. The fields below start false unless set in markup or code.
+		/// These three start true, as do m_CascadeChecks and m_ShowDefaultIcons. The other fields
+		/// below start false unless set in markup or code.
 		/// </summary>
 		private bool m_ShowLines = true;
 		private bool m_ShowRootNode = true;
@@ -281,10 +282,10 @@ namespace Welririx.UI.Web.Controls
 		private string m_OnClickRuleId;
 		private string m_OnNeedsChildrenRuleId;
 		private string m_OnUserCutAndPasteRuleId;
-		private bool m_CascadeChecks;
+		private bool m_CascadeChecks = true;
 		private bool m_IsMultiSelect;
 		private bool m_ShowBorder;
-		private bool m_ShowDefaultIcons;
+		private bool m_ShowDefaultIcons = true;
 		private bool m_FollowsRightEdge;
 		private bool m_FollowsBottomEdge;
 		private bool m_DebugMode;
