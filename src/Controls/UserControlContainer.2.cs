@@ -233,8 +233,8 @@ namespace Welririx.UI.Web.Controls
 
 
     /// <summary>
-    /// The item list itself is the view state, so UCCBindOverride items are kept by reference
-    /// rather than serialized field by field.
+    /// The view state holds each item's ControlID and Bind values, so UCCBindOverride items are
+    /// rebuilt on load rather than kept by reference.
     /// </summary>
     public class UCCBindOverrideCollection : System.Collections.CollectionBase, IStateManager
     {
@@ -267,8 +267,9 @@ namespace Welririx.UI.Web.Controls
         }
 
         /// <summary>
-        /// Replaces all current items. A null state throws, and a non-UCCBindOverride item throws
-        /// InvalidCastException after the earlier items have already been added.
+        /// Replaces all current items. A null state throws, and an item that is neither a
+        /// UCCBindOverride nor a ControlID/Bind pair throws InvalidCastException after the
+        /// earlier items have already been added.
         /// </summary>
         public void LoadViewState(object state)
         {
@@ -276,16 +277,32 @@ namespace Welririx.UI.Web.Controls
             System.Collections.IList valueList = (System.Collections.IList)state;
             foreach (object item in valueList)
             {
-                UCCBindOverride BindOverrideItem = (UCCBindOverride)item;
+                string[] pair = item as string[];
+                UCCBindOverride BindOverrideItem;
+                if (pair != null)
+                {
+                    BindOverrideItem = new UCCBindOverride();
+                    BindOverrideItem.ControlID = pair[0];
+                    BindOverrideItem.Bind = pair[1];
+                }
+                else
+                {
+                    BindOverrideItem = (UCCBindOverride)item;
+                }
                 List.Add(BindOverrideItem);
             }
         }
 
         public object SaveViewState()
         {
-            // Returns the live list rather than a copy. Later changes to the collection therefore
-            // show up in the saved state object.
-            return List;
+            // Returns a copy holding each item's ControlID and Bind, so later changes to the
+            // collection do not show up in the saved state object.
+            System.Collections.ArrayList state = new System.Collections.ArrayList(List.Count);
+            foreach (UCCBindOverride item in List)
+            {
+                state.Add(new string[] { item.ControlID, item.Bind });
+            }
+            return state;
         }
         #endregion
 
