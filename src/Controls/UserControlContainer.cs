@@ -351,7 +351,7 @@ namespace Welririx.UI.Web.Controls
 
 			// Children are rendered into a separate writer here to build the init script; they may
 			// be rendered again into the page output further down.
-			if (Parent != null)
+			if (Parent != null && currentPage != null)
 				strInitChildren = currentPage.Commands.ControlInitWithinContext(() => RenderChildren(htw), false);                
 			
 			// Handle the ZIndex 
@@ -370,7 +370,8 @@ namespace Welririx.UI.Web.Controls
 
 			// The bag is registered before its remaining entries are added, so those entries must
 			// land in the same registered object.
-			currentPage.Commands.Add(objBag);
+			if (currentPage != null)
+				currentPage.Commands.Add(objBag);
 
 			objBag.Add("agency", m_AgencyContainer, true);
 			if (!string.IsNullOrEmpty(m_IsEmptyScript))
@@ -384,7 +385,9 @@ namespace Welririx.UI.Web.Controls
 			objBag.Add("followsRightEdge", m_FollowRightEdge, true);
             objBag.Add("sizeByScrollHeight", _sizeByScrollHeight, true);
 			objBag.Add("controls", strInitChildren, false);
-			objBag.Add("vid", currentPage.ViewId, true).Add("url", UrlContent, true);
+			if (currentPage != null)
+				objBag.Add("vid", currentPage.ViewId, true);
+			objBag.Add("url", UrlContent, true);
 			objBag.Add("bind", m_Bind, true);
             objBag.Add("id", this.ClientID, true);
 
