@@ -147,7 +147,7 @@ namespace Welririx.UI.Web {
 			}
 			// Each band returns a step and its tick count; bands are tested in increasing order,
 			// so the first match wins.
-			if (idealInterval < 8)
+			if (idealInterval < 60)
 			{
 				increment = 60;
 				incrementType = TimeIncrementType.Second;
