@@ -94,7 +94,7 @@ namespace Welririx.UI.Web
             // Need to group comands by view id
             //
             IEnumerable<IGrouping<string, UI.Command>> groupings
-                = _commands.GroupBy(x => x.ViewId??string.Empty);
+                = _setup.Concat(_init).Concat(_commands).GroupBy(x => x.ViewId??string.Empty);
 
             foreach (IGrouping<string, UI.Command> group in groupings)
             {
