@@ -123,6 +123,7 @@ namespace Welririx.UI.Web.Storage
             AppletCache = null;
             EventApplet = null;
             ToWindowCallers = null;
+            ViewId = null;
             SetNamedDataSlot(StorageKeys.EventAppletCalls, null);
         }
 
