@@ -533,7 +533,7 @@ namespace Welririx.UI.Web
 					if (vd is EnhancedVisualDelegate)
 					{
 						EnhancedVisualDelegate evd = vd as EnhancedVisualDelegate;
-						if (contName.CompareTo(evd.UniqueName) == 0)
+						if (parentComponent != null && contName.CompareTo(evd.UniqueName) == 0)
 						{
 							VisualContext vctx = new VisualContext(VContext.SourceID, VContext.Page, null, evd.AppletID, evd.Moniker, VContext.Data);
 							if (vctx != null)
