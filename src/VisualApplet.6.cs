@@ -557,7 +557,7 @@ namespace Welririx.UI.Web
 				if (childType == typeof(EditBox))
 				{
 					EditBox eb = child as EditBox;
-					childXML.Value = eb.Text;
+					childXML.InnerText = eb.Text;
 					SaveErrorAttribute(childXML, doc, "label", eb.LabelText);
 				}
 				else if (childType == typeof(GroupBox))
@@ -582,7 +582,7 @@ namespace Welririx.UI.Web
 				else if (childType == typeof(Welririx.UI.Web.Controls.CheckBox))
 				{
 					Welririx.UI.Web.Controls.CheckBox cb = child as Welririx.UI.Web.Controls.CheckBox;
-					childXML.Value = cb.Checked.ToString();
+					childXML.InnerText = cb.Checked.ToString();
 					SaveErrorAttribute(childXML, doc, "label", cb.Text);
 				}
 				else if (childType == typeof(UserControlContainer))
