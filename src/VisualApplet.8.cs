@@ -410,8 +410,8 @@ namespace Welririx.UI.Web
 
 
 					// UseProperty replaces each collected component with one of its component
-					// properties. The copy is loaded first so the property can be read. A property
-					// that is not an IComponent becomes null in the list.
+					// properties. The copy is loaded first so the property can be read. A component
+					// whose property is not an IComponent is dropped from the list.
 					if (result.IsSuccess && !String.IsNullOrEmpty(source.UseProperty))
 					{
 						for (int i = 0; i < comps.Count; i++)
@@ -430,6 +430,7 @@ namespace Welririx.UI.Web
 						}
 					}
 
+					comps.RemoveAll(c => c == null);
 					p_oComps.AddRange(comps);
 				}
 
@@ -726,7 +727,8 @@ namespace Welririx.UI.Web
 
 				if (collection == null) // the Param Moniker
 				{
-					p_oComps.Add(comp);
+					if (comp != null)
+						p_oComps.Add(comp);
 				}
 				else // the ParamCollection Moniker
 				{
