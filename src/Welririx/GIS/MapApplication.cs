@@ -2441,7 +2441,8 @@ namespace Welririx.GIS
                                     oFilter.Key = oFilterEle.Key;
                                     oFilter.Value = oFilterEle.Value;
 
-                                    this.ReplaceFilterParamsWithValues(ref oFilter.Value, markerRequests, oFilterEle.Params);
+                                    this.ReplaceFilterParamsWithValues(ref oFilter.Value, markerRequests, oFilterEle.Params,
+                                        oFilter.FilterType == MapFilterType.freeform);
 
                                     oCommand.Filters.Add(oFilter);
                                 }
@@ -2455,7 +2456,7 @@ namespace Welririx.GIS
         }
         private void ReplaceFilterParamsWithValues(
             ref string p_oFilterValue, IList<MarkerRequest> markerRequests,
-            MapFilterParamCollectionElement p_oParamsEle)
+            MapFilterParamCollectionElement p_oParamsEle, bool p_bFreeform)
         {
             if (p_oFilterValue != null &&
                 p_oParamsEle != null && 
@@ -2488,7 +2489,7 @@ namespace Welririx.GIS
                         object oValue = markerRequests[0].Component.GetProperty(oParamEle.Value);
                         if (oValue != null)
                         {
-                            sReplaceValue = oValue.ToString();
+                            sReplaceValue = p_bFreeform ? oValue.ToString().Replace("'", "''") : oValue.ToString();
                         }
                     }
                 }
@@ -2516,7 +2517,7 @@ namespace Welririx.GIS
                                 oValue = propinfo.GetValue(oValue, null);
                             }
                             if (oValue != null)
-                                sReplaceValue = oValue.ToString();
+                                sReplaceValue = p_bFreeform ? oValue.ToString().Replace("'", "''") : oValue.ToString();
                         }
                     }
                 }
@@ -2532,7 +2533,7 @@ namespace Welririx.GIS
                     p_oFilterValue.Substring(iStartIndex, iEndIndex - iStartIndex + 1),
                     sReplaceValue);
                 
-                ReplaceFilterParamsWithValues(ref p_oFilterValue, markerRequests, p_oParamsEle);
+                ReplaceFilterParamsWithValues(ref p_oFilterValue, markerRequests, p_oParamsEle, p_bFreeform);
             }
         }
         
