@@ -47,8 +47,8 @@ namespace Welririx.ServerControls.Ajax
             if (r.IsSuccess)
             {
                 MethodInfo method =
-                    applet.GetType().GetMethod(@event.MethodName);
-                if (method != null)
+                    applet.GetType().GetMethod(@event.MethodName, BindingFlags.Public | BindingFlags.Instance);
+                if (method != null && !method.IsSpecialName && typeof(VisualApplet).IsAssignableFrom(method.DeclaringType))
                 {
                     object result = method.Invoke(applet, @event.Parameters);
                     if (result != null)
