@@ -814,14 +814,14 @@ namespace Welririx.UI.Web.Controls
             }
 
             // Determine whether this userhas read access to the groupbox
-            if (m_ReadAccessID != 0 && !((IWelririxPage)this.Page).CurrentUser.HasAccess(m_ReadAccessID))
+            if (m_ReadAccessID != 0 && !AccessUtils.HasRight(this, m_ReadAccessID))
             {
                 // A ReadAccessID of 0 means no check. Without the right, nothing at all is
                 // written, neither the wrapper nor the children.
                 return;
             }
             // Determine whether the user should be allowed to edit it
-            if (m_WriteAccessID != 0 && !((IWelririxPage)this.Page).CurrentUser.HasAccess(m_WriteAccessID))
+            if (m_WriteAccessID != 0 && !AccessUtils.HasRight(this, m_WriteAccessID))
             {
                 // A WriteAccessID of 0 means no check. Without the right, the box still renders
                 // but its children are disabled first, so the disabled state is what gets
@@ -1382,9 +1382,9 @@ namespace Welririx.UI.Web.Controls
                             if (ctl is Button)
                             {
                                 b = ctl as Button;
-                                if (b.ID == ((ListBoxItem)listBox.SelectedItem).ID)
+                                if (b.ClientID == ((ListBoxItem)listBox.SelectedItem).ID)
                                 {
-                                    value = b.ID;
+                                    value = b.ClientID;
                                     break;
                                 }
                             }

@@ -441,9 +441,9 @@ namespace Welririx.UI.Web.Controls
 			theRightGBX.RemoveContentPadding = true;
 			theRightGBX.Style[HtmlTextWriterStyle.Left] = "0px";
 			theRightGBX.Style[HtmlTextWriterStyle.Top] = "0px";
-			if((ReadAccessID != 0) && (!((IWelririxPage)Page).CurrentUser.HasAccess(ReadAccessID)))
+			if((ReadAccessID != 0) && (!AccessUtils.HasRight(this, ReadAccessID)))
 				return;
-			else if((WriteAccessID != 0) && (!((IWelririxPage)Page).CurrentUser.HasAccess(WriteAccessID)))
+			else if((WriteAccessID != 0) && (!AccessUtils.HasRight(this, WriteAccessID)))
 				DenyWriteAccessRecursive(this);
 			if((Style["position"] != null) && (Style["position"].Length > 0))
 			{
