@@ -119,7 +119,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			{
 				string val = Attributes[key];
 				// Attributes with empty or null values are written as bare names, as in " nowrap".
-				if( (val!=null) && (val.Length>0) )
+				if( (val!=null) && (val.Length>0) && val.Contains( "\"" ) )
+					writer.Write( " {0}{1}'{2}'", key, '=', val );
+				else if( (val!=null) && (val.Length>0) )
 					writer.Write( " {0}{1}\"{2}\"", key, '=', val );
 				else
 					writer.Write( " {0}", key );
