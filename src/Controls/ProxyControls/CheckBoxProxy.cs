@@ -67,16 +67,22 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			writer.AddAttribute("Left", ServerControlUtils.AddPixels(Style["LEFT"]));
 			writer.AddAttribute("Top", ServerControlUtils.AddPixels(Style["TOP"]));
 			// Items have a "SelectionChange" event that can get attached
-			// to save difficulty in development. Uncheck it if it exists.
+			// to save difficulty in development. Uncheck it if it exists; it is put back after drawing.
+			string savedRule = this.SelectionChangeRuleId;
 			this.SelectionChangeRuleId = "";
 			// A hidden check box is still drawn, but disabled, so it stays selectable in the
-			// layout; this changes the control's own state.
+			// layout; its own state is put back after drawing.
+			bool savedVisible = IsVisible;
+			bool savedEnabled = Enabled;
 			if (!IsVisible)
 			{
 				this.IsVisible = true;
 				this.Enabled = false;
 			}
 			base.Render(writer);
+			IsVisible = savedVisible;
+			Enabled = savedEnabled;
+			this.SelectionChangeRuleId = savedRule;
 		}
 		#region Save
 		/// <summary>

@@ -134,12 +134,16 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			writer.AddAttribute("Left", ServerControlUtils.AddPixels(Style["LEFT"]));
 			writer.AddAttribute("Top", ServerControlUtils.AddPixels(Style["TOP"]));
 			// Invisible boxes are shown disabled so they can still be edited on the layout.
+			bool savedVisible = Visible;
+			bool savedEnabled = Enabled;
 			if (!Visible)
 			{
 				Visible = true;
 				Enabled = false;
 			}
 			base.Render(writer);
+			Visible = savedVisible;
+			Enabled = savedEnabled;
 			writer.AddAttribute("id", ClientID+"_collection");
 			writer.RenderBeginTag(HtmlTextWriterTag.Div);
 			//render each one of the items

@@ -91,6 +91,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			writer.AddAttribute("Top", ServerControlUtils.AddPixels(Style["TOP"]));
 			// A bound box shows its binding name in brackets, such as "[Name]", in place of a
 			// value.
+			object savedValue = Value;
+			bool savedVisible = Visible;
+			bool savedEnabled = Enabled;
 			if(!String.IsNullOrEmpty(this.Bind)){
 				Value = "["+this.Bind+"]";
 			}
@@ -101,6 +104,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 				this.Enabled = false;
 			}
 			base.Render(writer);
+			Value = savedValue;
+			Visible = savedVisible;
+			Enabled = savedEnabled;
 		}
 		#region Save
 		public Result Save(HtmlTextWriter writer){
