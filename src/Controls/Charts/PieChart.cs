@@ -74,7 +74,7 @@ namespace Welririx.UI.Web.Controls.Charts
             double sum = 0;
             foreach (PieChartItem item in original)
             {
-                sum += item.Value;
+                sum += Math.Max(0, item.Value);
             }
 
             Array.Sort<PieChartItem>(
@@ -110,7 +110,7 @@ namespace Welririx.UI.Web.Controls.Charts
                 double otherValue = 0;
                 for (int i = maxIndex; i < original.Length; i++)
                 {
-                    otherValue += original[i].Value;
+                    otherValue += Math.Max(0, original[i].Value);
                     _Items.Remove(original[i]);
                 }
                 Items.Add(new PieChartItem(String.Format("Other ({0})", otherValue), otherValue));
