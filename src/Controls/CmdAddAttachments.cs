@@ -249,7 +249,7 @@ namespace Welririx.UI.Web.Controls
         {
             SortedDictionary<string, string> meta = new SortedDictionary<string, string>();
 
-            if (formulaKey == 0)
+            if (formulaKey == 0 || businessObject == null)
             {
                 if (businessObject != null)
                 {
@@ -268,8 +268,7 @@ namespace Welririx.UI.Web.Controls
             {
                 object value;
 
-                // On this path businessObject must be non-null, since its UserInfo is read before
-                // the formula runs.
+                // The formula runs only with a business object, since its UserInfo is read first.
                 Result result = ServerApplication.InvokeSpecificEvent(formulaKey, businessObject.UserInfo, out value, businessObject, meta);
 
                 result.Assert();
