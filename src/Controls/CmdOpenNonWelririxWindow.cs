@@ -44,14 +44,14 @@ namespace Welririx.UI.Web.Controls
                 {
                     // Booleans are lowercased so they read as JavaScript true/false literals;
                     // after the sentinel the URL is repeated so the locator can read it back.
-                    return string.Format("openNonWelririxWindow('{0}','{1}','{2}',null,{3}, {5});{4}{0}",
-                        URL, m_Width, m_Height, UseCallback.ToString().ToLower(), Command.LocatorSentinel, ShowMenu.ToString().ToLower());
+                    return string.Format("openNonWelririxWindow('{0}','{1}','{2}',null,{3}, {5});{4}{6}",
+                        System.Web.HttpUtility.JavaScriptStringEncode(URL), m_Width, m_Height, UseCallback.ToString().ToLower(), Command.LocatorSentinel, ShowMenu.ToString().ToLower(), URL);
                 }
                 else
                 {
                     // Argument indexes shift here because width and height are not formatted.
-                    return string.Format("openNonWelririxWindow('{0}',null,null,null,{2}, {3});{1}{0}",
-                        URL, Command.LocatorSentinel, UseCallback.ToString().ToLower(), ShowMenu.ToString().ToLower());
+                    return string.Format("openNonWelririxWindow('{0}',null,null,null,{2}, {3});{1}{4}",
+                        System.Web.HttpUtility.JavaScriptStringEncode(URL), Command.LocatorSentinel, UseCallback.ToString().ToLower(), ShowMenu.ToString().ToLower(), URL);
                 }
             }
         }
