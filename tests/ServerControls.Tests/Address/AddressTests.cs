@@ -39,7 +39,7 @@ namespace ServerControls.Tests.Address
         {
             m_Site = site;
             File.WriteAllText(Path.Combine(site.Folder, "Config", "DataMinerTab.config"),
-                "<DATAMINERTABS><DATAMINER type='Address' location='Main'>" +
+                "<DATAMINERTABS><!-- tabs by type and location --><DATAMINER type='Address' location='Main'><!-- the main tabs -->" +
                 "<MINERTAB name='Administration' url='Admin.aspx' accessid='1099' />" +
                 "<MINERTAB name='Records' moniker='Welririx.Start.RecordApplet' method='InitView' accessid='1001' />" +
                 "<MINERTAB name='Street view' url='Help/index.html' accessid='0'><PARAMS><PARAM name='address' value='Record.NAME' /><PARAM name='amount' value='Record.AMOUNT' /></PARAMS></MINERTAB>" +

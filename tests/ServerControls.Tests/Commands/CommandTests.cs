@@ -202,6 +202,31 @@ namespace ServerControls.Tests.Commands
         }
 
         [Fact]
+        public void Quotes_in_a_title_or_key_stay_inside_their_script_strings_and_a_control_update_queued_after_a_render_is_rendered()
+        {
+            string quoted = SignedIn.In(m_Site, () => Script(page =>
+            {
+                page.AddCommand(new CmdSetViewTabTitle("O'Brien", "VID_2"));
+                page.AddCommand(new CmdZoom("Welririx.Start.Record", "it's", "NAME"));
+            }));
+            string second = SignedIn.In(m_Site, () =>
+            {
+                WelririxPage page = SignedIn.Page();
+                page.AddCommand(new CmdSetActionButtonAttribute("Actions", false, "print", "disabled"));
+                page.Commands.RenderContent(new HtmlTextWriter(new StringWriter()));
+                page.AddCommand(new CmdSetActionButtonAttribute("Actions", false, "mail", "disabled"));
+                var writer = new StringWriter();
+                page.Commands.RenderContent(new HtmlTextWriter(writer));
+                return writer.ToString();
+            });
+
+            Assert.Contains("SetCurrentTabTitle('O", quoted);
+            Assert.DoesNotContain("'O'Brien'", quoted);
+            Assert.DoesNotContain("'it's'", quoted);
+            Assert.Contains("cview.getControl(\"Actions\", \"ipsButton\").setMail(\"disabled\");", second);
+        }
+
+        [Fact]
         public void A_command_that_fails_to_render_shows_an_error_box_and_finishes_the_rule()
         {
             string script = ServerControls.Tests.Applets.AppletStateTests.Rule(m_Site, typeof(CommandTestApplet).FullName, null, "Broken", "VID_1", null, null);

@@ -136,15 +136,17 @@ namespace ServerControls.Tests.ContentManager
                 manager.LoadAS_X(page, file).Assert();
                 manager.MergeChanges("<CHANGES><CHANGE><PROPERTIES oldId='RecordGroup'>" +
                     "<PROPERTIES newId='NOTE' isLabel='true' Text='A note' Top='100px' Left='10px' />" +
+                    "<PROPERTIES newId='MAP1' isMap='true' Top='200px' Left='10px' />" +
                     "<PROPERTIES oldId='STATUS' deleted='true' /><PROPERTIES oldId='GONE' Top='1px' />" +
                     "</PROPERTIES></CHANGE></CHANGES>").Assert();
                 manager.Save().Assert();
                 string saved = File.ReadAllText(file);
                 return heard.Text + Regex.IsMatch(Tag(saved, "NOTE"), "^<hwc:LABEL", RegexOptions.IgnoreCase) + " " +
-                       Regex.IsMatch(saved, "id=\"RecordGroup\"((?!</hwc:GROUPBOX>).)*id=\"NOTE\"", RegexOptions.Singleline) + " " + (Tag(saved, "STATUS") == "");
+                       Regex.IsMatch(saved, "id=\"RecordGroup\"((?!</hwc:GROUPBOX>).)*id=\"NOTE\"", RegexOptions.Singleline) + " " + (Tag(saved, "STATUS") == "") + " " +
+                       Regex.IsMatch(Tag(saved, "MAP1"), "^<hwc:MAP", RegexOptions.IgnoreCase);
             });
 
-            Assert.Equal("Warning:GONE True True True", seen);
+            Assert.Equal("Warning:GONE True True True True", seen);
         }
 
         [Fact]

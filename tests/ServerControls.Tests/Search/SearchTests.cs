@@ -96,6 +96,11 @@ namespace ServerControls.Tests.Search
             script = m_Site.Site.Get("Rule.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) +
                                                   "&method=FinishProcessingEvent&vid=VID_54&data=" + HttpUtility.UrlEncode(data));
             Assert.Contains(".setControlValue(\"03\\/05\\/2024 11:59 PM\"); }", script);
+
+            // A range posted without a name is passed over, and the rule still answers.
+            script = m_Site.Site.Get("Rule.aspx", "monk=" + Search + "&apid=" + HttpUtility.UrlEncode(apid) + "&method=FinishProcessingEvent&vid=VID_54&data=" +
+                                                  HttpUtility.UrlEncode(data.Replace("<SEARCHRANGE name='Effective' ", "<SEARCHRANGE ")));
+            Assert.StartsWith("if (!this.backButtonUsed", script);
         }
 
         [Fact]
