@@ -168,10 +168,12 @@ namespace ServerControls.Tests.ContentManager
                 manager.Save().Assert();
                 string editor = text.ToString(), container = Tag(editor, "AgencyUCC_1");
                 return container.Contains("isUccProxy=\"true\"") + " " + container.Contains("monk=\"Agency.StartApplet.Probe\"") + " " +
-                       Regex.Match(Tag(editor, "AgencyUCC_1_UCCITEM0"), "loc=\"([^\"]*)\"").Groups[1].Value + " " + File.ReadAllText(file).Contains("AgencyUCC");
+                       Regex.Match(Tag(editor, "AgencyUCC_1_UCCITEM0"), "loc=\"([^\"]*)\"").Groups[1].Value + " " + File.ReadAllText(file).Contains("AgencyUCC") +
+                       " " + File.ReadAllText(file).Contains("[Record.");
             });
 
-            Assert.Equal("True True ~/Agency/Agency_StartApplet_ProbeControl.ascx False", seen);
+            // The bound controls show their binds in the editor, but the file keeps them as they were.
+            Assert.Equal("True True ~/Agency/Agency_StartApplet_ProbeControl.ascx False False", seen);
         }
     }
 }
