@@ -480,7 +480,7 @@ namespace Welririx.UI.Web
 
 		public Result AddChildEnhAppletEx(string apid, string monk, string linkedPageContName, AgencyExtensionContainer aec)
 		{
-			//DT 112644: We need to handle cases where the parent component may not be populated in the auto load.
+			//We need to handle cases where the parent component may not be populated in the auto load.
 			//Unlike edit layouts where the parent works on a set of selected components, in the modal layout component, 
 			//there is only one parent component that gets populated automatically. As a result on clear 
 			//the parent component usually gets nulled out. Thus in that case, we going to try to find the parent based on the
@@ -520,7 +520,6 @@ namespace Welririx.UI.Web
 			{
 				ServerApplication.LogEntry(ResultSeverity.Error, "Parent component for agency page extension was not found");
 			}
-			//End Change for DT 112644
 
 			Result ret = AssertChildContextId(apid);
 
