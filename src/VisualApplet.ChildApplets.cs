@@ -1006,7 +1006,7 @@ namespace Welririx.UI.Web
         {
             Result result = Result.Success;
 
-            // POSY-559: If m_PageValidationMode has not been set yet by developers,
+            // If m_PageValidationMode has not been set yet by developers,
             // set values depending on whether or not the page can save or finish
             if (m_PageValidationMode == null)
             {

@@ -116,7 +116,6 @@ namespace Welririx.UI.Web
 		/// Note: This was moved from the ErrorMessages section of the InitView method
 		/// after base server errors were refactored. This mehod gets rid of the extraneous
 		/// stacktrace that was seen on the client.
-		/// Fixes bug 9558
 		/// </summary>
 		internal static Result SaveErrorMessage(String cblock, String view, String detail, String title, String desc, string fname, string path, IWelririxPage page)
 		{

@@ -139,7 +139,6 @@ namespace Welririx.UI.Web.Controls
         private int m_RowHeight;
 		private bool m_AcceptEdits;
         private bool m_UpdateKey;
-        // HANSAM-1022
         private List<FilterField> _applicationFilter = new List<FilterField>();
 	    
         private bool m_KeyNotUpdated = true;
@@ -362,7 +361,6 @@ namespace Welririx.UI.Web.Controls
 		/// (One of the few valid reasons to call Data() methid)
 		/// </summary>
 		/// <param name="list">IListSource or IList</param>
-		// DIL-21776 changed signature of this method fro DataTable to object and added type check logic 
 		internal void AddData(object list)
 		{
 			// IListSource is checked first, so a DataTable is stored as the list it yields. Any
