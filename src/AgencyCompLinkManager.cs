@@ -482,7 +482,7 @@ namespace Welririx.UI.Web
 		/// <param name="assemblyName">The name of the assembly the class is contained in
 		/// that is being deleted</param>
 		/// <param name="rootPath">The root path to the agency extended 
-		/// ZENMEZO configuration file.</param>
+		/// XML configuration file.</param>
         private static Result DeleteAllLinkFiles(XmlDocument doc, string linkMoniker,
             string assemblyName, string rootPath)
         {

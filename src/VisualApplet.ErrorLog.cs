@@ -138,7 +138,7 @@ namespace Welririx.UI.Web
 
 
 		/// <summary>
-		/// Retrieves a BusObjPageColleciton from the PageContent catalog table
+		/// Retrieves a BusObjPageCollection from the PageContent catalog table
 		/// </summary>
 		public virtual Result GetContentLayoutColl(out BusObjPageCollection busObjColl)
 		{

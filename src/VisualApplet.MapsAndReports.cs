@@ -508,7 +508,7 @@ namespace Welririx.UI.Web
 		/// <summary>
 		/// Gets the comps from a grid.
 		/// </summary>
-		/// <param name="p_gState">The GridSate.</param>
+		/// <param name="p_gState">The GridState.</param>
 		/// <param name="p_eDisplayRows">Selected or all rows.</param>
 		/// <param name="p_oComps">Components Collected.</param>
 		/// <returns>Success, or error messages if problems encountered.</returns>
@@ -555,7 +555,7 @@ namespace Welririx.UI.Web
 		/// <summary>
 		/// Gets the comps from a grid.
 		/// </summary>
-		/// <param name="p_gState">The GridSate.</param>
+		/// <param name="p_gState">The GridState.</param>
 		/// <param name="p_eDisplayRows">Selected or all rows.</param>
 		/// <param name="p_oComps">Components Collected.</param>
 		/// <returns>Success, or error messages if problems encountered.</returns>

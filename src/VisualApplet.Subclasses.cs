@@ -338,7 +338,7 @@ namespace Welririx.UI.Web
 		/// <summary>
 		/// Searches for the primary Component in the the component list and loads it
 		/// </summary>
-		/// <returns>Success if component found and loaded, NoDatafound if no primary component is found</returns>
+		/// <returns>Success if component found and loaded, NoDataFound if no primary component is found</returns>
 		protected virtual Result LoadPrimaryComponent()
 		{
 			Result res = Result.NoDataFound;

@@ -610,9 +610,9 @@ namespace Welririx.UI.Web
             }
             catch (Exception ex)
             {
-                // Wrapping the exception in a TargetExceptionInvocation can cause
+                // Wrapping the exception in a TargetInvocationException can cause
                 // a thread aborted exception to not be handled correctly.
-                // A redirect can throw a ThreadAbortedException, which can end up inside a TargetException.
+                // A redirect can throw a ThreadAbortException, which can end up inside a TargetException.
                 // We don't necessarily want to report it as a high severity as it would mask other real issues.
                 //
                 // This traps the exception to log information and ensure that the actual exception encountered is the one that is reported and logged

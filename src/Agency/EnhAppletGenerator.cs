@@ -38,7 +38,7 @@ namespace Welririx.UI.Web.Agency
 
 
 		/// <summary>
-		/// Gets the file path to the HTFML files
+		/// Gets the file path to the HTML files
 		/// </summary>
 		public string PhysicalSourceDestFolder
 		{

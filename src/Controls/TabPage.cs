@@ -426,7 +426,7 @@ namespace Welririx.UI.Web.Controls{
            this._changedTitle = pref.title;
         }
         /// <summary>
-        /// Writes a script to the client on order to call a Javascript library method which inserts the HMTL for
+        /// Writes a script to the client on order to call a Javascript library method which inserts the HTML for
         /// this TabPage object into the correct tab area. If any controls have been created via LoadContent(string),
         /// this method will also output an array of client string references for these controls.
         /// </summary>

@@ -201,7 +201,7 @@ namespace Welririx.UI.Web.Controls.Charts
 		}
         #endregion
 
-        #region GridGhartProperties
+        #region GridChartProperties
         /// <summary>
         /// The lower bound for the top of the y scale; MaxValue reads and writes this field.
         /// </summary>

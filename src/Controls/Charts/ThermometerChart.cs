@@ -464,7 +464,7 @@ namespace Welririx.UI.Web.Controls.Charts
             {
             }
         }
-        #endregion ThermometerCheartItem
+        #endregion ThermometerChartItem
 
         #region ThermometerChartVisualSettings
 

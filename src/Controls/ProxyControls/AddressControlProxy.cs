@@ -34,7 +34,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 
 
 	
-		#region IVsControlProxy Members
+		#region IControlProxy Members
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		[Browsable(false)]
 		public string ChildListPropertyName

@@ -24,7 +24,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			Style["POSITION"] = "absolute";
 		}
 
-		#region IVsControlProxy Members
+		#region IControlProxy Members
 
 		//Gets or sets a value indicating whether this control is visible.
 		public new bool Visible

@@ -17,7 +17,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 		//-------------------------------------------------------------------------
 		#endregion
 
-		#region ISsaDicomControlProxy Members
+		#region IControlProxy Members
 		//-------------------------------------------------------------------------
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

@@ -21,7 +21,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 		//-------------------------------------------------------------------------
 		#endregion
 
-		#region ISsaAscxContainerProxy Members
+		#region IControlProxy Members
 		//-------------------------------------------------------------------------
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

@@ -16,7 +16,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 		//-------------------------------------------------------------------------
 		#endregion
 
-		#region ISsaDicomControlProxy Members
+		#region IControlProxy Members
 		//-------------------------------------------------------------------------
 
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -109,7 +109,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 	public class TreeRootNodeProxy : TreeNodeWebProxy, ICompositeControlProxy, IControlProxy
 	{
 		public new const string ElementName = "ROOTNODE";
-		#region ISsaDicomControlProxy Members
+		#region IControlProxy Members
 		[Browsable(false)]
 		public new string SrcTagName
 		{

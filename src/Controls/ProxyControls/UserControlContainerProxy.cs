@@ -11,7 +11,7 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 	[ToolboxItem(false)]
 	public class UserControlContainerProxy : UserControlContainer, IUserControlContainerProxy, IAscxContainerProxy
 	{
-		#region ISsaDicomControlProxy Members
+		#region IControlProxy Members
 		//-------------------------------------------------------------------------
 
 		[Bindable(false)]
