@@ -164,7 +164,7 @@ namespace Welririx.UI.Web
 						// First pass: a section is drawn only if at least one item is visible,
 						// meaning it has no AccessId or the user has access. Every nonzero
 						// AccessId is cached here, which the later passes rely on.
-						bool IgroupVisible = false;
+						bool groupVisible = false;
 
 						foreach ( var row in section.Rows )
 						{
@@ -189,13 +189,13 @@ namespace Welririx.UI.Web
 									bIsVisible = true;
 
 								if ( bIsVisible )
-									IgroupVisible = true;
+									groupVisible = true;
 
 							}
 						}
 
 
-						if ( IgroupVisible )
+						if ( groupVisible )
 						{
 
 							TableRow titleRow;

@@ -234,12 +234,12 @@ namespace Welririx.UI.Web
 			}
 			else if (!m_InViewPage)
 			{
-				string topets = "_" + id;
+				string idSuffix = "_" + id;
 				IDictionaryEnumerator enumerator = this.ControlValues.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
 					string key = enumerator.Key.ToString();
-					if (key == id || key.EndsWith(topets))
+					if (key == id || key.EndsWith(idSuffix))
 					{
 						target = enumerator.Key;
 						// Once a matching key is found, only that first entry is updated, even if
@@ -278,12 +278,12 @@ namespace Welririx.UI.Web
 			// key.
 			if (!this.m_InViewPage)
 			{
-				string topets = "_" + id;
+				string idSuffix = "_" + id;
 				IDictionaryEnumerator enumerator = this.ControlValues.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
 					string key = enumerator.Key.ToString();
-					if (key == id || key.EndsWith(topets))
+					if (key == id || key.EndsWith(idSuffix))
 					{
 						targetid = enumerator.Key.ToString();
 						break;

@@ -457,8 +457,8 @@ namespace Welririx.UI.Web
                                                 if(prop is IComponent)
                                                 {
                                                     IComponent comp = prop as IComponent;
-                                                    Result cachEdResult = comp.CheckInDatabase();
-                                                    if(cachEdResult.HasFailed)
+                                                    Result checkResult = comp.CheckInDatabase();
+                                                    if(checkResult.HasFailed)
                                                     {
                                                         bSuccess = false;
                                                         result = this.SetValidationMessage(VContext.SourceID + "!" + cell.Column.ID, "Invalid value for " + comp.PrettyName + ".");

@@ -293,24 +293,24 @@ namespace Welririx.UI.Web
 
 			try
 			{
-				string stuff = VContext.Data;
-				string stuffx = VContext.DataEx;
+				string data = VContext.Data;
+				string dataEx = VContext.DataEx;
 
 				// The call reports no data only when both Data and DataEx are empty. Data wins
 				// when both are present.
-				if (stuff == null || stuff.Length == 0)
+				if (data == null || data.Length == 0)
 				{
-					if (stuffx == null || stuffx.Length == 0)
+					if (dataEx == null || dataEx.Length == 0)
 					{
 						return Result.NoDataFound;
 					}
 				}
 
-				if (stuff == null || stuff.Length == 0)
-					stuff = stuffx;
+				if (data == null || data.Length == 0)
+					data = dataEx;
 
 				// APPLETS (PARENT)
-				for (XmlTextReader xtr2 = XmlUtils.ReadXml(stuff); !xtr2.EOF; xtr2.Read())
+				for (XmlTextReader xtr2 = XmlUtils.ReadXml(data); !xtr2.EOF; xtr2.Read())
 				{
 					if (xtr2.Name == "COMP" && !xtr2.IsEmptyElement)
 					{
@@ -667,8 +667,8 @@ namespace Welririx.UI.Web
 				{
 					VisualContext addrcontext = new VisualContext(VContext.SourceID, this.Page, null, null, "Welririx.Property.AddressFullApplet", VContext.Data);
 
-					VisualApplet tharApplet = null;
-					r = GetAppletInstance(out tharApplet, addrcontext);
+					VisualApplet addressApplet = null;
+					r = GetAppletInstance(out addressApplet, addrcontext);
 					if (!r.IsSuccess)
 						break;
 
@@ -684,7 +684,7 @@ namespace Welririx.UI.Web
 						ops.Add(new IDOperativeByCommonID("Property", "Address.AddressKey", maddrKey));
 					// The popup page name is read by reflection. The address applet must expose a
 					// public AddressPopupOnlyPage property, or this line throws.
-					string ctrl = tharApplet.PagePath + "/" + tharApplet.GetType().GetProperty("AddressPopupOnlyPage").GetValue(tharApplet, null);
+					string ctrl = addressApplet.PagePath + "/" + addressApplet.GetType().GetProperty("AddressPopupOnlyPage").GetValue(addressApplet, null);
 					r = OpenCustomSearchWindow(new EventDelegate(SystemPopupClosed), true, true, ctrl, ops);
 				}
 				break;

@@ -808,24 +808,24 @@ namespace Welririx.UI.Web
             {
                 bId = data.PrimaryKey.ToString();
 
-                var duckNose = data.GetType().FullName;
+                var typeName = data.GetType().FullName;
                 // Business document ids are chosen by the runtime type's full name. For an asset
                 // management service inspection the id is the asset type followed by the primary
                 // key. For example, asset type 3 and key 512 give "3-512".
-                if (duckNose.Contains("Welririx.AssetManagement.") && duckNose.EndsWith("ServiceInspection"))
+                if (typeName.Contains("Welririx.AssetManagement.") && typeName.EndsWith("ServiceInspection"))
                 {
                     var assetType = data.GetProperty<int>("Asset.AssetType.AssetType");
 
                     bId = assetType.ToString() + "-" + data.PrimaryKey.ToString();
                 }
-                else if (duckNose.Contains("Welririx.CDR."))
+                else if (typeName.Contains("Welririx.CDR."))
                 {
                     if (data is ICommonApplication)
                     {
                         var cApp = data as ICommonApplication;
                         bId = cApp.Application.ApplicationKey.ToString();
                     }
-                    else if (duckNose.EndsWith(".Review") || duckNose.EndsWith(".Inspection") || duckNose.EndsWith("Hearing"))
+                    else if (typeName.EndsWith(".Review") || typeName.EndsWith(".Inspection") || typeName.EndsWith("Hearing"))
                     {
                         // The property path to the owning application depends on the product
                         // family. A family not listed here keeps the plain primary key set above.
@@ -841,7 +841,7 @@ namespace Welririx.UI.Web
                                 // Planning hearings reach the application through a different
                                 // association than other planning records, so the type name is
                                 // checked again here.
-                                if (duckNose.EndsWith("Hearing"))
+                                if (typeName.EndsWith("Hearing"))
                                 {
                                     bId = data.GetProperty("Application.Application.ApplicationKey") + "-" + data.PrimaryKey.ToString();
                                 }

@@ -3302,17 +3302,17 @@ namespace Welririx.UI.Web.ContentManager
 						// stays untouched and the changes can later be merged or discarded
 						string fileName = file.Name;
 						// For C:\site\p.aspx this is C:\site\p.aspx.temp.
-						string strackerFile = file.DirectoryName + "\\" + fileName + ".temp";
+						string tempFile = file.DirectoryName + "\\" + fileName + ".temp";
 
 						if (forSaving)
 						{
-							m_FileSource = strackerFile;
+							m_FileSource = tempFile;
 						}
 						else
 						{
-							if (File.Exists(strackerFile))
+							if (File.Exists(tempFile))
 							{
-								m_FileSource = strackerFile;
+								m_FileSource = tempFile;
 							}
 						}
 					}

@@ -76,8 +76,8 @@ namespace Welririx.UI.Web.Controls
 
             if (moniker.Length > 0 && derivedMonikers.ContainsKey(moniker))
             {
-                Result rzlt = ServerApplication.GetType((string)derivedMonikers[moniker], out rootType);
-                if(rzlt.IsSuccess)
+                Result result = ServerApplication.GetType((string)derivedMonikers[moniker], out rootType);
+                if(result.IsSuccess)
                 {
                     int propStartIndex = monikerEndIndex + 1;
                     Type dataType = rootType;

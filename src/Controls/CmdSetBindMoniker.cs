@@ -22,9 +22,9 @@ namespace Welririx.UI.Web.Controls {
 			this.m_Bind = bind;
 			this.m_Moniker = moniker;
 
-			bool m_HasMoniker = false;
-			string m_StrIms;
-			Result _resultMonikerLookup = ServerApplication.GetProductFamilyTableName(prov, this.m_Moniker, this.m_Bind, out m_StrIms, out this.m_Family, out this.m_TableName, out m_HasMoniker);
+			bool isCodeDefinitionTable = false;
+			string providerName;
+			Result _resultMonikerLookup = ServerApplication.GetProductFamilyTableName(prov, this.m_Moniker, this.m_Bind, out providerName, out this.m_Family, out this.m_TableName, out isCodeDefinitionTable);
 			if (_resultMonikerLookup.HasFailed) {
 				throw new ResultException(string.Format("Unable to set control bind and moniker.  Resulting product family and table name could not be determined for bind {0} and moniker {1}", bind, moniker), _resultMonikerLookup);
 			}

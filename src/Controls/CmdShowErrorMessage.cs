@@ -20,7 +20,7 @@ namespace Welririx.UI.Web.Controls
 		private string m_Title;
 		private string m_Message;
 		private string m_Detail;
-		private string m_Eddy;
+		private string m_ErrorAddress;
 		private string m_File;
 		private string m_Root;
 		private string m_Path;
@@ -35,7 +35,7 @@ namespace Welririx.UI.Web.Controls
 			m_Message = JSUtils.EscapeString(msg);
 			m_Detail = detail != null ? JSUtils.EscapeString(detail) : null;
 			m_Page = page;
-			m_Eddy = ServerApplication.SysConfig.ErrorAddress;
+			m_ErrorAddress = ServerApplication.SysConfig.ErrorAddress;
 			m_Root = root;
 			m_Path = path;
 			m_File = file;
@@ -47,7 +47,7 @@ namespace Welririx.UI.Web.Controls
 			m_Message = JSUtils.EscapeString(msg);
 			m_Detail = detail != null ? JSUtils.EscapeString(detail) : null;
 			m_Page = page;
-			m_Eddy = ServerApplication.SysConfig.ErrorAddress;
+			m_ErrorAddress = ServerApplication.SysConfig.ErrorAddress;
 			DateTime dt = DateTime.Now;
 			var req = ((Page)page).Request;
 			// Fields are not zero-padded, e.g. 2024-1-5 9:03:07.045 gives "202415-937045err.XML".
@@ -82,7 +82,7 @@ namespace Welririx.UI.Web.Controls
 					url = m_Detail.Replace("\\n","<BR>");
 
 				return string.Format("openErrorMsg('{0}','{1}','{2}','{3}','{4}','{5}','{6}',{7},'{8}', '{9}', {10});",
-					JSUtils.EscapeString(m_Title ?? string.Empty), m_Message, url, JSUtils.EscapeString(m_Eddy ?? string.Empty)/*EddyEmailAddress*/,
+					JSUtils.EscapeString(m_Title ?? string.Empty), m_Message, url, JSUtils.EscapeString(m_ErrorAddress ?? string.Empty)/*EddyEmailAddress*/,
 					JSUtils.EscapeString(m_File ?? string.Empty), JSUtils.EscapeString(m_Root ?? string.Empty), JSUtils.EscapeString(m_Path ?? string.Empty),
 					(m_Page.RunMode == Welririx8Config.RuntimeModes.Development).ToString().ToLower(),
 					JSUtils.EscapeString(m_Announce ?? string.Empty), ViewId, m_CallbackScript);

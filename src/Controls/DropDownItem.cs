@@ -591,14 +591,14 @@ namespace Welririx.UI.Web.Controls
             // check.
             if (value.GetType().IsAssignableFrom(typeof(string)))
             {
-                string shrapnel = value as string;
+                string text = value as string;
                 // Split yields exactly two parts only for text made by ConvertTo. Text without a
-                // ";" makes animal[1] fail with an index error, and any part after a second ";" is
+                // ";" makes parts[1] fail with an index error, and any part after a second ";" is
                 // dropped.
-                string[] animal = shrapnel.Split(';');
-                animal[0] = Decode(animal[0]);
-                animal[1] = Decode(animal[1]);
-                return new DropDownExtendedValue(animal[0], animal[1]);
+                string[] parts = text.Split(';');
+                parts[0] = Decode(parts[0]);
+                parts[1] = Decode(parts[1]);
+                return new DropDownExtendedValue(parts[0], parts[1]);
             }
 
             throw new System.NotSupportedException();

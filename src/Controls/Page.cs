@@ -614,17 +614,17 @@ namespace Welririx.UI.Web.Controls
 					min = "";
 				
 				LiteralControl scriptHeader = this.Controls[0] as LiteralControl;
-				String preringString = string.Empty;
-				String postringString = string.Empty;
+				String styleLinks = string.Empty;
+				String scriptTags = string.Empty;
 
-				preringString = string.Format( 
+				styleLinks = string.Format( 
 								"<link type='text/css' href='{0}inforControlsCombined.{1}css' rel='stylesheet' />\r\n" +
 								"<link type='text/css' href='{0}{2}' rel='stylesheet' />", 
 								BasePath, 
 								min,
 								ScriptSourceLocator.Path( "CONTROLS_CSS", isDebug ) );
 
-				postringString =  string.Format( 
+				scriptTags =  string.Format( 
 								"<script type='text/javascript' src='{0}jquery.js'></script>\r\n" +
 								"<script type='text/javascript' src='{0}jquery-ui.custom.js'></script>\r\n" +
 								"<script type='text/javascript' src='{0}inforControlsCombined.{1}js'></script>\r\n" +
@@ -652,19 +652,19 @@ namespace Welririx.UI.Web.Controls
 
                 if ( !String.IsNullOrWhiteSpace( cmName ) )
                 {
-                    preringString += string.Format(
+                    styleLinks += string.Format(
                                     "<link type='text/css' href='{0}{1}.css' rel='stylesheet' />",
                                     BasePath,
                                     cmName );
 
-                    postringString += string.Format(
+                    scriptTags += string.Format(
                                     "<script type='text/javascript' src='{0}{1}.js'></SCRIPT>",
                                     BasePath,
                                     cmName );
                 }
                 
                 // Update HEAD
-                scriptHeader.Text = scriptHeader.Text + preringString + postringString + 
+                scriptHeader.Text = scriptHeader.Text + styleLinks + scriptTags + 
                     string.Format( "<script>_currentViewId = '{0}';instance.AddToCache('{0}', this);</script>", this.ViewId );
 
 				m_ScriptMgr.PreRenderEvent( this, e );

@@ -47,15 +47,15 @@ namespace Welririx.UI.Web.Controls
 				sb.Append(firstBoxWidth);
 				sb.Append("px'>");
 
-				EditBoxDesigner booxDesigner = new EditBoxDesigner();
-				sb.Append(booxDesigner.GetDesignTimeHtml(searchRange.Items[0]));
+				EditBoxDesigner editBoxDesigner = new EditBoxDesigner();
+				sb.Append(editBoxDesigner.GetDesignTimeHtml(searchRange.Items[0]));
 				sb.Append("</td>");
 
 				sb.Append("<td width = '");
 				sb.Append(searchRange.Items[1].Width.Value);
 				sb.Append("px'>");
-				booxDesigner = new EditBoxDesigner();
-				sb.Append(booxDesigner.GetDesignTimeHtml(searchRange.Items[1]));
+				editBoxDesigner = new EditBoxDesigner();
+				sb.Append(editBoxDesigner.GetDesignTimeHtml(searchRange.Items[1]));
 				sb.Append("</td>");
 			}
 			else

@@ -395,22 +395,22 @@ namespace Welririx.UI.Web.Controls.Charts
         {
             MaxValue = config.MaxValue;
 
-            bool hasOrange = (config.Range2StartValue > 0);
-            bool hasRed = (config.Range3StartValue > 0);
+            bool hasWarningRange = (config.Range2StartValue > 0);
+            bool hasDangerRange = (config.Range3StartValue > 0);
 
             if (config.Range1Color != Color.Empty)
             {
                 Zones.Add(new Zone(0, config.Range1Color));
             }
 
-            if (hasOrange || hasRed)
+            if (hasWarningRange || hasDangerRange)
             {
-                if (hasOrange)
+                if (hasWarningRange)
                 {
                     Zones.Add(new Zone(config.Range2StartValue, config.Range2Color));
                 }
 
-                if (hasRed)
+                if (hasDangerRange)
                 {
                     Zones.Add(new Zone(config.Range3StartValue, config.Range3Color));
                 }

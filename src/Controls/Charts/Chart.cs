@@ -475,7 +475,7 @@ namespace Welririx.UI.Web.Controls.Charts
         /// <returns>The area for the chart.</returns>
         private RectangleF DrawTitle(Graphics g, RectangleF area)
         {
-            var charta = area;
+            var chartArea = area;
             //make sure that the title is only drawn when the size>1
             if (_Title != null && area.Height > 1 && area.Width > 1)
             {
@@ -488,11 +488,11 @@ namespace Welririx.UI.Web.Controls.Charts
                 //draws text onto graphics
                 g.DrawString(_Title, _Settings.TitleFont, _Settings.TitleBrush, fromArea, _Settings.TitleFormat);
                 //overrides area values to not include gap for title
-                charta = new RectangleF(area.Left, area.Top + textArea.Height + _Settings.DefaultMargin,
+                chartArea = new RectangleF(area.Left, area.Top + textArea.Height + _Settings.DefaultMargin,
                     area.Width, area.Height - textArea.Height - _Settings.DefaultMargin);
             }
             //chart area doesnt need to show title
-            return charta;
+            return chartArea;
         }
 
         /// <summary>

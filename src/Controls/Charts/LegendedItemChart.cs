@@ -395,13 +395,13 @@ namespace Welririx.UI.Web.Controls.Charts
 
             // This is the outer legend box: all the columns with their gutters, plus a margin on
             // each side. The box is centred horizontally and sits on the bottom edge of the area.
-            float inRect = columns * (labelWidth + doubleMargin) - doubleMargin + 2 * margin;
-            float inRectH = rows * (labelHeight + margin) + margin;
-            float lefty = area.Bottom - inRectH;
-            float lx = area.Left + (area.Width - inRect) / 2;
+            float legendWidth = columns * (labelWidth + doubleMargin) - doubleMargin + 2 * margin;
+            float legendHeight = rows * (labelHeight + margin) + margin;
+            float legendTop = area.Bottom - legendHeight;
+            float lx = area.Left + (area.Width - legendWidth) / 2;
 
-            g.FillRectangle(_Settings.LegendBackgroundBrush, lx, lefty, inRect, inRectH);
-            g.DrawRectangle(_Settings.LegendEdgePen, lx, lefty, inRect, inRectH);
+            g.FillRectangle(_Settings.LegendBackgroundBrush, lx, legendTop, legendWidth, legendHeight);
+            g.DrawRectangle(_Settings.LegendEdgePen, lx, legendTop, legendWidth, legendHeight);
 
             int row = 0;
             int col = 0;
@@ -416,7 +416,7 @@ namespace Welririx.UI.Web.Controls.Charts
                 row = i % rows;
                 col = i / rows;
                 xloc = lx + margin + col * (labelWidth + doubleMargin);
-                yloc = lefty + margin + row * (labelHeight + margin);
+                yloc = legendTop + margin + row * (labelHeight + margin);
 
                 //Draw Swatch
                 labelX = xloc;
@@ -451,7 +451,7 @@ namespace Welririx.UI.Web.Controls.Charts
             }
 
             // The chart keeps everything above the legend box, less one more margin as a gap.
-            inner = new RectangleF(area.Left, area.Top, area.Width, area.Height - inRectH - _Settings.DefaultMargin);
+            inner = new RectangleF(area.Left, area.Top, area.Width, area.Height - legendHeight - _Settings.DefaultMargin);
             return inner;
         }
         #endregion

@@ -423,7 +423,7 @@ namespace Welririx.UI.Web.Controls.Charts
             }
         }
 
-        private void DrawCheesyGradients(Graphics g)
+        private void DrawShadeGradients(Graphics g)
         {
             GraphicsPath shadePath = new GraphicsPath();
             shadePath.AddLine(_Face.Right, (_Face.Top + _Face.Bottom) / 2, _BackFace.Right, (_BackFace.Top + _BackFace.Bottom) / 2);

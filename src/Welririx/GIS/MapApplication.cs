@@ -1032,11 +1032,11 @@ namespace Welririx.GIS
         {
             // Strips a trailing ":<digits>" type suffix before creating the component. For
             // example, "X.Y:12" becomes "X.Y".
-            Regex mfar = new Regex(@"(?<moniker>(\w+\.)*\w+):(?<comptype>\d+)$");
+            Regex typeSuffixRegex = new Regex(@"(?<moniker>(\w+\.)*\w+):(?<comptype>\d+)$");
 
-            if (mfar.IsMatch(moniker))
+            if (typeSuffixRegex.IsMatch(moniker))
             {
-                Match match = mfar.Match(moniker);
+                Match match = typeSuffixRegex.Match(moniker);
                 moniker = match.Groups["moniker"].Value;
             }
 
