@@ -119,10 +119,9 @@ namespace Welririx.UI.Web.Controls.ProxyControls
 			{
 				string val = Attributes[key];
 				// Attributes with empty or null values are written as bare names, as in " nowrap".
-				if( (val!=null) && (val.Length>0) && val.Contains( "\"" ) )
-					writer.Write( " {0}{1}'{2}'", key, '=', val );
-				else if( (val!=null) && (val.Length>0) )
-					writer.Write( " {0}{1}\"{2}\"", key, '=', val );
+				// A value holding a double quote goes inside single quotes, as ProxyUtils writes it.
+				if( (val!=null) && (val.Length>0) )
+					writer.Write( val.Contains( "\"" ) ? " {0}{1}'{2}'" : " {0}{1}\"{2}\"", key, '=', val );
 				else
 					writer.Write( " {0}", key );
 			}
