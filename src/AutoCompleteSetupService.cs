@@ -413,22 +413,20 @@ namespace Welririx.UI.Web
         private IComponent CreateComponentInstance(string moniker)
         {
             IComponent component = null;
+            lock (_monikersCache)
             {
-                lock (_monikersCache)
+                if (!_monikersCache.TryGetValue(moniker, out component))
                 {
-                    if (!_monikersCache.TryGetValue(moniker, out component))
+                    component = ServerApplication.NewComponent(moniker, Welririx.Core.Security.UserSecurityService.CurrentUser);
+                    var collection = component as IComponentCollection;
+                    if (collection != null)
                     {
-                        component = ServerApplication.NewComponent(moniker, Welririx.Core.Security.UserSecurityService.CurrentUser);
-                        var collection = component as IComponentCollection;
-                        if (collection != null)
-                        {
-                            collection.MaxRecords = 1;
-                        }
-
-                        _monikersCache.Add(moniker, component);
+                        collection.MaxRecords = 1;
                     }
-                }                
-            }
+
+                    _monikersCache.Add(moniker, component);
+                }
+            }                
 
             return component;
         }
