@@ -182,9 +182,10 @@ namespace Welririx.UI.Web.ContentManager
                     string path = _pg.Request.Path;
                     if (path.ToUpper().IndexOf("GENERICSEARCH") == -1)
                     {
-                        if (_pg.Request.QueryString.Get("Path") != null)
+                        // Only a page inside this application's folder may be written into the content layout.
+                        string tmpPath = _pg.Request.QueryString.Get("Path");
+                        if (tmpPath != null && tmpPath.StartsWith(_pg.Request.ApplicationPath.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase) && tmpPath.IndexOf("..") == -1)
                         {
-                            string tmpPath = _pg.Request.QueryString.Get("Path");
                             pageName = tmpPath.Substring(tmpPath.LastIndexOf("/") + 1);
                             pagePath = tmpPath.Substring(0, tmpPath.LastIndexOf("/"));
                             if (_pg.Request.QueryString.Get("Title") != null)
