@@ -46,9 +46,10 @@ namespace Welririx.UI.Web.Controls
             }
 
             // One entry per key, each carrying the same select flag, so a single call either
-            // selects or deselects every listed row. The grid lookup is guarded, so the script
+            // selects or deselects every listed row; the second argument says whether the rows
+            // selected before are cleared first. The grid lookup is guarded, so the script
             // does nothing when the grid is absent.
-            writer.WriteLine("var grid = GetView('{0}').getControl('{1}', 'ipsDataGrid'); if (grid) grid.selectRows({2});", ViewId, _gridID, jsonSelectKeyList.ToString());
+            writer.WriteLine("var grid = GetView('{0}').getControl('{1}', 'ipsDataGrid'); if (grid) grid.selectRows({2}, {3});", ViewId, _gridID, jsonSelectKeyList.ToString(), new JSONValue(_clearLastSelection));
         }
     }
 }
