@@ -121,9 +121,6 @@ namespace Welririx.UI.Web.Controls
             tabPane1.Orientation = TabOrientation.Top;
             tabPane1.ID = gridID + "TabPane";
             grid.Title = sListTabTitle;
-            // The grid writes its title into the tab strip, so the pane's ID must be set first,
-            // because ClientID is derived from it.
-            grid.TitleContainerId = tabPane1.ClientID;
 
             //Setup the Criteria tab Page
             if (m_CriteriaID != null && m_CriteriaID != string.Empty)
@@ -199,6 +196,9 @@ namespace Welririx.UI.Web.Controls
             // is the only child.
             this.Controls.Clear();
             this.Controls.Add(tabPane1);
+            // The grid writes its title into the tab strip. The pane's ClientID is read once the
+            // pane is in the control tree, so it carries the naming container's prefix.
+            grid.TitleContainerId = tabPane1.ClientID;
         }//END OnPreRender
 
         protected override void OnLoad(EventArgs ea)
