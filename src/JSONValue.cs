@@ -64,8 +64,8 @@ namespace Welririx.UI.Web
 			}
 			else if (value is IComponent)
 			{
-				// val is still empty here, so a component always renders as ''.
-				val = "'" + val + "'";
+				// A component is sent as its own text (ToString), quoted.
+				val = "'" + Controls.JSUtils.EscapeString(value.ToString()) + "'";
 			}
 			else if (value is JSONArray || value is JSONObject)
 			{
