@@ -384,6 +384,10 @@ namespace Welririx.UI.Web.Controls.Charts
                     TitleTooltip = TitleTooltip + Strings.LoadLocalString("Dashboard_AngularChartShowTotal", null, _Items[0].Value.ToString());
                 }
             }
+
+            // The images are read again on the next draw, so the files are released now.
+            _OverlayImage.Dispose();
+            _BackgroundImage.Dispose();
         }
 
         /// <summary>
