@@ -117,8 +117,8 @@ namespace Welririx.UI.Web.Controls.Charts
 
         /// <summary>
         /// Checks every result set and stops at the first problem. It needs at least one table, a
-        /// first column that is numeric or DateTime, a numeric second column, and no negative Y
-        /// values. The first warning, or null, goes to SetNiceError.
+        /// first column that is numeric or DateTime, a numeric second column, no database nulls
+        /// and no negative Y values. The first warning, or null, goes to SetNiceError.
         /// </summary>
         private bool DashboardValidateDataSet(DataSet[] data)
         {
@@ -155,6 +155,11 @@ namespace Welririx.UI.Web.Controls.Charts
                 foreach (DataRow dr in dt.Rows)
                 {
                     if (warning != null) break;
+                    if (dr[0] is DBNull || dr[1] is DBNull)
+                    {
+                        warning = String.Format("Invalid query: the data contained empty values.");
+                        continue;
+                    }
                     if (Convert.ToDouble(dr[1]) < 0)
                     {
                         warning = String.Format("Invalid query: the data contained negative values.");
