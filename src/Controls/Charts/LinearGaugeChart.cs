@@ -145,13 +145,12 @@ namespace Welririx.UI.Web.Controls.Charts
                     {
                         key = row[1].ToString();
                     }
-                    int val = 0;
+                    double val = 0;
                     if (!(row[0] is DBNull))
                     {
-                        // Convert.ToInt32 throws on values that are not numeric or are out of
-                        // range. The catch then turns this into a failure Result, leaving Items
-                        // partly filled.
-                        val = Convert.ToInt32(row[0]);
+                        // Convert.ToDouble throws on values that are not numeric. The catch then
+                        // turns this into a failure Result, leaving Items partly filled.
+                        val = Convert.ToDouble(row[0]);
                     }
                     string label;
                     if (row.ItemArray.Length >= 3)
