@@ -176,9 +176,9 @@ namespace Welririx.UI.Web.Controls
             set 
             { 
                 m_MinLength = value;
-                // Raises MaxLength to keep MinLength <= MaxLength. If MaxLength is 0 and MinLength
-                // is set to 5, MaxLength becomes 5 and no longer means "no limit".
-                if(m_MinLength > MaxLength) 
+                // Raises MaxLength to keep MinLength <= MaxLength. A MaxLength of 0 means "no
+                // limit" and stays 0.
+                if(MaxLength > 0 && m_MinLength > MaxLength) 
                     MaxLength = m_MinLength;
             }
         }
@@ -190,8 +190,9 @@ namespace Welririx.UI.Web.Controls
             set 
             { 
                 base.MaxLength = value;
-                // Pulls MinLength down so the minimum never exceeds the new maximum.
-                if (base.MaxLength  < m_MinLength)
+                // Pulls MinLength down so the minimum never exceeds the new maximum, unless the
+                // new maximum is 0, "no limit".
+                if (base.MaxLength > 0 && base.MaxLength  < m_MinLength)
                     m_MinLength = base.MaxLength;
             }
         }

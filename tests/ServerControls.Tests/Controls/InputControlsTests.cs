@@ -30,6 +30,7 @@ namespace ServerControls.Tests.Controls
             Assert.Contains("'formatType': \"Date\"", TestPages.Bag(html, "OPENDATE"));
             Assert.Contains("'textValueNoFire': \"03/01/2024 12:00 AM\"", TestPages.Bag(html, "OPENDATE"));
             Assert.Contains("'required': true,'infoViewer': \"\",'minPhoneDigits': 10,'areaFormat': \"(999)\",'prefixFormat': \"999\",'suffixFormat': \"9999\",'extFormat': \"99999\"", TestPages.Bag(html, "PHONE"));
+            Assert.Contains("'minLength': 10,'maxLength': 0,", TestPages.Bag(html, "PHONE"));
             Assert.Contains("'TextNoFire': \"Permit\",'OriginalValue': \"1\",", TestPages.Bag(html, "RECORDTYPE"));
             Assert.Contains("'listItems': [{'text': \"Permit\",'value': \"1\"},{'text': \"Complaint\",'value': \"2\"}]", TestPages.Bag(html, "RECORDTYPE"));
             Assert.Contains("'listItems': [{'text': \"Number\",'value': \"0\"},{'text': \"Money\",'value': \"1\"},{'text': \"Short date\",'value': \"2\"}", TestPages.Bag(html, "AXIS"));

@@ -9,7 +9,7 @@
 </Items></ips:NavigationBar>
 <ips:EditBox id="NAME" runat="server" Bind="Record.NAME" LabelText="Name" style="position:absolute;left:10px;top:10px" width="200px" />
 <ips:EditBox id="AMOUNT" runat="server" Bind="Record.AMOUNT" FormatType="Decimal" MaxLength="12" />
-<ips:EditBox id="PHONE" runat="server" FormatType="Phone" Required="true" />
+<ips:EditBox id="PHONE" runat="server" FormatType="Phone" Required="true" MinLength="10" />
 <ips:EditBox id="OPENDATE" runat="server" Bind="Record.OPENDATE" FormatType="Date" />
 <ips:EditBox id="TYPEPOPUP" runat="server" HasPopupButton="true" Moniker="Welririx.Start.Record" Bind="Record.RECORDTYPE" />
 <ips:EditBox id="BADPOPUP" runat="server" HasPopupButton="true" />
