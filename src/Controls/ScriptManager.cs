@@ -179,24 +179,21 @@ namespace Welririx.UI.Web.Controls
 
 		public void PreRenderScripts(StateBag ViewState, System.Web.UI.Page Page, HttpContext Context)
 		{
-			// Scripts are registered only on the first request, not on postbacks.
-			if(!Page.IsPostBack)
-			{
-				// Create client script block and add to collection
-				RegisterClientScriptBlocks(Page, Context);
+			// Registrations last one request, so they are made on postbacks too.
+			// Create client script block and add to collection
+			RegisterClientScriptBlocks(Page, Context);
 
-				// Array declarations and values
-				RegisterArrayDeclarations(Page, Context);
-	
-				// RegisterStartupScripts
-				RegisterStartupScripts(Page);
-			}
+			// Array declarations and values
+			RegisterArrayDeclarations(Page, Context);
+
+			// RegisterStartupScripts
+			RegisterStartupScripts(Page);
 		}
 
 		public bool SetEnableClientScript(StateBag state, bool bEnable)
 		{
-			// Reads the current setting the same way as GetEnableClientScript; bEnable is not
-			// written to the state.
+			// Stores bEnable, then reads the setting back the same way as GetEnableClientScript.
+			state["EnableClientScript"] = bEnable;
 			object o = state["EnableClientScript"];
 			if (null==o)
 				return true; // Default is enabled
@@ -367,6 +364,11 @@ namespace Welririx.UI.Web.Controls
 					{
 						m_ClientFilesUrlPrefix = m_ClientFilesUrlPrefix + m_strVirtualDir + "/";
 					}		
+				}
+				else
+				{
+					// A location without placeholders is the prefix as it stands.
+					m_ClientFilesUrlPrefix = clientScriptsLocation;
 				}
 			}
 			return m_ClientFilesUrlPrefix;
