@@ -223,6 +223,9 @@ namespace Welririx.UI.Web
             bool isCodeDef;
             foreach (var topLevel in _listToSetup)
             {
+                // The code definition config is one object for every request. Its moniker is set
+                // below and read by the callback, so other requests wait for its lock meanwhile.
+                lock (topLevel.Value.Config)
                 foreach (var attachGroups in topLevel.Value.Groups)
                 {
                     inputs = new Dictionary<string, object>();
