@@ -288,12 +288,15 @@ namespace Welririx.UI.Web.Controls
 		protected override void LoadViewState(object state)
 		{
 			// The state object is the node itself, because SaveViewState returns this. A null or
-			// non-node state throws here. The child collection and the menu are taken by
-			// reference, not copied. The three-state flags and IsInitiallyExpanded are not
-			// restored.
+			// non-node state throws here. The children and the menu are taken by reference, not
+			// copied; the children are moved into a collection of this node, which becomes their
+			// parent.
 			TreeNodeWeb oSource = state as TreeNodeWeb;
 			m_CheckedState = oSource.m_CheckedState;
-            m_Children = oSource.m_Children; 
+            TreeNodeWebCollection oChildren = oSource.m_Children;
+            m_Children = new TreeNodeWebCollection(this);
+            foreach (TreeNodeWeb oChild in oChildren)
+                m_Children.Add(oChild);
 			m_ContextMenu = oSource.m_ContextMenu;
 			m_DisplayText = oSource.m_DisplayText;
 			m_HasCheckBox = oSource.m_HasCheckBox;
@@ -303,6 +306,9 @@ namespace Welririx.UI.Web.Controls
 			m_IsSortedByText = oSource.m_IsSortedByText;
 			m_AllowPaste = oSource.m_AllowPaste;
 			m_AllowCut = oSource.m_AllowCut;
+			m_IsThreeStateParent = oSource.m_IsThreeStateParent;
+			m_IsThreeStateSpecialChild = oSource.m_IsThreeStateSpecialChild;
+			m_InitiallyExpanded = oSource.m_InitiallyExpanded;
         }
 
 		protected override object SaveViewState()
