@@ -1,7 +1,11 @@
+using System;
+using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using ServerControls.Tests.Agency;
+using Welririx.UI.Web.Controls.Charts;
 using Xunit;
 
 namespace ServerControls.Tests.Charts
@@ -79,6 +83,30 @@ namespace ServerControls.Tests.Charts
             string map = m_Site.GetText(url + "&map=1").Replace("&quot;", "\"");
             Assert.Contains(".requestReport(\"" + panel + "\",", map);
             Assert.Contains(",\"" + key + "\");\"" + (title == null ? "" : " title=\"" + title + "\""), map);
+        }
+
+        [Fact]
+        public void Query_rows_keep_a_gauge_values_fraction_and_an_empty_line_chart_value_is_a_warning()
+        {
+            string seen = m_Site.Run(() =>
+            {
+                var gaugeRows = new DataSet();
+                gaugeRows.Tables.Add().Columns.Add("VALUE", typeof(decimal));
+                gaugeRows.Tables[0].Columns.Add("KEY");
+                gaugeRows.Tables[0].Rows.Add(2.5m, "k1");
+                var gauge = new LinearGaugeChart();
+                gauge.DashboardInitFromDataSet(new[] { gaugeRows }).Assert();
+
+                var lineRows = new DataSet();
+                lineRows.Tables.Add().Columns.Add("X", typeof(int));
+                lineRows.Tables[0].Columns.Add("Y", typeof(decimal));
+                lineRows.Tables[0].Rows.Add(1, DBNull.Value);
+                var line = new LineChart();
+                line.DashboardInitFromDataSet(new[] { lineRows }).Assert();
+                return gauge.Items[0].Value.ToString(CultureInfo.InvariantCulture) + " " + line.Items[0].Points.Count;
+            });
+
+            Assert.Equal("2.5 0", seen);
         }
 
         [Fact]

@@ -227,6 +227,21 @@ namespace ServerControls.Tests.Commands
         }
 
         [Fact]
+        public void A_grid_selection_says_whether_the_earlier_one_is_cleared_and_a_component_value_is_sent_as_its_key()
+        {
+            string script = SignedIn.In(m_Site, () =>
+            {
+                Welririx.Core.Business.IComponent record = ServerApplication.NewComponent("Welririx.Start.Record", SignedIn.Clerk());
+                record.PrimaryKey = 7;
+                return Script(page => page.AddCommand(new CmdSelectMultipleGridRows("NotesGrid", new System.Collections.ArrayList { "7" }, true, false))) +
+                    new JSONObject().Add("record", record);
+            });
+
+            Assert.Contains("grid.selectRows([{'key': \"7\",'select': true}], false);", script);
+            Assert.Contains("{'record': '7'}", script);
+        }
+
+        [Fact]
         public void A_command_that_fails_to_render_shows_an_error_box_and_finishes_the_rule()
         {
             string script = ServerControls.Tests.Applets.AppletStateTests.Rule(m_Site, typeof(CommandTestApplet).FullName, null, "Broken", "VID_1", null, null);
