@@ -192,12 +192,9 @@ namespace Welririx.UI.Web.Controls
 
 		public bool SetEnableClientScript(StateBag state, bool bEnable)
 		{
-			// Stores bEnable, then reads the setting back the same way as GetEnableClientScript.
+			// Stores bEnable, then reads the setting back through GetEnableClientScript.
 			state["EnableClientScript"] = bEnable;
-			object o = state["EnableClientScript"];
-			if (null==o)
-				return true; // Default is enabled
-			return ((bool)o);
+			return GetEnableClientScript(state);
 		}
 
 		#endregion
