@@ -318,11 +318,12 @@ namespace Welririx.UI.Web.Controls
 		#region Support of CommonUtility.js and rootBase.js "mesh" routines
 		/// <summary>
 		/// Returns the URL prefix for client script files; the result is cached, except that a
-		/// common utility request always recomputes it and overwrites the cache.
+		/// common utility request always recomputes it and leaves the cache alone.
 		/// </summary>
 		public string GetUrlPrefix(HttpContext Context, bool IsCommonUtility)
 		{
-			if (m_ClientFilesUrlPrefix == null || IsCommonUtility)
+			string prefix = m_ClientFilesUrlPrefix;
+			if (prefix == null || IsCommonUtility)
 			{
 				string clientScriptsLocation = null;
 
@@ -352,23 +353,27 @@ namespace Welririx.UI.Web.Controls
 					AssemblyName assemblyName = GetType().Assembly.GetName();
 					string versionString = assemblyName.Version.ToString().Replace('.', '_');
 					versionString = versionString.Substring(0, versionString.LastIndexOf('_'));
-					m_ClientFilesUrlPrefix = string.Format(clientScriptsLocation, "Welririx", versionString);
+					prefix = string.Format(clientScriptsLocation, "Welririx", versionString);
 				
 					// Common utility files sit directly under the versioned folder, other scripts
 					// in a subfolder named after the server directory.
 					if (!IsCommonUtility &&
 						m_strVirtualDir != null && m_strVirtualDir.Length > 0)
 					{
-						m_ClientFilesUrlPrefix = m_ClientFilesUrlPrefix + m_strVirtualDir + "/";
+						prefix = prefix + m_strVirtualDir + "/";
 					}		
 				}
 				else
 				{
 					// A location without placeholders is the prefix as it stands.
-					m_ClientFilesUrlPrefix = clientScriptsLocation;
+					prefix = clientScriptsLocation;
+				}
+				if (!IsCommonUtility)
+				{
+					m_ClientFilesUrlPrefix = prefix;
 				}
 			}
-			return m_ClientFilesUrlPrefix;
+			return prefix;
 		}
 		#endregion
 	}
